@@ -1,0 +1,31 @@
+using Selvinex.Common;
+using System.Windows;
+
+namespace Melbevex
+{
+    /// <summary>
+    /// Implemented by items attached to an InteractionModule, which receive attach, detach, idle
+    /// and task events.
+    /// </summary>
+    public interface IInteractionModuleItem
+    {
+        InteractionModule Module { get; }
+
+        void OnAttach();
+
+        void OnDetach();
+
+        void OnIdle();
+
+        void OnEvent(InteractionTaskEvent e);
+    }
+
+    public enum InteractionTaskState
+    {
+        Ready,
+        Started,
+        Finished,
+        Canceled,
+        Failed
+    }
+}

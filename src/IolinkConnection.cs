@@ -1,0 +1,59 @@
+namespace Melbevex
+{
+	using System;
+	using System.Collections.Generic;
+	using Schunk.BKS;
+	using Schunk.Common;
+	using Schunk.IO;
+	
+	
+	public class IolinkConnection : InteractionEngineConnection
+	{
+		private IolinkConnection(IolinkPort port) : base(port) {
+		}
+		
+		/// <summary>
+		/// Accepts only an IolinkPort; any other port type gives false and a null connection.
+		/// </summary>
+		public static bool TryCreate(CommunicationPort port, out InteractionEngineConnection connection) {
+			connection = null;
+			if (port is IolinkPort iolinkPort) {
+				connection = new IolinkConnection(iolinkPort);
+			}
+			return connection != null;
+		}
+		
+		public override void Initialize() {
+			if (!this.Port.Active) {
+				this.Port.Open();
+			}
+		}
+		
+		public override void Deinitialize() {
+			if (this.Port.Active) {
+				this.Port.Close();
+			}
+		}
+		
+		public override (List<InteractionModule> Modules, List<WarningInfo> Warnings) Search() {
+			// Reads the product name as a null-terminated string from the device and checks it
+			// against the supported product families.
+			var product = Strings.FromNullTerminated((this.Port as IolinkPort).Read((ushort)18, (byte)0));
+			// The prefix check ignores case, so for example "egk..." also matches.
+			if (!Array.Exists(new[] { "EGI", "EGU", "EGK", "SFP" }, i => product.StartsWith(i, StringComparison.InvariantCultureIgnoreCase))) {
+				var modules1 = new List<InteractionModule>();
+				var warnings1 = new List<WarningInfo>();
+				warnings1.Add(new WarningInfo(Localizer.GetString(
+					("The module '{0}' is not supported", "Das Modul '{0}' wird nicht unterstützt"), product)));
+				// An unsupported device gives an empty module list with one warning instead of an
+				// exception.
+				return (modules1, warnings1);
+			}
+			var modules = new List<InteractionModule>();
+			// A single IO-Link port carries at most one module, always named "IOL".
+			modules.Add(new BksModule(new IolinkSocket(this.Port as IolinkPort), "IOL"));
+			var warnings = new List<WarningInfo>();
+			return (modules, warnings);
+		}
+	}
+}

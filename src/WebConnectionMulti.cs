@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Sockets;
+using System.Reflection;
+using Selvinex.Common;
+using Selvinex.IO;
+
+namespace Melbevex
+{
+    public class WebConnectionMulti : InteractionEngineConnection
+    {
+        private WebConnectionMulti(GenericEthernet port) : base(port)
+        { }
+
+        public static bool TryCreate(CommunicationPort port, out InteractionEngineConnection connection)
+        {
+            connection = null;
+            // SingleEthernetPort ports are excluded even when they are GenericEthernet ports.
+            if (port is GenericEthernet ethernetPort && !(port is SingleEthernetPort))
+                connection = new WebConnectionMulti(ethernetPort);
+            return connection != null;
+        }
+
+        public override void Initialize()
+        { }
+
+        public override void Deinitialize()
+        { }
+
+        public override (List<InteractionModule> modules, List<WarningInfo> warnings) Search()
+        {
+            List<InteractionModule> interactionModules = new List<InteractionModule>();
+            List<WarningInfo> warnings = new List<WarningInfo>();
+            LocalizerText text = ("An error with the code {0} occurred during network access!", "Beim Netzwerkzugriff ist ein Fehler mit dem Code {0} aufgetreten!");
+            try
+            {
+                foreach (HmsHicpModuleInfo hmsHicpModuleInfo in HmsHicp.FindModules())
+                {
+                    // Unsupported modules only add a warning, so the search continues.
+                    if (hmsHicpModuleInfo.IsSupported)
+                        interactionModules.Add(new BksModuleWeb(Port as GenericEthernet, hmsHicpModuleInfo));
+                    else
+                        warnings.Add(new WarningInfo(Localizer.GetString(("The module '{0}' is not supported", "Das Modul '{0}' wird nicht unterstützt"), hmsHicpModuleInfo.ModuleName)));
+                }
+            }
+            catch (SocketException ex) when (ex.ErrorCode == 10022)
+            {
+                // Winsock error 10022 (WSAEINVAL) gets hints about access rights and starting from
+                // a network drive; other socket errors are passed on with the original exception.
+                throw new ErrorInfo(Localizer.GetString(text, ex.ErrorCode), Localizer.GetString(("Does the application lack access rights to the Ethernet interface?", "Fehlen der Applikation Zugriffsrechte bei der Ethernet-Schnittstelle?"))
+                    , Localizer.GetString(("Was the application started directly from the network drive?", "Wurde die Applikation direkt vom Netzlaufwerk gestartet?")));
+            }
+            catch (SocketException ex)
+            {
+                throw new ErrorInfo(Localizer.GetString(text, ex.ErrorCode), ex);
+            }
+            // Stays 0 when no matching rule is found, which later triggers the warning.
+            int num = 0;
+            // https://docs.microsoft.com/en-us/windows/win32/api/netfw/nn-netfw-inetfwpolicy2
+            dynamic fwPolicy2 = Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FwPolicy2"));
+            foreach (var rule in fwPolicy2.Rules)
+            {
+                // Only an inbound (direction 1) UDP (protocol 17) rule that allows traffic (action
+                // 1) for this executable's path counts; the path comparison ignores case.
+                if (rule != null && rule.ApplicationName != null && rule.ApplicationName.Equals(Assembly.GetEntryAssembly().Location, StringComparison.InvariantCultureIgnoreCase)
+                    && rule.Protocol == 17 && rule.Direction == 1 && rule.Action == 1)
+                {
+                    // Only the first matching rule is used; profiles from other matching rules are
+                    // not combined.
+                    num = (int)rule.Profiles;
+                    break;
+                }
+            }
+            // Profiles is a bit mask: domain 1 + private 2 + public 4 = 7. Anything other than
+            // exactly 7, including 0 when no rule matched, gives the firewall warning.
+            if (num != 7)
+                warnings.Add(new WarningInfo(Localizer.GetString(("The application is restricted by the Windows Firewall", "Die Anwendung ist durch die Windows-Firewall eingeschränkt"))));
+            return (interactionModules, warnings);
+        }
+    }
+}
