@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Selvinex.Common;
-using Selvinex.Communication;
 using Selvinex.IO;
 
 namespace Melbevex

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Schunk.BKS;
-using Common = Schunk.Common;
+using Selvinex.BKS;
+using Common = Selvinex.Common;
 
 namespace Melbevex
 {

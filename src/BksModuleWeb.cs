@@ -1,5 +1,5 @@
-using Schunk.BKS;
-using Schunk.IO;
+using Selvinex.BKS;
+using Selvinex.IO;
 
 namespace Melbevex
 {

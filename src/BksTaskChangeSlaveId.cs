@@ -1,9 +1,9 @@
 using System;
 using System.Threading;
-using static Schunk.Common.Localizer;
-using Schunk.Common;
-using Schunk.IO;
-using Schunk.BKS;
+using static Selvinex.Common.Localizer;
+using Selvinex.Common;
+using Selvinex.IO;
+using Selvinex.BKS;
 
 namespace Melbevex
 {

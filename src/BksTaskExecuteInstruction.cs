@@ -1,7 +1,7 @@
 using System;
-using static Schunk.Common.Localizer;
+using static Selvinex.Common.Localizer;
 using Melbevex.Scripting;
-using Schunk.BKS;
+using Selvinex.BKS;
 
 namespace Melbevex
 {

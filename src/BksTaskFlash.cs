@@ -1,11 +1,10 @@
 using System;
 using System.Threading;
-using static Schunk.Common.Localizer;
-using Schunk.Common;
-using Schunk.IO;
-using Schunk.Flash;
-using Schunk.BKS;
-using Schunk.IO.GenericEthernet;
+using static Selvinex.Common.Localizer;
+using Selvinex.Common;
+using Selvinex.IO;
+using Selvinex.Flash;
+using Selvinex.BKS;
 
 namespace Melbevex
 {

@@ -1,4 +1,4 @@
-using Schunk.BKS;
+using Selvinex.BKS;
 using System;
 
 namespace Melbevex

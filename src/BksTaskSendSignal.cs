@@ -1,7 +1,7 @@
-using static Schunk.Common.Localizer;
-using Schunk.Common;
-using Schunk.IO;
-using Schunk.BKS;
+using static Selvinex.Common.Localizer;
+using Selvinex.Common;
+using Selvinex.IO;
+using Selvinex.BKS;
 
 namespace Melbevex
 {

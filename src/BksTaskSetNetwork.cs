@@ -1,6 +1,6 @@
-using Schunk.BKS;
-using Schunk.Common;
-using Schunk.IO;
+using Selvinex.BKS;
+using Selvinex.Common;
+using Selvinex.IO;
 using System.Threading;
 
 namespace Melbevex

@@ -1,9 +1,9 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
-using static Schunk.Common.Localizer;
-using Schunk.Common;
-using Schunk.BKS;
+using static Selvinex.Common.Localizer;
+using Selvinex.Common;
+using Selvinex.BKS;
 
 namespace Melbevex
 {

@@ -1,5 +1,5 @@
-using Schunk.BKS;
-using Schunk.Common;
+using Selvinex.BKS;
+using Selvinex.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;

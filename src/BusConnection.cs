@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Schunk.BKS;
-using Schunk.Common;
-using Schunk.IO;
+using Selvinex.BKS;
+using Selvinex.Common;
+using Selvinex.IO;
 
 namespace Melbevex
 {

@@ -5,9 +5,9 @@ namespace Melbevex
 	using System.Reflection;
 	using System.Threading;
 	using System.Linq;
-	using Schunk.IO;
-	using Schunk.Common;
-	using Schunk.BKS;
+	using Selvinex.IO;
+	using Selvinex.Common;
+	using Selvinex.BKS;
 
 
 	/// <summary>

@@ -1,8 +1,8 @@
 namespace Melbevex
 {
 	using System.Collections.Generic;
-	using Schunk.Common;
-	using Schunk.IO;
+	using Selvinex.Common;
+	using Selvinex.IO;
 
 
 	/// <summary>

@@ -1,7 +1,7 @@
 namespace Melbevex
 {
 	using System.Collections.Concurrent;
-	using Schunk.Common;
+	using Selvinex.Common;
 
 
 	/// <summary>

@@ -2,7 +2,7 @@ namespace Melbevex
 {
 	using System;
 	using System.Threading;
-	using Schunk.Common;
+	using Selvinex.Common;
 
 	
 	/// <summary>

@@ -1,6 +1,6 @@
 namespace Melbevex
 {
-	using Schunk.Common;
+	using Selvinex.Common;
 
 	
 	/// <summary>

@@ -2,9 +2,9 @@ namespace Melbevex
 {
 	using System;
 	using System.Collections.Generic;
-	using Schunk.BKS;
-	using Schunk.Common;
-	using Schunk.IO;
+	using Selvinex.BKS;
+	using Selvinex.Common;
+	using Selvinex.IO;
 	
 	
 	public class IolinkConnection : InteractionEngineConnection

@@ -4,7 +4,7 @@ namespace Melbevex
 	using System.Collections.Concurrent;
 	using System.IO;
 	using System.Threading;
-	using Schunk.Common;
+	using Selvinex.Common;
 
 
 	/// <summary>

@@ -11,9 +11,9 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media.Animation;
 using Melbevex.Controls;
-using Schunk.BKS;
-using Schunk.Common;
-using Schunk.IO;
+using Selvinex.BKS;
+using Selvinex.Common;
+using Selvinex.IO;
 using static Melbevex.Controls.TargetSelection;
 
 namespace Melbevex

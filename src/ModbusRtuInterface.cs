@@ -1,4 +1,4 @@
-using Schunk.IO;
+using Selvinex.IO;
 using System.IO.Ports;
 
 namespace Melbevex

@@ -1,6 +1,6 @@
 namespace Melbevex
 {
-    using Schunk.IO;
+    using Selvinex.IO;
 
     /// <summary>
     /// A placeholder port listing the serial ports found for Modbus RTU; it opens nothing itself.

@@ -2,8 +2,8 @@ namespace Melbevex
 {
 	using System;
 	using System.Collections.Generic;
-	using Schunk.Common;
-	using Schunk.IO;
+	using Selvinex.Common;
+	using Selvinex.IO;
 
 
 	/// <summary>

@@ -1,6 +1,6 @@
 namespace Melbevex
 {
-    using Schunk.IO;
+    using Selvinex.IO;
 
     /// <summary>
     /// A placeholder port with an empty channel; opening and closing do nothing, it only marks the
@@ -8,7 +8,7 @@ namespace Melbevex
     /// </summary>
     internal class SingleEthernetSelection : CommunicationPort
     {
-        public SingleEthernetSelection() : base(CommunicationPortInterfaceType.Ethernet, CommunicationPortInterfaceVendor.SCHUNK, string.Empty) {
+        public SingleEthernetSelection() : base(CommunicationPortInterfaceType.Ethernet, CommunicationPortInterfaceVendor.SELVINEX, string.Empty) {
         }
 
         protected override void OpenPort() {

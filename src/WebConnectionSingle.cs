@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Selvinex.BKS;
 using Selvinex.Common;
-using Selvinex.Communication;
 using Selvinex.IO;
 
 namespace Melbevex

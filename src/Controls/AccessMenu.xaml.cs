@@ -2,8 +2,8 @@ using System;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using Schunk.BKS;
-using Schunk.Common;
+using Selvinex.BKS;
+using Selvinex.Common;
 
 namespace Melbevex.Controls
 {

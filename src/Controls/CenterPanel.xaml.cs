@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using Schunk.Common;
+using Selvinex.Common;
 using Scrip = Melbevex.Scripting;
 
 namespace Melbevex.Controls {

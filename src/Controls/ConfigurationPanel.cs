@@ -11,8 +11,8 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 
-using Schunk.BKS;
-using Schunk.Common;
+using Selvinex.BKS;
+using Selvinex.Common;
 
 namespace Melbevex.Controls
 {

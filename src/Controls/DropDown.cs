@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 
-using Schunk.Common;
+using Selvinex.Common;
 
 namespace Melbevex.Controls
 {

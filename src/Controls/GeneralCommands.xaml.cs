@@ -1,8 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using Schunk.Common;
-using Schunk.BKS;
+using Selvinex.Common;
+using Selvinex.BKS;
 
 namespace Melbevex.Controls
 {

@@ -1,10 +1,10 @@
 using System.Windows;
 using System.Windows.Input;
-using Schunk.Common;
+using Selvinex.Common;
 
-using AdiParameter = Schunk.BKS.AdiParameter;
-using BksControlFlags = Schunk.BKS.BksControlFlags;
-using BksParameterCode = Schunk.BKS.BksParameterCode;
+using AdiParameter = Selvinex.BKS.AdiParameter;
+using BksControlFlags = Selvinex.BKS.BksControlFlags;
+using BksParameterCode = Selvinex.BKS.BksParameterCode;
 
 namespace Melbevex.Controls
 {

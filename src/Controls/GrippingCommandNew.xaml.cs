@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Schunk.Common;
-using Schunk.BKS;
+using Selvinex.Common;
+using Selvinex.BKS;
 
 namespace Melbevex.Controls
 {

@@ -1,9 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
-using Schunk.BKS;
+using Selvinex.BKS;
 using System.Collections.Generic;
 using System.Linq;
-using Schunk.Common;
+using Selvinex.Common;
 using System;
 using System.Reflection;
 using System.ComponentModel;
@@ -25,7 +25,7 @@ namespace Melbevex.Controls
             {
                 // Single() throws unless the assembly holds exactly one .dbc resource. The
                 // designer never loads the definition or the settings.
-                List<DbcSignal> signals = new List<DbcSignal>(DbcSignal.Load(Schunk.Common.Utils.FindResources(Assembly.GetExecutingAssembly(), ".dbc").Single()));
+                List<DbcSignal> signals = new List<DbcSignal>(DbcSignal.Load(Selvinex.Common.Utils.FindResources(Assembly.GetExecutingAssembly(), ".dbc").Single()));
                 // Messages with these identifiers are left out of the list entirely.
                 signals.RemoveAll(i => i.Identifier == 0x101 || i.Identifier == 0x420 || i.Identifier == 0x421 || i.Identifier == 0x701);
                 // Only signals sent by "BKS" that carry at least one value get a group. Groups
@@ -75,7 +75,7 @@ namespace Melbevex.Controls
         {
             // Each taken frame updates every value whose signal identifier matches. Frames with no
             // matching identifier are ignored.
-            foreach (Schunk.IO.CanFrame signal in module.TakeSignals())
+            foreach (Selvinex.IO.CanFrame signal in module.TakeSignals())
                 values.FindAll(i => i.Definition.Signal.Identifier == signal.Identifier).ForEach(i => i.Frame = signal.Value);
         }
     }

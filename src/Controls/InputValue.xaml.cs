@@ -1,4 +1,4 @@
-using Schunk.Common;
+using Selvinex.Common;
 using System;
 using System.ComponentModel;
 
@@ -11,7 +11,7 @@ namespace Melbevex.Controls
     {
         private ulong frame;
 
-        public Schunk.BKS.DbcSignalValue Definition { get; private set; }
+        public Selvinex.BKS.DbcSignalValue Definition { get; private set; }
         public string Name { get; private set; }
         public byte Start { get; private set; }
         public byte Size { get; private set; }
@@ -50,7 +50,7 @@ namespace Melbevex.Controls
                 // Single-bit signals show as a boolean whatever their declared type.
                 if (Definition.Size == 1)
                     return Localizer.GetBooleanString(data[0] > 0);
-                if (Definition.Type == Schunk.BKS.DbcSignalDataType.Integer)
+                if (Definition.Type == Selvinex.BKS.DbcSignalDataType.Integer)
                 {
                     if (Definition.Keys.Length > 0)
                     {
@@ -71,7 +71,7 @@ namespace Melbevex.Controls
                     else
                         return Definition.Sign ? BitConverter.ToInt64(data, 0).ToString() : BitConverter.ToUInt64(data, 0).ToString();
                 }
-                else if (Definition.Type == Schunk.BKS.DbcSignalDataType.Float && Definition.Size == 32)
+                else if (Definition.Type == Selvinex.BKS.DbcSignalDataType.Float && Definition.Size == 32)
                 {
                     float floatValue = BitConverter.ToSingle(data, 0);
                     // Magnitudes below one million show three decimals, so 1234.5 gives
@@ -79,7 +79,7 @@ namespace Melbevex.Controls
                     // culture.
                     return floatValue.ToString(Math.Abs(floatValue) < 1e6f ? "f3" : "e");
                 }
-                else if (Definition.Type == Schunk.BKS.DbcSignalDataType.Double && Definition.Size == 64)
+                else if (Definition.Type == Selvinex.BKS.DbcSignalDataType.Double && Definition.Size == 64)
                 {
                     double doubleValue = BitConverter.ToDouble(data, 0);
                     return doubleValue.ToString(Math.Abs(doubleValue) < 1e6f ? "f3" : "e");
@@ -91,7 +91,7 @@ namespace Melbevex.Controls
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public InputValue(Schunk.BKS.DbcSignalValue definition)
+        public InputValue(Selvinex.BKS.DbcSignalValue definition)
         {
             Definition = definition;
             Name = definition.Name;

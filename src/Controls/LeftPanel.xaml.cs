@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
-using Schunk.BKS;
-using Schunk.Common;
+using Selvinex.BKS;
+using Selvinex.Common;
 using Timer = System.Windows.Threading.DispatcherTimer;
 using Event = System.EventArgs;
 using System.ComponentModel;
@@ -11,7 +11,7 @@ namespace Melbevex.Controls
     /// <summary>
     ///  Left panel.
     /// </summary>
-    /// <seealso cref="Schunk.Common.ILocalizable" />
+    /// <seealso cref="Selvinex.Common.ILocalizable" />
     public partial class LeftPanel : UserControl, ILocalizable
     {
         /// <summary>

@@ -1,9 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using Schunk;
-using Schunk.Common;
-using Schunk.IO;
+using Selvinex;
+using Selvinex.Common;
+using Selvinex.IO;
 
 namespace Melbevex.Controls
 {

@@ -2,11 +2,10 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Melbevex.Commands;
 
-using Schunk;
-using Schunk.BKS;
-using Schunk.Common;
+using Selvinex;
+using Selvinex.BKS;
+using Selvinex.Common;
 
 namespace Melbevex.Controls
 {

@@ -27,7 +27,7 @@ namespace Melbevex.Controls
                 // The setting holds three invariant-culture numbers used as star weights for left,
                 // center and right. For example "2 5 3" gives 2*, 5*, 3*. Fewer than three words
                 // or any unparsable number keeps the XAML widths, and extra words are ignored.
-                string[] words = Schunk.Common.Strings.GetWords(App.Settings.TargetOperation);
+                string[] words = Selvinex.Common.Strings.GetWords(App.Settings.TargetOperation);
                 if (words.Length >= 3)
                 {
                     if (double.TryParse(words[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double left))
@@ -57,7 +57,7 @@ namespace Melbevex.Controls
             // culture.
             if (!DesignerProperties.GetIsInDesignMode(this) && e.WidthChanged)
             {
-                App.Settings.TargetOperation = Schunk.Common.Strings.WordSequence
+                App.Settings.TargetOperation = Selvinex.Common.Strings.WordSequence
                 (
                     columnDefinitionLeft.Width.Value.ToString(CultureInfo.InvariantCulture),
                     columnDefinitionCenter.Width.Value.ToString(CultureInfo.InvariantCulture),

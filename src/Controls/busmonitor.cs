@@ -1,4 +1,4 @@
-using Schunk.Common;
+using Selvinex.Common;
 using System;
 using System.Windows;
 using System.Windows.Controls;

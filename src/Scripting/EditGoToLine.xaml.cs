@@ -1,7 +1,7 @@
 namespace Melbevex.Scripting
 {
     using Melbevex.Controls;
-    using Schunk.Common;
+    using Selvinex.Common;
     using System;
     using System.Windows;
 

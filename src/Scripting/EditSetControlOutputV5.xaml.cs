@@ -1,6 +1,6 @@
-using Schunk;
-using Schunk.BKS;
-using Schunk.Common;
+using Selvinex;
+using Selvinex.BKS;
+using Selvinex.Common;
 using System;
 using System.Windows;
 

@@ -1,7 +1,7 @@
 using Melbevex.Controls;
-using Schunk.BKS;
-using Schunk.Common;
-using Schunk.IO;
+using Selvinex.BKS;
+using Selvinex.Common;
+using Selvinex.IO;
 using System;
 using System.Globalization;
 using System.Windows;

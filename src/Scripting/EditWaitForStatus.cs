@@ -1,6 +1,6 @@
 using Melbevex.Controls;
-using Schunk.BKS;
-using Schunk.Common;
+using Selvinex.BKS;
+using Selvinex.Common;
 using System;
 using System.Windows;
 using System.Windows.Controls;

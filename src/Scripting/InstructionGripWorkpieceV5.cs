@@ -1,6 +1,6 @@
-using Schunk;
-using Schunk.Common;
-using Schunk.BKS;
+using Selvinex;
+using Selvinex.Common;
+using Selvinex.BKS;
 using System;
 using System.Collections.Generic;
 

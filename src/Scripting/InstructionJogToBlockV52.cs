@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Schunk;
-using Schunk.BKS;
-using Schunk.Common;
+using Selvinex;
+using Selvinex.BKS;
+using Selvinex.Common;
 
 namespace Melbevex.Scripting
 {

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
-using Schunk.BKS;
-using static Schunk.BKS.Bks;
-using static Schunk.BKS.BksParameterCode;
-using static Schunk.BKS.BksControlFlags;
-using static Schunk.BKS.BksStatusFlags;
-using Common = Schunk.Common;
+using Selvinex.BKS;
+using static Selvinex.BKS.Bks;
+using static Selvinex.BKS.BksParameterCode;
+using static Selvinex.BKS.BksControlFlags;
+using static Selvinex.BKS.BksStatusFlags;
+using Common = Selvinex.Common;
 
 namespace Melbevex.Scripting
 {

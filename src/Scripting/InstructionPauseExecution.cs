@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Schunk.BKS;
-using static Schunk.BKS.Bks;
-using Common = Schunk.Common;
+using Selvinex.BKS;
+using static Selvinex.BKS.Bks;
+using Common = Selvinex.Common;
 
 namespace Melbevex.Scripting
 {

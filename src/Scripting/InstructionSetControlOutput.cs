@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Schunk.BKS;
-using static Schunk.BKS.BksParameterCode;
-using Common = Schunk.Common;
+using Selvinex.BKS;
+using static Selvinex.BKS.BksParameterCode;
+using Common = Selvinex.Common;
 
 namespace Melbevex.Scripting
 {

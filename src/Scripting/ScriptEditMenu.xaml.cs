@@ -1,5 +1,5 @@
 using Melbevex.Controls;
-using Schunk.Common;
+using Selvinex.Common;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;

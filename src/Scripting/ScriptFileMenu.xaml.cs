@@ -8,7 +8,7 @@ using System.Windows.Controls;
 
 namespace Melbevex.Scripting
 {
-    public partial class ScriptFileMenu : RoundButton, Schunk.Common.ILocalizable
+    public partial class ScriptFileMenu : RoundButton, Selvinex.Common.ILocalizable
     {
         /// <summary>
         /// The program this button acts on. It is null until OnButtonLoaded runs outside design
@@ -19,13 +19,13 @@ namespace Melbevex.Scripting
         public ScriptFileMenu()
         {
             InitializeComponent();
-            Schunk.Common.Localizer.SubscribeCultureChange(this, true);
+            Selvinex.Common.Localizer.SubscribeCultureChange(this, true);
         }
 
         public void OnCultureChange()
         {
-            this.menuItemLoad.Header = Schunk.Common.Localizer.GetString(("Load from file...", "Aus Datei laden..."));
-            this.menuItemSave.Header = Schunk.Common.Localizer.GetString(("Save to file...", "In Datei speichern..."));
+            this.menuItemLoad.Header = Selvinex.Common.Localizer.GetString(("Load from file...", "Aus Datei laden..."));
+            this.menuItemSave.Header = Selvinex.Common.Localizer.GetString(("Save to file...", "In Datei speichern..."));
         }
 
         private void OnButtonLoaded(object sender, RoutedEventArgs e)
@@ -50,7 +50,7 @@ namespace Melbevex.Scripting
         private void OnMenuItemClick(object sender, RoutedEventArgs e)
         {
             // The extension fills both placeholders, e.g. "Script files (*.scrx)|*.scrx".
-            string filter = Schunk.Common.Localizer.GetString(("Script files (*.{0})|*.{0}", "Skript Dateien (*.{0})|*.{0}"), ScriptInstruction.FILE_EXTENSION);
+            string filter = Selvinex.Common.Localizer.GetString(("Script files (*.{0})|*.{0}", "Skript Dateien (*.{0})|*.{0}"), ScriptInstruction.FILE_EXTENSION);
             if (sender == this.menuItemLoad)
             {
                 // TrimEnd drops the ellipsis from the menu header, so "Load from file..." becomes
@@ -96,7 +96,7 @@ namespace Melbevex.Scripting
                     {
                         ScriptInstruction.Save(dialog.FileName, this.scriptProgram.GetInstructions());
                         MessageWindow.ShowMessage(
-                            Schunk.Common.Localizer.GetString(("The script saved in the file\n{0}", "Der Skript gespeichert in der Datei\n{0}"), dialog.FileName),
+                            Selvinex.Common.Localizer.GetString(("The script saved in the file\n{0}", "Der Skript gespeichert in der Datei\n{0}"), dialog.FileName),
                             dialog.Title,
                             MessageWindowPicture.Information,
                             MessageWindowButtons.Ok,

@@ -1,11 +1,11 @@
-using Schunk.BKS;
+using Selvinex.BKS;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
-using static Schunk.Common.Localizer;
+using static Selvinex.Common.Localizer;
 
 namespace Melbevex.Scripting
 {

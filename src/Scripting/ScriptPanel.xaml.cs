@@ -3,7 +3,7 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using Schunk.Common;
+using Selvinex.Common;
 
 namespace Melbevex.Scripting
 {
@@ -28,17 +28,17 @@ namespace Melbevex.Scripting
                 this.collapsibleBoxSlowLoop.Content = new ScriptProgram(false);
                 this.collapsibleBoxFastLoop.Content = new ScriptProgram(false);
             }
-            Schunk.Common.Localizer.SubscribeCultureChange(this, true);
+            Selvinex.Common.Localizer.SubscribeCultureChange(this, true);
         }
 
         public void OnCultureChange()
         {
-            this.collapsibleBoxCustomProgram.Header = Schunk.Common.Localizer.GetString(("Custom program", "Benutzerdefiniertes Programm"));
-            this.collapsibleBoxCustomProgram.Info = Schunk.Common.Localizer.GetString(("Editable script flow:\nHere the user defines his own script sequence", "Editierbarer Skriptablauf:\nHier definiert der Benutzer seine eigene Skriptsequenz"));
-            this.collapsibleBoxSlowLoop.Header = Schunk.Common.Localizer.GetString(("Slow loop", "Langsame Schleife"));
-            this.collapsibleBoxSlowLoop.Info = Schunk.Common.Localizer.GetString(("Predefined script flow:\nCyclic movement between the outer positions with the minimum velocity", "Vordefinierter Skriptablauf:\nZyklische Bewegung zwischen den äußeren Positionen mit der minimalen Geschwindigkeit"));
-            this.collapsibleBoxFastLoop.Header = Schunk.Common.Localizer.GetString(("Fast loop", "Schnelle Schleife"));
-            this.collapsibleBoxFastLoop.Info = Schunk.Common.Localizer.GetString(("Predefined script flow:\nCyclic movement between the outer positions with the maximum velocity", "Vordefinierter Skriptablauf:\nZyklische Bewegung zwischen den äußeren Positionen mit der maximalen Geschwindigkeit"));
+            this.collapsibleBoxCustomProgram.Header = Selvinex.Common.Localizer.GetString(("Custom program", "Benutzerdefiniertes Programm"));
+            this.collapsibleBoxCustomProgram.Info = Selvinex.Common.Localizer.GetString(("Editable script flow:\nHere the user defines his own script sequence", "Editierbarer Skriptablauf:\nHier definiert der Benutzer seine eigene Skriptsequenz"));
+            this.collapsibleBoxSlowLoop.Header = Selvinex.Common.Localizer.GetString(("Slow loop", "Langsame Schleife"));
+            this.collapsibleBoxSlowLoop.Info = Selvinex.Common.Localizer.GetString(("Predefined script flow:\nCyclic movement between the outer positions with the minimum velocity", "Vordefinierter Skriptablauf:\nZyklische Bewegung zwischen den äußeren Positionen mit der minimalen Geschwindigkeit"));
+            this.collapsibleBoxFastLoop.Header = Selvinex.Common.Localizer.GetString(("Fast loop", "Schnelle Schleife"));
+            this.collapsibleBoxFastLoop.Info = Selvinex.Common.Localizer.GetString(("Predefined script flow:\nCyclic movement between the outer positions with the maximum velocity", "Vordefinierter Skriptablauf:\nZyklische Bewegung zwischen den äußeren Positionen mit der maximalen Geschwindigkeit"));
         }
 
         public void OnModuleChange(ModuleItem item)
