@@ -27,7 +27,7 @@ namespace Melbevex
 
         protected override void ExecuteTaskWithSocket(BksSocket socket)
         {
-            Progress();
+            Progress(0);
             Message(GetString("Changing the slave ID...", "Die Slave-ID wird geändert..."));
 
             // Only an RtuSocket is handled here; any other socket type makes the cast null and

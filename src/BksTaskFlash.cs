@@ -34,7 +34,7 @@ namespace Melbevex
         /// </summary>
         protected override void ExecuteTaskWithSocket(BksSocket socket)
         {
-            Progress();
+            Progress(0);
             Message(GetString("Selected firmware = {0} V.{1}, {2}, {3} {4}", "Ausgewählte Firmware = {0} V.{1}, {2}, {3} {4}", firmware.Build.SoftwareType, firmware.Build.VersionString, firmware.Build.SupportedHardware, firmware.Build.CompileDate, firmware.Build.CompileTime));
             Message(GetString("Preparing flash process...", "Flash-Vorgang wird vorbereitet..."));
 

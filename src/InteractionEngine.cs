@@ -185,6 +185,15 @@ namespace Melbevex
 			this.OnAttachModule += listener.OnEvent;
 			this.OnDetachModule += listener.OnEvent;
 		}
+
+		public override void Unsubscribe(IListener listener) {
+			base.Unsubscribe(listener);
+			this.OnStartSearch -= listener.OnEvent;
+			this.OnFailSearch -= listener.OnEvent;
+			this.OnFinishSearch -= listener.OnEvent;
+			this.OnAttachModule -= listener.OnEvent;
+			this.OnDetachModule -= listener.OnEvent;
+		}
 		
 		/// <summary>
 		/// Only sets a flag; the search starts on the engine thread once the current pass finishes.

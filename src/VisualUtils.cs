@@ -9,7 +9,7 @@ namespace Melbevex
   public static class VisualUtils
   {
     // Search for an element of a certain type in the logical parents
-    public static T FindLogicalParent<T>(DependencyObject child) where T : DependencyObject
+    public static T FindLogicalParent<T>(this DependencyObject child) where T : DependencyObject
     {  
         // Get parent item
         var parentObject = LogicalTreeHelper.GetParent(child);
@@ -22,7 +22,7 @@ namespace Melbevex
         else return FindLogicalParent<T>(parentObject);
     }
 
-    public static IEnumerable<T> FindLogicalChildren<T>(DependencyObject parent) where T : DependencyObject
+    public static IEnumerable<T> FindLogicalChildren<T>(this DependencyObject parent) where T : DependencyObject
     {
       if (parent != null)
       {
@@ -44,7 +44,7 @@ namespace Melbevex
       }
     }
 
-    public static IEnumerable<T> FindVisualChildren<T>(DependencyObject parent) where T : DependencyObject
+    public static IEnumerable<T> FindVisualChildren<T>(this DependencyObject parent) where T : DependencyObject
     {
       if (parent != null)
       {
@@ -69,7 +69,7 @@ namespace Melbevex
     /// Opens the element's context menu below it, at least as wide as the element;
     /// parent.ContextMenu must not be null.
     /// </summary>
-    public static void ShowContextMenu(FrameworkElement parent)
+    public static void ShowContextMenu(this FrameworkElement parent)
     {
       parent.ContextMenu.PlacementTarget = parent;
       parent.ContextMenu.Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;
@@ -82,7 +82,7 @@ namespace Melbevex
     /// increase, from 315 to 285 reports a decrease, and changes staying within 290 to 310 report
     /// nothing.
     /// </summary>
-    public static bool WidthChangedOverThreshold(SizeChangedInfo sizeInfo, double threshold, out bool increase)
+    public static bool WidthChangedOverThreshold(this SizeChangedInfo sizeInfo, double threshold, out bool increase)
     {
       increase = false;
 
@@ -133,18 +133,18 @@ namespace Melbevex
       return false;
     }
 
-    public static FormattedText FormatText(Visual visual, string text, Typeface font, double size)
+    public static FormattedText FormatText(this Visual visual, string text, Typeface font, double size)
     {
       // Uses the DPI of the given visual, so measured sizes match the monitor it is shown on.
       return new FormattedText(text, CultureInfo.InvariantCulture, FlowDirection.LeftToRight, font, size, Brushes.Black, VisualTreeHelper.GetDpi(visual).PixelsPerDip);
     }
 
-    public static FormattedText FormatText(Visual visual, string text, Typeface font)
+    public static FormattedText FormatText(this Visual visual, string text, Typeface font)
     {
       return FormatText(visual, text, font, 13);
     }  
 
-    public static FormattedText FormatText(Visual visual, string text)
+    public static FormattedText FormatText(this Visual visual, string text)
     {
       return FormatText(visual, text, new Typeface("Calibri"));
     }  

@@ -28,7 +28,7 @@ namespace Melbevex
         public override void Deinitialize()
         { }
 
-        public override (List<InteractionModule> modules, List<WarningInfo> warnings) Search()
+        public override (List<InteractionModule> Modules, List<WarningInfo> Warnings) Search()
         {
             List<InteractionModule> interactionModules = new List<InteractionModule>();
             List<WarningInfo> warnings = new List<WarningInfo>();

@@ -48,7 +48,7 @@ namespace Melbevex.Controls
             };
 
             Container = new CollapsibleBox() {
-                Mode = App.Settings.GetParameterGroupValue(identifier) ? CollapsibleBoxMode.Opened : CollapsibleBoxMode.Collapsed,
+                Mode = App.Settings.GetParameterGroupValue(identifier) ? CollapsibleBoxMode.Opened : CollapsibleBoxMode.Closed,
                 Margin = new Thickness(0, 12, 0, 0),
                 Content = List
             };
@@ -331,7 +331,7 @@ namespace Melbevex.Controls
                     // constructor.
                     App.Settings.SetParameterGroupValue(group.Identifier, group.Container.Mode == CollapsibleBoxMode.Opened);
 
-                    if (group.Container.Mode == CollapsibleBoxMode.Collapsed)
+                    if (group.Container.Mode == CollapsibleBoxMode.Closed)
                     {
                         // A collapsed group drops its selection, so Return or Ctrl+C cannot act on
                         // hidden items.

@@ -28,7 +28,7 @@ namespace Melbevex.Controls
         public ConfigurationPrintMenu()
         {
             InitializeComponent();
-            Localizer.SubscribeCultureChange(this);
+            Localizer.SubscribeCultureChange(this, true);
         }
 
         /// <summary>
@@ -98,7 +98,7 @@ namespace Melbevex.Controls
                 {
                     var report = changed ? BuildReportChanges() : BuildReportAll();
                     dlg.PrintDocument(report.CreatePaginator(dlg.PrintableAreaWidth, dlg.PrintableAreaHeight), Utils.GetAppCaption());
-                    MessageWindow.ShowMessage(Localizer.GetString(("The data is sent to the printer '{0}'.", "Die Daten sind zum Drucker '{0}' gesendet."), dlg.PrintQueue.Name), title);
+                    MessageWindow.ShowMessage(Localizer.GetString(("The data is sent to the printer '{0}'.", "Die Daten sind zum Drucker '{0}' gesendet."), dlg.PrintQueue.Name), title, MessageWindowPicture.Information, MessageWindowButtons.Ok, MessageWindowResult.Ok);
                 }
                 catch (Exception ex)
                 {
@@ -125,7 +125,7 @@ namespace Melbevex.Controls
                 {
                     var report = changed ? BuildReportChanges() : BuildReportAll();
                     report.SaveToPdf(dlg.FileName);
-                    MessageWindow.ShowMessage(Localizer.GetString(("Saved in the file\n{0}", "Gespeichert in der Datei\n{0}"), dlg.FileName), dlg.Title);
+                    MessageWindow.ShowMessage(Localizer.GetString(("Saved in the file\n{0}", "Gespeichert in der Datei\n{0}"), dlg.FileName), dlg.Title, MessageWindowPicture.Information, MessageWindowButtons.Ok, MessageWindowResult.Ok);
                 }
                 catch (Exception ex)
                 {

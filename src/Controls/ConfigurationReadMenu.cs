@@ -29,7 +29,7 @@ namespace Melbevex.Controls
         public ConfigurationReadMenu()
         {
             InitializeComponent();
-            Localizer.SubscribeCultureChange(this);
+            Localizer.SubscribeCultureChange(this, true);
         }
 
         public void OnCultureChange()

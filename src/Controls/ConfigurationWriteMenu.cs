@@ -30,7 +30,7 @@ namespace Melbevex.Controls
         public ConfigurationWriteMenu()
         {
             InitializeComponent();
-            Localizer.SubscribeCultureChange(this);
+            Localizer.SubscribeCultureChange(this, true);
         }
 
         public void OnCultureChange()
@@ -157,7 +157,7 @@ namespace Melbevex.Controls
                     AdiParameter.SaveRawData(dlg.FileName, list[0].IntelFormat, list[0].FirstByteLength, list.OrderBy(i => i.Descriptor.Code));
                     // The count covers all collected parameters, e.g. 3 selected in one group and
                     // 2 in another reports 5.
-                    MessageWindow.ShowMessage(Localizer.GetString(("{0} parameter(s) saved in the file\n{1}", "{0} Parameter gespeichert in der Datei\n{1}"), list.Count, dlg.FileName), dlg.Title);
+                    MessageWindow.ShowMessage(Localizer.GetString(("{0} parameter(s) saved in the file\n{1}", "{0} Parameter gespeichert in der Datei\n{1}"), list.Count, dlg.FileName), dlg.Title, MessageWindowPicture.Information, MessageWindowButtons.Ok, MessageWindowResult.Ok);
                 }
                 catch (Exception ex)
                 {

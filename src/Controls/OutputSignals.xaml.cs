@@ -59,7 +59,7 @@ namespace Melbevex.Controls
                     CollapsibleBox box = new CollapsibleBox()
                     {
                         Header = string.Format("ID 0x{0:X3}: {1}", signal.Identifier, signal.Name),
-                        Mode = App.Settings.GetSignalGroupValue(signal.Identifier) ? CollapsibleBoxMode.Opened : CollapsibleBoxMode.Collapsed,
+                        Mode = App.Settings.GetSignalGroupValue(signal.Identifier) ? CollapsibleBoxMode.Opened : CollapsibleBoxMode.Closed,
                         Margin = new Thickness(0, stackPanel.Children.Count > 0 ? 12 : 0, 0, 0),
                         Tag = signal,
                         Content = sp

@@ -26,7 +26,7 @@ namespace Melbevex.Controls
             roundButtonCancel.Caption = Localizer.GetString(Localizer.TEXT_BUTTON_CANCEL);
             // A single boolean element is edited through a false/true list whose values equal
             // their indexes (0 and 1).
-            if (parameter.Descriptor.Elements.Length == 1 && parameter.Descriptor.Elements[0].Type == AdiParameter.Descriptor.Element.ElementType.Boolean)
+            if (parameter.Descriptor.Elements.Length == 1 && parameter.Descriptor.Elements[0].Type == Selvinex.IO.JsonSocketDataType.BOOL)
             {
 #pragma warning disable CS0618
                 textEdit.Visibility = Visibility.Hidden;

@@ -112,10 +112,9 @@ namespace Melbevex.Controls
                 }
                 else if (e is InteractionTask.FailEvent fe)
                 {
-                    // The progress window is closed first, then the failure is shown on its own;
-                    // the result of the message window is ignored.
+                    // The progress window is closed first, then the failure is shown on its own.
                     this.Close();
-                    _ = MessageWindow.ShowException(this.Title, fe.Fault);
+                    MessageWindow.ShowException(this.Title, fe.Fault);
                 }
                 else if (e is InteractionTask.MessageEvent me)
                 {

@@ -5,7 +5,7 @@ using System.Windows.Controls;
 
 namespace Melbevex.Controls
 {
-    public partial class BusMonitor : IModuleItemControl
+    public partial class BusMonitor : IModuleItemControl, ILocalizable
     {
         /// <summary>
         /// Before the first update, each byte field shows "00-00-00-00" and each hex field shows

@@ -24,7 +24,7 @@ namespace Melbevex.Scripting
             // Only read-only, single-value numeric parameters that are neither enum nor string are
             // offered. Each entry is the hex code followed by the name, and OnInputChanged parses
             // the code back out of that text.
-            module.Parameters.FindAll(i => i.Descriptor.Read == Selvinex.IO.JsonSocketProtocolRWType.R && (i.HasSingleValue && (i.Descriptor.Elements[0].IsNumeric && i.Descriptor.Elements[0].Type != Selvinex.IO.JsonSocketDataType.ENUM && i.Descriptor.Elements[0].Type != Selvinex.IO.JsonSocketDataType.STRING))).ForEach(i => _ = this.dropDownCode.Items.Add(i.Descriptor.CodeAsHex + " " + i.Descriptor.Name));
+            module.Parameters.FindAll(i => i.Descriptor.Read != BksUserLevel.NO_ACCESS && i.Descriptor.Write == BksUserLevel.NO_ACCESS && (i.HasSingleValue && (i.Descriptor.Elements[0].IsNumeric && i.Descriptor.Elements[0].Type != Selvinex.IO.JsonSocketDataType.ENUM && i.Descriptor.Elements[0].Type != Selvinex.IO.JsonSocketDataType.STRING))).ForEach(i => _ = this.dropDownCode.Items.Add(i.Descriptor.CodeAsHex + " " + i.Descriptor.Name));
             this.textBlockCode.Text = Localizer.GetString(("Parameter", "Parameter"));
             this.textBlockLower.Text = Localizer.GetString(("Minimum", "Minimum"));
             this.textBlockUpper.Text = Localizer.GetString(("Maximum", "Maximum"));

@@ -71,7 +71,7 @@ namespace Melbevex.Scripting {
 			else if (dropDownVelocity.SelectedIndex == 1) {
 				velocity = double.MaxValue;
 			}
-			else if (double.TryParse(textEditVelocity.Text, out number)) {
+			else if (double.TryParse(textEditVelocity.Text, out double number)) {
 				velocity = Utils.RoundDouble(number, 6);
 			}
 			// update and enable ok button if all information is available

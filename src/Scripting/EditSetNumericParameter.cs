@@ -30,8 +30,8 @@ namespace Melbevex.Scripting
 
             // Each entry reads "<CodeAsHex> <Name>", and OnInputChanged reads the code back from
             // fixed character positions, so this text format must stay in step with it.
-            module.Parameters.FindAll(i => i.Descriptor.Read == BksParameterFlags.Never &&
-                                            i.Descriptor.Write == BksParameterFlags.Never &&
+            module.Parameters.FindAll(i => i.Descriptor.Read != BksUserLevel.NO_ACCESS &&
+                                            i.Descriptor.Write != BksUserLevel.NO_ACCESS &&
                                             i.HasSingleValue &&
                                             i.Descriptor.Elements[0].IsNumeric &&
                                             i.Descriptor.Elements[0].Type != JsonSocketDataType.ENUM &&

@@ -10,7 +10,7 @@ namespace Melbevex.Scripting
     {
         public InstructionAcquireAuthority() : base(ScriptInstructionIdentifier.ACQUIRE_AUTHORITY) { }
 
-        internal override IEnumerable<(string key, string val)> GetSettings()
+        internal override IEnumerable<(string Key, string Value)> GetSettings()
         {
             // This step stores no settings.
             return new (string key, string val)[0];

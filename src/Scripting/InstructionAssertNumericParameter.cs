@@ -49,7 +49,7 @@ namespace Melbevex.Scripting {
             => Localizer.GetString(
                 ("{0}: parameter {1} in range {2}..{3}", "{0}: Parameter {1} im Bereich {2}..{3}"),
                 base.ToString(), Bks.GetParameterIdentifier(Code), Lower, Upper);
-        internal override IEnumerable<(string Name, string Value)> GetSettings() {
+        internal override IEnumerable<(string Key, string Value)> GetSettings() {
             // The code is written as "0x" plus four hex digits, for example 0x00A1, so the Code
             // parser reads it back.
             yield return ("Code".ToLower(), string.Format("0x{0:X4}", (ushort)Code));

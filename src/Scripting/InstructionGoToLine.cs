@@ -38,7 +38,7 @@ namespace Melbevex.Scripting {
             => Localizer.GetString(
                 ("{0}: line {1}{2}", "{0}: Zeile {1}{2}"),
                 base.ToString(), Number, Limitation.HasValue ? Localizer.GetString((", iterations {0}", ", Iterationen {0}"), Limitation) : string.Empty);
-        internal override IEnumerable<(string Name, string Value)> GetSettings() {
+        internal override IEnumerable<(string Key, string Value)> GetSettings() {
             yield return ("Number".ToLower(), Number.ToString());
             // Limitation is written only when set, so reading the settings back restores null
             // rather than a number.

@@ -61,7 +61,7 @@ namespace Melbevex.Scripting {
                             : Localizer.GetString((", velocity {0} mm/s", ", Geschwindigkeit {0} mm/s"), Velocity);
             return base.ToString() + ": " + force + " " + Localizer.GetString(Outer ? ("outer", "außen") : ("inner", "innen")) + position + velocity;
         }
-        internal override IEnumerable<(string Name, string Value)> GetSettings() {
+        internal override IEnumerable<(string Key, string Value)> GetSettings() {
             yield return ("Force".ToLower(), DoubleToString(Force));
             if (Position.HasValue)
                 yield return ("Position".ToLower(), DoubleToString(Position.Value));

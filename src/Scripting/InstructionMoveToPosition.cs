@@ -129,7 +129,7 @@ namespace Melbevex.Scripting
         /// Names are written in lower case; the settings constructor matches them
         /// case-insensitively, so the round trip holds.
         /// </summary>
-        internal override IEnumerable<(string name, string value)> GetSettings()
+        internal override IEnumerable<(string Key, string Value)> GetSettings()
         {
             yield return (nameof(Position).ToLower(), DoubleToString(Position));
             yield return (nameof(Velocity).ToLower(), DoubleToString(Velocity));

@@ -50,7 +50,7 @@ namespace Melbevex.Scripting
             return $"{Common.Localizer.GetString(("{0}: duration {1} ms", "{0}: Dauer {1} ms"), base.ToString(), Delay)}";
         }
 
-        internal override IEnumerable<(string name, string value)> GetSettings()
+        internal override IEnumerable<(string Key, string Value)> GetSettings()
         {
             yield return (nameof(Delay).ToLower(), Delay.ToString());
         }

@@ -15,7 +15,7 @@ namespace Melbevex.Scripting
     {
         public InstructionReleaseWorkpiece() : base(ScriptInstructionIdentifier.RELEASE_WORKPIECE){}
 
-        internal override IEnumerable<(string name, string value)> GetSettings()
+        internal override IEnumerable<(string Key, string Value)> GetSettings()
         {
             yield break;
         }

@@ -150,7 +150,7 @@ namespace Melbevex.Scripting
                 strforce);
         }
 
-        internal override IEnumerable<(string name, string value)> GetSettings()
+        internal override IEnumerable<(string Key, string Value)> GetSettings()
         {
             // Written as dash-separated hex bytes, the form the settings constructor parses back.
             yield return (nameof(Flags).ToLower(), BitConverter.ToString(Common.Bytes.Extract(BitConverter.GetBytes((uint)Flags), 0, 4, true)));

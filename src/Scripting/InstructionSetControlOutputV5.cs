@@ -108,7 +108,7 @@ namespace Melbevex.Scripting
                 base.ToString(), string.Join(" + ", Bks.GetControlShortNames(Flags)), position, velocity, force);
         }
 
-        internal override IEnumerable<(string Setting, string Value)> GetSettings()
+        internal override IEnumerable<(string Key, string Value)> GetSettings()
         {
             yield return (nameof(Flags).ToLower(), BitConverter.ToString(Bytes.Extract(BitConverter.GetBytes((uint)Flags), 0, 4, true)));
             yield return (nameof(Position).ToLower(), DoubleToString(Position));

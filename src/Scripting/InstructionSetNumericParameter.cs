@@ -48,7 +48,7 @@ namespace Melbevex.Scripting
             return Localizer.GetString(("{0}: parameter {1} = {2}", "{0}: Parameter {1} = {2}"), base.ToString(), Bks.GetParameterIdentifier(Code), Value);
         }
 
-        internal override IEnumerable<(string Setting, string Value)> GetSettings()
+        internal override IEnumerable<(string Key, string Value)> GetSettings()
         {
             yield return (nameof(Code).ToLower(), $"0x{(ushort)Code:X4}");
             yield return (nameof(Value).ToLower(), Value.ToString(CultureInfo.InvariantCulture));

@@ -11,7 +11,7 @@ namespace Melbevex.Scripting
         {
         }
 
-        internal override IEnumerable<(string Setting, string Value)> GetSettings()
+        internal override IEnumerable<(string Key, string Value)> GetSettings()
         {
             return new (string Setting, string Value)[0];
         }

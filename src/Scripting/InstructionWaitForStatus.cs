@@ -63,7 +63,7 @@ namespace Melbevex.Scripting
                 Timeout);
         }
 
-        internal override IEnumerable<(string Setting, string Value)> GetSettings()
+        internal override IEnumerable<(string Key, string Value)> GetSettings()
         {
             yield return (nameof(Flags).ToLower(), BitConverter.ToString(Bytes.Extract(BitConverter.GetBytes((uint)Flags), 0, 4, true)));
             yield return (nameof(Exact).ToLower(), BooleanToString(Exact));

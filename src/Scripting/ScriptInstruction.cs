@@ -314,7 +314,7 @@ namespace Melbevex.Scripting
             }
             else if (instruction is InstructionGripWorkpieceV5 input4 && !isV5)
             {
-                return new InstructionGripWorkpiece(input4);
+                return new InstructionGripWorkpiece(input4.Force, input4.Position, input4.Velocity, input4.Outer);
             }
             else if (instruction is InstructionJogToBlock input2 && isV52)
             {

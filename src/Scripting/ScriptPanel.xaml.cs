@@ -52,11 +52,11 @@ namespace Melbevex.Scripting
             (this.collapsibleBoxSlowLoop.Content as ScriptProgram).SetInstructions( new InstructionSetOperational() ,
                                                                                     new InstructionMoveToPositionV5(double.MinValue, double.MinValue, false, false),
                                                                                     new InstructionMoveToPositionV5(double.MaxValue, double.MinValue, false, false),
-                                                                                    new InstructionGoToLine(2)  );
+                                                                                    new InstructionGoToLine(2, null)  );
             (this.collapsibleBoxFastLoop.Content as ScriptProgram).SetInstructions( new InstructionSetOperational() ,
                                                                                     new InstructionMoveToPositionV5(double.MinValue, double.MaxValue, false, false),
                                                                                     new InstructionMoveToPositionV5(double.MaxValue, double.MaxValue, false, false),
-                                                                                    new InstructionGoToLine(2)  );
+                                                                                    new InstructionGoToLine(2, null)  );
         }
 
         private void OnUserControlInitialized(object sender, EventArgs e)
@@ -125,8 +125,8 @@ namespace Melbevex.Scripting
 
         /// <summary>
         /// Polled repeatedly. A finished, complete step advances to the next entry. A finished step
-        /// with a delay is re-enqueued once its time is reached. Any state from Failed upward ends
-        /// the program, which relies on the enum's order.
+        /// with a delay is re-enqueued once its time is reached. Any state from Canceled upward
+        /// (Canceled or Failed) ends the program, which relies on the enum's order.
         /// </summary>
         public void CheckProgram()
         {
@@ -164,7 +164,7 @@ namespace Melbevex.Scripting
                         this.task.Enqueue();
                     }
                 }
-                else if (this.task.State >= InteractionTaskState.Failed)
+                else if (this.task.State >= InteractionTaskState.Canceled)
                 {
                     this.StopProgram();
                 }

@@ -157,7 +157,7 @@ namespace Melbevex.Scripting
             // The panel's program is stopped first, and then the fast stop control write is
             // queued. The write is only enqueued here, not awaited.
             VisualUtils.FindLogicalParent<ScriptPanel>(this).StopProgram();
-            new BksTaskWriteControl(VisualUtils.FindLogicalParent<TargetOperation>(this).Item, flags: new[] { BksControlFlags.FastStop, BksControlFlags.None }).Enqueue();
+            new BksTaskWriteControl(VisualUtils.FindLogicalParent<TargetOperation>(this).Item, null, null, null, new[] { BksControlFlags.FastStop, BksControlFlags.None }).Enqueue();
         }
 
         /// <summary>
@@ -178,7 +178,7 @@ namespace Melbevex.Scripting
         /// module item of the enclosing TargetOperation, so this control must already sit below one
         /// in the logical tree.
         /// </summary>
-        public void SetInstructions(ScriptInstruction[] instructions)
+        public void SetInstructions(params ScriptInstruction[] instructions)
         {
             entries.Clear();
             var item = VisualUtils.FindLogicalParent<TargetOperation>(this).Item;

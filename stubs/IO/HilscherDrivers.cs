@@ -1,0 +1,84 @@
+// Stands in for the maker's IO library (replacement written for this project): the drivers of the Hilscher fieldbus cards
+// (PROFINET, EtherNet/IP, EtherCAT). Device drivers are not rebuilt: each scan finds no card, and a port constructs (as the
+// demo modules need) with no slaves but cannot be opened or used.
+namespace Selvinex.IO
+{
+	using System;
+
+
+	public class HilscherProfinet : ProfinetPort
+	{
+		public override CyclicPortSlave[] Slaves => new CyclicPortSlave[0];
+
+		public HilscherProfinet(int channel) : base(CommunicationPortInterfaceVendor.Hilscher, channel) {
+		}
+
+		protected override void OpenPort() => throw HilscherScan.Missing(this);
+		protected override void ClosePort() => throw HilscherScan.Missing(this);
+		protected override void FlushPort() => throw HilscherScan.Missing(this);
+		protected override void SendPort(CyclicPortSlave slave, byte[] data) => throw HilscherScan.Missing(this);
+		protected override byte[] ReceivePort(CyclicPortSlave slave) => throw HilscherScan.Missing(this);
+		protected override void WritePort(CyclicPortSlave slave, ushort index, byte[] data) => throw HilscherScan.Missing(this);
+		protected override byte[] ReadPort(CyclicPortSlave slave, ushort index) => throw HilscherScan.Missing(this);
+	}
+
+
+	public class HilscherEthernetip : EthernetipPort
+	{
+		public override CyclicPortSlave[] Slaves => new CyclicPortSlave[0];
+
+		public HilscherEthernetip(int channel) : base(CommunicationPortInterfaceVendor.Hilscher, channel) {
+		}
+
+		protected override void OpenPort() => throw HilscherScan.Missing(this);
+		protected override void ClosePort() => throw HilscherScan.Missing(this);
+		protected override void FlushPort() => throw HilscherScan.Missing(this);
+		protected override void SendPort(CyclicPortSlave slave, byte[] data) => throw HilscherScan.Missing(this);
+		protected override byte[] ReceivePort(CyclicPortSlave slave) => throw HilscherScan.Missing(this);
+		protected override void WritePort(CyclicPortSlave slave, ushort index, byte[] data) => throw HilscherScan.Missing(this);
+		protected override byte[] ReadPort(CyclicPortSlave slave, ushort index) => throw HilscherScan.Missing(this);
+	}
+
+
+	public class HilscherEthercat : EthercatPort
+	{
+		public override CyclicPortSlave[] Slaves => new CyclicPortSlave[0];
+
+		public HilscherEthercat(int channel) : base(CommunicationPortInterfaceVendor.Hilscher, channel) {
+		}
+
+		protected override void OpenPort() => throw HilscherScan.Missing(this);
+		protected override void ClosePort() => throw HilscherScan.Missing(this);
+		protected override void FlushPort() => throw HilscherScan.Missing(this);
+		protected override void SendPort(CyclicPortSlave slave, byte[] data) => throw HilscherScan.Missing(this);
+		protected override byte[] ReceivePort(CyclicPortSlave slave) => throw HilscherScan.Missing(this);
+		protected override void WritePort(CyclicPortSlave slave, ushort index, byte[] data) => throw HilscherScan.Missing(this);
+		protected override byte[] ReadPort(CyclicPortSlave slave, ushort index) => throw HilscherScan.Missing(this);
+	}
+
+
+	internal static class HilscherScan
+	{
+		internal static NotSupportedException Missing(CyclicPort port) {
+			return new NotSupportedException($"The {port.Vendor} {port.Type} driver is not available.");
+		}
+	}
+
+
+	public static class HilscherProfinetScan
+	{
+		public static int[] GetAvailable() => new int[0];
+	}
+
+
+	public static class HilscherEthernetipScan
+	{
+		public static int[] GetAvailable() => new int[0];
+	}
+
+
+	public static class HilscherEthercatScan
+	{
+		public static int[] GetAvailable() => new int[0];
+	}
+}

@@ -1,0 +1,30 @@
+// Stands in for the maker's IO library (replacement written for this project): the data and access types of module parameters.
+namespace Selvinex.IO
+{
+	/// <summary>
+	/// The data type of a parameter element.
+	/// </summary>
+	public enum JsonSocketDataType
+	{
+		INVALID,
+		ENUM,
+		STRING,
+		BOOL,
+		UINT8,
+		UINT16,
+		UINT32,
+		INT16,
+		INT32,
+		FLOAT,
+		BYTES
+	}
+
+
+	/// <summary>
+	/// The access to a parameter: R is read.
+	/// </summary>
+	public enum JsonSocketProtocolRWType
+	{
+		R
+	}
+}

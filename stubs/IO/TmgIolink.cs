@@ -1,0 +1,31 @@
+// Stands in for the maker's IO library (replacement written for this project): the driver of the TMG IO-Link master. Device
+// drivers are not rebuilt: the scan finds no master, and a port rebuilt from stored text constructs but cannot be opened or used.
+namespace Selvinex.IO
+{
+	using System;
+
+
+	public class TmgIolink : IolinkPort
+	{
+		public TmgIolink(int channel) : base(CommunicationPortInterfaceVendor.TMG, channel) {
+		}
+
+		private NotSupportedException Missing() {
+			return new NotSupportedException($"The {this.Vendor} IO-Link driver is not available.");
+		}
+
+		protected override void OpenPort() => throw this.Missing();
+		protected override void ClosePort() => throw this.Missing();
+		protected override void FlushPort() => throw this.Missing();
+		protected override void SendPort(byte[] data) => throw this.Missing();
+		protected override byte[] ReceivePort() => throw this.Missing();
+		protected override void WritePort(ushort index, byte subindex, byte[] data) => throw this.Missing();
+		protected override byte[] ReadPort(ushort index, byte subindex) => throw this.Missing();
+	}
+
+
+	public static class TmgIolinkScan
+	{
+		public static int[] GetAvailable() => new int[0];
+	}
+}
