@@ -4,7 +4,6 @@
 namespace Selvinex.BKS
 {
 	using System;
-	using System.Collections.Generic;
 	using System.Linq;
 	using System.Threading;
 	using Selvinex.Common;
@@ -158,7 +157,7 @@ namespace Selvinex.BKS
 		private void RequireUser(BksUserLevel required) {
 			if (required > this.Module.User) {
 				this.Send(new UserWarningEvent(this, required));
-				throw new ErrorInfo(Localizer.GetString(("The user {0} is required!", "Der Nutzer {0} ist erforderlich!"), required == BksUserLevel.NO_ACCESS ? Localizer.GetString(("nobody", "niemand")) : required.ToString()));
+				throw new ErrorInfo(Localizer.GetString(("The user level {0} is required!", "Die Nutzerstufe {0} ist erforderlich!"), required));
 			}
 		}
 

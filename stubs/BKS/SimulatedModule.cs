@@ -77,8 +77,11 @@ namespace Selvinex.BKS
 						throw new InvalidDataException(string.Format("The value of parameter {0} has {1} bytes, not {2}", parameter.Descriptor, item.Value.Length, parameter.Descriptor.Length));
 					parameter.Data = (byte[])item.Value.Clone();
 				}
-				else if ((int)item.Key - PASSWORD_CODE >= (int)BksUserLevel.OPERATOR && (int)item.Key - PASSWORD_CODE <= (int)BksUserLevel.ROOT)
-					this.passwords[(BksUserLevel)((int)item.Key - PASSWORD_CODE)] = this.Login(item.Value);
+				else {
+					var level = (BksUserLevel)((int)item.Key - PASSWORD_CODE);
+					if (level >= BksUserLevel.OPERATOR && level <= BksUserLevel.ROOT)
+						this.passwords[level] = this.Login(item.Value);
+				}
 			}
 			this.position = this.Value(BksParameterCode.actual_pos) * 1000.0;
 			this.Start();

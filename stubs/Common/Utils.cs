@@ -147,9 +147,9 @@ namespace Selvinex.Common
 		}
 
 		/// <summary>
-		/// True when min &lt;= value &lt;= max.
+		/// True when min &lt;= value &lt;= max; also called as value.IsInRange(min, max).
 		/// </summary>
-		public static bool IsInRange<T>(T value, T min, T max) where T : IComparable<T> {
+		public static bool IsInRange<T>(this T value, T min, T max) where T : IComparable<T> {
 			return value.CompareTo(min) >= 0 && value.CompareTo(max) <= 0;
 		}
 
