@@ -147,7 +147,7 @@ namespace Selvinex.BKS
 			new AdiParameterDescriptor(BksParameterCode.set_pos, AdiParameterGroup.Motion, AdiParameterFlags.NONE, OPERATOR, OPERATOR, "0", Number(JsonSocketDataType.FLOAT, 0, 80, "mm")),
 			new AdiParameterDescriptor(BksParameterCode.min_pos, AdiParameterGroup.Motion, AdiParameterFlags.NONE, OPERATOR, USER, "0", Number(JsonSocketDataType.FLOAT, 0, 80, "mm")),
 			new AdiParameterDescriptor(BksParameterCode.max_pos, AdiParameterGroup.Motion, AdiParameterFlags.NONE, OPERATOR, USER, "80", Number(JsonSocketDataType.FLOAT, 0, 80, "mm")),
-			new AdiParameterDescriptor(BksParameterCode.min_vel, AdiParameterGroup.Motion, AdiParameterFlags.NONE, OPERATOR, USER, "1", Number(JsonSocketDataType.FLOAT, 0.1, 300, "mm/s")),
+			new AdiParameterDescriptor(BksParameterCode.min_vel, AdiParameterGroup.Motion, AdiParameterFlags.NONE, OPERATOR, USER, "2", Number(JsonSocketDataType.FLOAT, 0.1, 300, "mm/s")),
 			new AdiParameterDescriptor(BksParameterCode.max_vel, AdiParameterGroup.Motion, AdiParameterFlags.NONE, OPERATOR, USER, "200", Number(JsonSocketDataType.FLOAT, 0.1, 300, "mm/s")),
 			new AdiParameterDescriptor(BksParameterCode.max_grp_vel, AdiParameterGroup.Gripping, AdiParameterFlags.NONE, OPERATOR, USER, "60", Number(JsonSocketDataType.FLOAT, 0.1, 300, "mm/s")),
 			new AdiParameterDescriptor(BksParameterCode.min_grp_force, AdiParameterGroup.Gripping, AdiParameterFlags.NONE, OPERATOR, USER, "40", Number(JsonSocketDataType.FLOAT, 1, 900, "N")),
@@ -161,7 +161,7 @@ namespace Selvinex.BKS
 			new AdiParameterDescriptor(BksParameterCode.statistics, AdiParameterGroup.Diagnostics, AdiParameterFlags.NONE, OPERATOR, NOBODY, "0; 0; 0; 0; 0; 0", Number(JsonSocketDataType.UINT32, 0, uint.MaxValue, string.Empty, Enum.GetValues(typeof(BksStatisticsCounter)).Length)),
 			new AdiParameterDescriptor(BksParameterCode.reset_reasons, AdiParameterGroup.Diagnostics, AdiParameterFlags.NONE, SERVICE, NOBODY, "0; 0; 0; 0", Number(JsonSocketDataType.UINT16, 0, ushort.MaxValue, string.Empty, 4)),
 			new AdiParameterDescriptor(BksParameterCode.internal_params, AdiParameterGroup.Diagnostics, AdiParameterFlags.REBOOT, ROOT, ROOT, string.Empty, new Element(JsonSocketDataType.BYTES, 16)),
-			new AdiParameterDescriptor(BksParameterCode.start_fw_flash, AdiParameterGroup.Diagnostics, AdiParameterFlags.NONE, NOBODY, SERVICE, "0", Number(JsonSocketDataType.UINT8, 0, 5)),
+			new AdiParameterDescriptor(BksParameterCode.start_fw_flash, AdiParameterGroup.Diagnostics, AdiParameterFlags.NONE, NOBODY, OPERATOR, "0", Number(JsonSocketDataType.UINT8, 0, 5)),
 		};
 
 		private static readonly Dictionary<BksParameterCode, AdiParameterDescriptor> table = All.ToDictionary(i => i.Code);

@@ -8,8 +8,8 @@ namespace Selvinex.BKS
 
 	/// <summary>
 	/// The status a module reports: flags, actual position in µm, and the codes of its warning and error (0: none).
-	/// Its 16 bytes hold the flags at 0, the position at 4 (both 32 bits in the module's byte order), the warning code at
-	/// 12 and the error code at 13.
+	/// Its 16 bytes hold the flags at 0 (32 bits, big-endian, as the bus monitor reads them), the position at 4 (32 bits
+	/// in the module's byte order), the warning code at 12 and the error code at 13.
 	/// </summary>
 	public class StatusInfo
 	{
@@ -28,12 +28,12 @@ namespace Selvinex.BKS
 		}
 
 		/// <summary>
-		/// The status from its 16 bytes, numbers little-endian when intelFormat, else big-endian.
+		/// The status from its 16 bytes, the position little-endian when intelFormat, else big-endian.
 		/// </summary>
 		public StatusInfo(byte[] data, bool intelFormat) {
 			if (data == null || data.Length < LENGTH)
 				throw new ArgumentException(string.Format("A status takes {0} bytes", LENGTH), nameof(data));
-			this.Flags = (BksStatusFlags)BitConverter.ToUInt32(Ordered(data, 0, intelFormat), 0);
+			this.Flags = (BksStatusFlags)BitConverter.ToUInt32(Ordered(data, 0, false), 0);
 			this.Position = BitConverter.ToInt32(Ordered(data, 4, intelFormat), 0);
 			this.WarningCode = (BksErrorCode)data[12];
 			this.ErrorCode = (BksErrorCode)data[13];
@@ -44,7 +44,7 @@ namespace Selvinex.BKS
 		/// </summary>
 		public byte[] ToBytes(bool intelFormat) {
 			var data = new byte[LENGTH];
-			Ordered(BitConverter.GetBytes((uint)this.Flags), 0, intelFormat).CopyTo(data, 0);
+			Ordered(BitConverter.GetBytes((uint)this.Flags), 0, false).CopyTo(data, 0);
 			Ordered(BitConverter.GetBytes(this.Position), 0, intelFormat).CopyTo(data, 4);
 			data[12] = (byte)this.WarningCode;
 			data[13] = (byte)this.ErrorCode;
