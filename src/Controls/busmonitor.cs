@@ -119,7 +119,7 @@ namespace Melbevex.Controls
         {
             InitializeComponent();
 
-            Localizer.SubscribeCultureChange(this);
+            Localizer.SubscribeCultureChange(this, true);
         }
 
         /// <summary>

@@ -72,7 +72,7 @@ namespace Melbevex.Scripting
 
             (scriptFileMenu.Visibility, scriptEditMenu.Visibility) = (this.editable = editable) ? (Visibility.Visible, Visibility.Visible) : (Visibility.Collapsed, Visibility.Collapsed);
 
-            Localizer.SubscribeCultureChange(this);
+            Localizer.SubscribeCultureChange(this, true);
         }
 
         public void OnCultureChange()
