@@ -84,7 +84,7 @@ namespace Melbevex.Scripting
                 {
                     // Polls at most every 100 ms without sleeping past the deadline: 250 ms left
                     // gives 100, and 40 ms left gives 40.
-                    delay = Math.Min((uint)left, 100);
+                    delay = Math.Min((uint)Math.Ceiling(left), 100);
                     return;
                 }
                 throw new ErrorInfo(

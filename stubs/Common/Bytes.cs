@@ -12,8 +12,11 @@ namespace Selvinex.Common
 	/// </summary>
 	public static class Bytes
 	{
+		/// <summary>
+		/// The arrays one after another; a null array counts as empty (RtuConnection starts its buffer at null).
+		/// </summary>
 		public static byte[] Combine(params byte[][] arrays) {
-			return arrays.SelectMany(i => i).ToArray();
+			return arrays.SelectMany(i => i ?? new byte[0]).ToArray();
 		}
 
 		/// <summary>
