@@ -54,6 +54,25 @@ namespace Melbevex.Tests
 			Run(new InstructionGripWorkpiece(double.MinValue, null, null, true), socket);
 			Run(new InstructionWaitForStatus(BksStatusFlags.WpGripped, false, 1000), socket);
 			Assert.Throws<ErrorInfo>(() => Run(new InstructionWaitForStatus(BksStatusFlags.Error, false, 200), socket));
+			// The release goes back to where the grip started; a second one has nothing to release.
+			Run(new InstructionReleaseWorkpiece(), socket);
+			Assert.Equal(60000, socket.ReadStatus().Position);
+			Assert.Single(Assert.Throws<ErrorInfo>(() => Run(new InstructionReleaseWorkpiece(), socket)).Notices);
+		}
+
+		[Fact]
+		public void JogToBlockEndsAtTheWorkpieceOrAtTheSoftLimit() {
+			var socket = CreateDemoSocket();
+			Run(new InstructionSetOperational(), socket);
+			Run(new InstructionMoveToPosition(42.0, double.MaxValue, false), socket);
+			// Blocked by the workpiece at 40 mm: the error is acknowledged and the step ends.
+			Run(new InstructionJogToBlock(false), socket);
+			var status = socket.ReadStatus();
+			Assert.Equal((40000, false), (status.Position, status.Flags.HasFlag(BksStatusFlags.Error)));
+			// Nothing stands between the jaws and 80 mm: the soft limit ends the step.
+			Run(new InstructionJogToBlockV52(true, double.MaxValue), socket);
+			status = socket.ReadStatus();
+			Assert.Equal((80000, BksErrorCode.WRN_POS_LIMIT), (status.Position, status.WarningCode));
 		}
 
 		[Fact]
@@ -62,6 +81,10 @@ namespace Melbevex.Tests
 			Run(new InstructionSetNumericParameter(BksParameterCode.set_pos, 30.0), socket);
 			Run(new InstructionAssertNumericParameter(BksParameterCode.set_pos, 29.5, 30.5), socket);
 			Assert.Throws<ErrorInfo>(() => Run(new InstructionAssertNumericParameter(BksParameterCode.set_pos, 0.0, 10.0), socket));
+			// Neither a value out of range nor a text parameter is written.
+			Assert.Throws<ErrorInfo>(() => Run(new InstructionSetNumericParameter(BksParameterCode.set_pos, 500.0), socket));
+			Assert.Throws<ErrorInfo>(() => Run(new InstructionSetNumericParameter(BksParameterCode.sw_version_txt, 1.0), socket));
+			Assert.Equal(30.0, socket.ReadParameter(BksParameterCode.set_pos).GetValue());
 		}
 
 		[Fact]

@@ -57,7 +57,7 @@ namespace Melbevex.Tests
 		private class CanBus : CanPort
 		{
 			public readonly List<(uint, uint)> Accepted = new List<(uint, uint)>();
-			private readonly Queue<CanFrame> incoming = new Queue<CanFrame>();
+			public readonly Queue<CanFrame> Incoming = new Queue<CanFrame>();
 			private readonly uint answer;
 
 			public CanBus(uint answer) : base(CommunicationPortInterfaceVendor.PEAK, 0, CanPortBaudRate.KBaud1000) {
@@ -69,18 +69,18 @@ namespace Melbevex.Tests
 			protected override void ClosePort() {
 			}
 			protected override void FlushPort() {
-				this.incoming.Clear();
+				this.Incoming.Clear();
 			}
 			protected override void AcceptPort(uint first, uint last) {
 				this.Accepted.Add((first, last));
 			}
 			protected override void SendPort(CanFrame frame) {
 				if (frame.Identifier == 0x207) {
-					this.incoming.Enqueue(new CanFrame(this.answer, 8));
+					this.Incoming.Enqueue(new CanFrame(this.answer, 8));
 				}
 			}
 			protected override bool ReceivePort(out CanFrame frame) {
-				frame = this.incoming.Count > 0 ? this.incoming.Dequeue() : new CanFrame(0x414, 8);
+				frame = this.Incoming.Count > 0 ? this.Incoming.Dequeue() : new CanFrame(0x414, 8);
 				return true;
 			}
 		}
@@ -161,6 +161,15 @@ namespace Melbevex.Tests
 			var module = Assert.IsType<BksModuleService>(Assert.Single(modules));
 			Assert.Equal(new uint[] { 0x404, 0x414, 0x440, 0x441 }, module.Inputs.Select(i => i.Identifier));
 			Assert.Empty(warnings);
+			// The module keeps the last frame of each input signal until it is taken; a frame of another length is none.
+			bus.Incoming.Enqueue(new CanFrame(0x440, new byte[] { 1, 0, 0, 0, 0, 0, 0, 0 }));
+			bus.Incoming.Enqueue(new CanFrame(0x440, new byte[] { 2, 0, 0, 0, 0, 0, 0, 0 }));
+			bus.Incoming.Enqueue(new CanFrame(0x441, 4));
+			for (int i = 0; i < 3; i++) {
+				bus.Receive(out _);
+			}
+			Assert.Equal(new byte[] { 2, 0, 0, 0, 0, 0, 0, 0 }, Assert.Single(module.TakeSignals()).Data);
+			Assert.Empty(module.TakeSignals());
 
 			Assert.True(ServiceConnection.TryCreate(new CanBus(ServiceConnection.FRAME_ID_PARAMETER_INFO), out connection));
 			connection.Initialize();
