@@ -1,7 +1,6 @@
 // Stands in for the maker's IO library (replacement written for this project): the base of fieldbus master ports and their slaves.
 namespace Selvinex.IO
 {
-	using System;
 	using Selvinex.Common;
 
 
@@ -29,8 +28,8 @@ namespace Selvinex.IO
 
 
 	/// <summary>
-	/// A fieldbus master that exchanges cyclic data with its slaves and reads or writes their
-	/// indexed values acyclically; each exchange reaches the subscribed listeners as an event.
+	/// A fieldbus master with its slaves; the events of its cyclic and acyclic exchanges are
+	/// the ones the log shows.
 	/// </summary>
 	public abstract class CyclicPort : CommunicationPort
 	{
@@ -82,66 +81,12 @@ namespace Selvinex.IO
 			}
 		}
 
-		public event Action<SendEvent> OnSend = delegate {};
-		public event Action<ReceiveEvent> OnReceive = delegate {};
-		public event Action<WriteEvent> OnWrite = delegate {};
-		public event Action<ReadEvent> OnRead = delegate {};
-
 		/// <summary>
 		/// The slaves found on the bus.
 		/// </summary>
 		public abstract CyclicPortSlave[] Slaves { get; }
 
 		protected CyclicPort(CommunicationPortInterfaceType type, CommunicationPortInterfaceVendor vendor, int channel) : base(type, vendor, channel.ToString()) {
-		}
-
-		protected abstract void SendPort(CyclicPortSlave slave, byte[] data);
-		protected abstract byte[] ReceivePort(CyclicPortSlave slave);
-		protected abstract void WritePort(CyclicPortSlave slave, ushort index, byte[] data);
-		protected abstract byte[] ReadPort(CyclicPortSlave slave, ushort index);
-
-		/// <summary>
-		/// Sets the cyclic output data of the slave.
-		/// </summary>
-		public void Send(CyclicPortSlave slave, byte[] data) {
-			this.SendPort(slave, data);
-			this.OnSend(new SendEvent(this, slave, data));
-		}
-
-		/// <summary>
-		/// Gets the cyclic input data of the slave.
-		/// </summary>
-		public byte[] Receive(CyclicPortSlave slave) {
-			byte[] data = this.ReceivePort(slave);
-			this.OnReceive(new ReceiveEvent(this, slave, data));
-			return data;
-		}
-
-		public void Write(CyclicPortSlave slave, ushort index, byte[] data) {
-			this.WritePort(slave, index, data);
-			this.OnWrite(new WriteEvent(this, slave, index, data));
-		}
-
-		public byte[] Read(CyclicPortSlave slave, ushort index) {
-			byte[] data = this.ReadPort(slave, index);
-			this.OnRead(new ReadEvent(this, slave, index, data));
-			return data;
-		}
-
-		public override void Subscribe(IListener listener) {
-			base.Subscribe(listener);
-			this.OnSend += listener.OnEvent;
-			this.OnReceive += listener.OnEvent;
-			this.OnWrite += listener.OnEvent;
-			this.OnRead += listener.OnEvent;
-		}
-
-		public override void Unsubscribe(IListener listener) {
-			base.Unsubscribe(listener);
-			this.OnSend -= listener.OnEvent;
-			this.OnReceive -= listener.OnEvent;
-			this.OnWrite -= listener.OnEvent;
-			this.OnRead -= listener.OnEvent;
 		}
 	}
 

@@ -16,10 +16,6 @@ namespace Selvinex.IO
 		protected override void OpenPort() => throw HilscherScan.Missing(this);
 		protected override void ClosePort() => throw HilscherScan.Missing(this);
 		protected override void FlushPort() => throw HilscherScan.Missing(this);
-		protected override void SendPort(CyclicPortSlave slave, byte[] data) => throw HilscherScan.Missing(this);
-		protected override byte[] ReceivePort(CyclicPortSlave slave) => throw HilscherScan.Missing(this);
-		protected override void WritePort(CyclicPortSlave slave, ushort index, byte[] data) => throw HilscherScan.Missing(this);
-		protected override byte[] ReadPort(CyclicPortSlave slave, ushort index) => throw HilscherScan.Missing(this);
 	}
 
 
@@ -33,10 +29,6 @@ namespace Selvinex.IO
 		protected override void OpenPort() => throw HilscherScan.Missing(this);
 		protected override void ClosePort() => throw HilscherScan.Missing(this);
 		protected override void FlushPort() => throw HilscherScan.Missing(this);
-		protected override void SendPort(CyclicPortSlave slave, byte[] data) => throw HilscherScan.Missing(this);
-		protected override byte[] ReceivePort(CyclicPortSlave slave) => throw HilscherScan.Missing(this);
-		protected override void WritePort(CyclicPortSlave slave, ushort index, byte[] data) => throw HilscherScan.Missing(this);
-		protected override byte[] ReadPort(CyclicPortSlave slave, ushort index) => throw HilscherScan.Missing(this);
 	}
 
 
@@ -50,10 +42,6 @@ namespace Selvinex.IO
 		protected override void OpenPort() => throw HilscherScan.Missing(this);
 		protected override void ClosePort() => throw HilscherScan.Missing(this);
 		protected override void FlushPort() => throw HilscherScan.Missing(this);
-		protected override void SendPort(CyclicPortSlave slave, byte[] data) => throw HilscherScan.Missing(this);
-		protected override byte[] ReceivePort(CyclicPortSlave slave) => throw HilscherScan.Missing(this);
-		protected override void WritePort(CyclicPortSlave slave, ushort index, byte[] data) => throw HilscherScan.Missing(this);
-		protected override byte[] ReadPort(CyclicPortSlave slave, ushort index) => throw HilscherScan.Missing(this);
 	}
 
 

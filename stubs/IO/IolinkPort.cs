@@ -6,8 +6,8 @@ namespace Selvinex.IO
 
 
 	/// <summary>
-	/// An IO-Link master port with one device: cyclic process data, indexed parameters (index and
-	/// subindex) and the events the device reports; each reaches the subscribed listeners.
+	/// An IO-Link master port with one device whose indexed parameters (index and subindex) are
+	/// read; the events of its other exchanges are the ones the log shows.
 	/// </summary>
 	public abstract class IolinkPort : CommunicationPort
 	{
@@ -102,41 +102,12 @@ namespace Selvinex.IO
 			}
 		}
 
-		public event Action<SendEvent> OnSend = delegate {};
-		public event Action<ReceiveEvent> OnReceive = delegate {};
-		public event Action<WriteEvent> OnWrite = delegate {};
 		public event Action<ReadEvent> OnRead = delegate {};
-		public event Action<NotifyEvent> OnNotify = delegate {};
 
 		protected IolinkPort(CommunicationPortInterfaceVendor vendor, int channel) : base(CommunicationPortInterfaceType.IOLink, vendor, channel.ToString()) {
 		}
 
-		protected abstract void SendPort(byte[] data);
-		protected abstract byte[] ReceivePort();
-		protected abstract void WritePort(ushort index, byte subindex, byte[] data);
 		protected abstract byte[] ReadPort(ushort index, byte subindex);
-
-		/// <summary>
-		/// Sets the cyclic output data of the device.
-		/// </summary>
-		public void Send(byte[] data) {
-			this.SendPort(data);
-			this.OnSend(new SendEvent(this, data));
-		}
-
-		/// <summary>
-		/// Gets the cyclic input data of the device.
-		/// </summary>
-		public byte[] Receive() {
-			byte[] data = this.ReceivePort();
-			this.OnReceive(new ReceiveEvent(this, data));
-			return data;
-		}
-
-		public void Write(ushort index, byte subindex, byte[] data) {
-			this.WritePort(index, subindex, data);
-			this.OnWrite(new WriteEvent(this, index, subindex, data));
-		}
 
 		public byte[] Read(ushort index, byte subindex) {
 			byte[] data = this.ReadPort(index, subindex);
@@ -144,29 +115,14 @@ namespace Selvinex.IO
 			return data;
 		}
 
-		/// <summary>
-		/// Passes an event that the driver got from the device or the master to the listeners.
-		/// </summary>
-		protected void Notify(EventInfo info) {
-			this.OnNotify(new NotifyEvent(this, info));
-		}
-
 		public override void Subscribe(IListener listener) {
 			base.Subscribe(listener);
-			this.OnSend += listener.OnEvent;
-			this.OnReceive += listener.OnEvent;
-			this.OnWrite += listener.OnEvent;
 			this.OnRead += listener.OnEvent;
-			this.OnNotify += listener.OnEvent;
 		}
 
 		public override void Unsubscribe(IListener listener) {
 			base.Unsubscribe(listener);
-			this.OnSend -= listener.OnEvent;
-			this.OnReceive -= listener.OnEvent;
-			this.OnWrite -= listener.OnEvent;
 			this.OnRead -= listener.OnEvent;
-			this.OnNotify -= listener.OnEvent;
 		}
 	}
 }

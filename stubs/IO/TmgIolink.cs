@@ -17,9 +17,6 @@ namespace Selvinex.IO
 		protected override void OpenPort() => throw this.Missing();
 		protected override void ClosePort() => throw this.Missing();
 		protected override void FlushPort() => throw this.Missing();
-		protected override void SendPort(byte[] data) => throw this.Missing();
-		protected override byte[] ReceivePort() => throw this.Missing();
-		protected override void WritePort(ushort index, byte subindex, byte[] data) => throw this.Missing();
 		protected override byte[] ReadPort(ushort index, byte subindex) => throw this.Missing();
 	}
 

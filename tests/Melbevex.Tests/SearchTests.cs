@@ -102,13 +102,6 @@ namespace Melbevex.Tests
 			}
 			protected override void FlushPort() {
 			}
-			protected override void SendPort(byte[] data) {
-			}
-			protected override byte[] ReceivePort() {
-				return new byte[0];
-			}
-			protected override void WritePort(ushort index, byte subindex, byte[] data) {
-			}
 			protected override byte[] ReadPort(ushort index, byte subindex) {
 				return index == 18 && subindex == 0 ? Encoding.Latin1.GetBytes(this.product.PadRight(32, '\0')) : new byte[0];
 			}
@@ -132,16 +125,6 @@ namespace Melbevex.Tests
 			protected override void ClosePort() {
 			}
 			protected override void FlushPort() {
-			}
-			protected override void SendPort(CyclicPortSlave slave, byte[] data) {
-			}
-			protected override byte[] ReceivePort(CyclicPortSlave slave) {
-				return new byte[16];
-			}
-			protected override void WritePort(CyclicPortSlave slave, ushort index, byte[] data) {
-			}
-			protected override byte[] ReadPort(CyclicPortSlave slave, ushort index) {
-				return new byte[0];
 			}
 		}
 
