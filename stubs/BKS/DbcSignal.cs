@@ -90,9 +90,7 @@ namespace Selvinex.BKS
 						match = Expect(SIGNAL, text, number);
 						signals[current].Add(new DbcSignalValue(current, match.Groups[1].Value,
 							byte.Parse(match.Groups[2].Value, CultureInfo.InvariantCulture), byte.Parse(match.Groups[3].Value, CultureInfo.InvariantCulture),
-							match.Groups[4].Value == "1", match.Groups[5].Value == "-",
-							Number(match.Groups[6].Value), Number(match.Groups[7].Value), Number(match.Groups[8].Value), Number(match.Groups[9].Value),
-							match.Groups[10].Value));
+							match.Groups[5].Value == "-"));
 					}
 					else if (text.StartsWith("VAL_ ", StringComparison.Ordinal)) {
 						// Value names of an environment variable (no message identifier) are skipped.
@@ -122,10 +120,6 @@ namespace Selvinex.BKS
 			return match;
 		}
 
-		private static double Number(string text) {
-			return double.Parse(text, NumberStyles.Float, CultureInfo.InvariantCulture);
-		}
-
 		private static DbcSignalValue Find(Dictionary<DbcSignal, List<DbcSignalValue>> signals, string identifier, string name) {
 			var id = uint.Parse(identifier, CultureInfo.InvariantCulture) & 0x7FFFFFFFu;
 			return signals.Where(i => i.Key.Identifier == id).SelectMany(i => i.Value).FirstOrDefault(i => i.Name == name);
@@ -138,7 +132,7 @@ namespace Selvinex.BKS
 
 
 	/// <summary>
-	/// A signal of a CAN message (an SG_ line): its bits, byte order, sign, scaling, range, unit and value names.
+	/// A signal of a CAN message (an SG_ line): its bits, sign, data type and value names.
 	/// </summary>
 	public class DbcSignalValue
 	{
@@ -153,36 +147,21 @@ namespace Selvinex.BKS
 		/// </summary>
 		public byte Size { get; private set; }
 		/// <summary>
-		/// Whether the bytes are in Intel order (@1); otherwise Motorola (@0).
-		/// </summary>
-		public bool IsIntel { get; private set; }
-		/// <summary>
 		/// Whether the value is signed (-).
 		/// </summary>
 		public bool Sign { get; private set; }
-		public double Factor { get; private set; }
-		public double Offset { get; private set; }
-		public double Minimum { get; private set; }
-		public double Maximum { get; private set; }
-		public string Unit { get; private set; }
 		public DbcSignalDataType Type { get; internal set; }
 		/// <summary>
 		/// The named values (VAL_), by value.
 		/// </summary>
 		public KeyValuePair<int, string>[] Keys { get; internal set; }
 
-		internal DbcSignalValue(DbcSignal signal, string name, byte start, byte size, bool isIntel, bool sign, double factor, double offset, double minimum, double maximum, string unit) {
+		internal DbcSignalValue(DbcSignal signal, string name, byte start, byte size, bool sign) {
 			this.Signal = signal;
 			this.Name = name;
 			this.Start = start;
 			this.Size = size;
-			this.IsIntel = isIntel;
 			this.Sign = sign;
-			this.Factor = factor;
-			this.Offset = offset;
-			this.Minimum = minimum;
-			this.Maximum = maximum;
-			this.Unit = unit;
 			this.Type = DbcSignalDataType.Integer;
 			this.Keys = new KeyValuePair<int, string>[0];
 		}

@@ -18,13 +18,4 @@ namespace Selvinex.IO
 		FLOAT,
 		BYTES
 	}
-
-
-	/// <summary>
-	/// The access to a parameter: R is read.
-	/// </summary>
-	public enum JsonSocketProtocolRWType
-	{
-		R
-	}
 }
