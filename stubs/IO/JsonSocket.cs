@@ -1,4 +1,4 @@
-// Stands in for the maker's IO library (replacement written for this project): the data and access types of module parameters.
+// Stands in for the maker's IO library (replacement written for this project): the data types of module parameters.
 namespace Selvinex.IO
 {
 	/// <summary>

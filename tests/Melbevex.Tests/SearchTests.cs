@@ -3,6 +3,7 @@ namespace Melbevex.Tests
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;
+	using System.Net;
 	using System.Text;
 	using Selvinex.BKS;
 	using Selvinex.Common;
@@ -186,6 +187,16 @@ namespace Melbevex.Tests
 			var (modules, warnings) = connection.Search();
 			Assert.Equal(new[] { "A", "E" }, modules.Select(i => i.Identifier));
 			Assert.All(modules, i => Assert.IsType<BusSocket>(((BksModule)i).Socket));
+			Assert.Empty(warnings);
+		}
+
+		[Fact]
+		public void SingleEthernetSearchAsksTheOneHost() {
+			Assert.False(WebConnectionSingle.TryCreate(new GenericEthernet(), out InteractionEngineConnection connection));
+			Assert.True(WebConnectionSingle.TryCreate(new SingleEthernetPort(IPAddress.Loopback), out connection));
+			var (modules, warnings) = connection.Search();
+			var module = Assert.IsType<BksModuleWeb>(Assert.Single(modules));
+			Assert.Equal("127.0.0.1", module.ExtendedIdentifier);
 			Assert.Empty(warnings);
 		}
 	}
