@@ -47,6 +47,8 @@ namespace Melbevex.Controls
         {
             Style = (Style)((ResourceDictionary)Application.LoadComponent(new Uri(
                 "/Melbevex;component/Controls/BarButton.xaml", UriKind.Relative)))[typeof(BarButton)];
+            // The menus open on Click, once their items are set; a right-click opens nothing.
+            ContextMenuService.SetIsEnabled(this, false);
         }
     }
 }

@@ -46,6 +46,8 @@ namespace Melbevex.Controls
         {
             Style = (Style)((ResourceDictionary)Application.LoadComponent(new Uri(
                 "/Melbevex;component/Controls/RoundButton.xaml", UriKind.Relative)))[typeof(RoundButton)];
+            // The menus open on Click, once their items are set; a right-click opens nothing.
+            ContextMenuService.SetIsEnabled(this, false);
         }
     }
 }
