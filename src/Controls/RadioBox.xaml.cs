@@ -51,7 +51,7 @@ namespace Melbevex.Controls
             StateChanged?.Invoke(this, new EventArgs());
         }
 
-        public static readonly DependencyProperty CaptionProperty = DependencyProperty.Register("Caption", typeof(string), typeof(RadioBox), new PropertyMetadata("RadioBox"));
+        public static readonly DependencyProperty CaptionProperty = DependencyProperty.Register("Caption", typeof(string), typeof(RadioBox), new PropertyMetadata(string.Empty));
         public static readonly DependencyProperty GroupNameProperty = DependencyProperty.Register("GroupName", typeof(string), typeof(RadioBox), new PropertyMetadata(string.Empty));
         public static readonly DependencyProperty IsCheckedProperty = DependencyProperty.Register("IsChecked", typeof(bool), typeof(RadioBox));
         public static readonly DependencyProperty IsFocusVisibleProperty = DependencyProperty.Register("IsFocusVisible", typeof(bool), typeof(RadioBox));

@@ -14,7 +14,7 @@ namespace Melbevex.Controls
     {
         public static readonly DependencyProperty CaptionProperty =
             DependencyProperty.Register("Caption", typeof(string), typeof(ToggleBox),
-            new PropertyMetadata("ToggleBox"));
+            new PropertyMetadata(string.Empty));
 
         public string Caption { get => (string)GetValue(CaptionProperty); set => SetValue(CaptionProperty, value); }
 
