@@ -85,9 +85,10 @@ namespace Selvinex.IO
 			}
 		}
 
-		public event Action<SendEvent> OnSend = delegate {};
+		/// <summary>
+		/// Each frame received, for those that listen to this port alone.
+		/// </summary>
 		public event Action<ReceiveEvent> OnReceive = delegate {};
-		public event Action<AcceptEvent> OnAccept = delegate {};
 
 		public CanPortBaudRate Rate { get; private set; }
 
@@ -101,7 +102,7 @@ namespace Selvinex.IO
 
 		public void Send(CanFrame frame) {
 			this.SendPort(frame);
-			this.OnSend(new SendEvent(this, frame));
+			this.Raise(new SendEvent(this, frame));
 		}
 
 		/// <summary>
@@ -111,7 +112,9 @@ namespace Selvinex.IO
 			if (!this.ReceivePort(out frame)) {
 				return false;
 			}
-			this.OnReceive(new ReceiveEvent(this, frame));
+			var e = new ReceiveEvent(this, frame);
+			this.OnReceive(e);
+			this.Raise(e);
 			return true;
 		}
 
@@ -121,21 +124,7 @@ namespace Selvinex.IO
 		/// </summary>
 		public void Accept(uint first, uint last) {
 			this.AcceptPort(first, last);
-			this.OnAccept(new AcceptEvent(this, first, last));
-		}
-
-		public override void Subscribe(IListener listener) {
-			base.Subscribe(listener);
-			this.OnSend += listener.OnEvent;
-			this.OnReceive += listener.OnEvent;
-			this.OnAccept += listener.OnEvent;
-		}
-
-		public override void Unsubscribe(IListener listener) {
-			base.Unsubscribe(listener);
-			this.OnSend -= listener.OnEvent;
-			this.OnReceive -= listener.OnEvent;
-			this.OnAccept -= listener.OnEvent;
+			this.Raise(new AcceptEvent(this, first, last));
 		}
 	}
 }

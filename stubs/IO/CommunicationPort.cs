@@ -36,9 +36,10 @@ namespace Selvinex.IO
 			}
 		}
 
-		public event Action<OpenEvent> OnOpen = delegate {};
-		public event Action<CloseEvent> OnClose = delegate {};
-		public event Action<FlushEvent> OnFlush = delegate {};
+		/// <summary>
+		/// Every event of the port, of this class and of those deriving from it.
+		/// </summary>
+		private event Action<TimeEvent> OnExchange = delegate {};
 
 		public CommunicationPortInterfaceType Type { get; private set; }
 		public CommunicationPortInterfaceVendor Vendor { get; private set; }
@@ -58,13 +59,13 @@ namespace Selvinex.IO
 		public void Open() {
 			this.OpenPort();
 			this.Active = true;
-			this.OnOpen(new OpenEvent(this));
+			this.Raise(new OpenEvent(this));
 		}
 
 		public void Close() {
 			this.ClosePort();
 			this.Active = false;
-			this.OnClose(new CloseEvent(this));
+			this.Raise(new CloseEvent(this));
 		}
 
 		/// <summary>
@@ -72,19 +73,22 @@ namespace Selvinex.IO
 		/// </summary>
 		public void Flush() {
 			this.FlushPort();
-			this.OnFlush(new FlushEvent(this));
+			this.Raise(new FlushEvent(this));
 		}
 
-		public virtual void Subscribe(IListener listener) {
-			this.OnOpen += listener.OnEvent;
-			this.OnClose += listener.OnEvent;
-			this.OnFlush += listener.OnEvent;
+		/// <summary>
+		/// Sends the event to the subscribed listeners.
+		/// </summary>
+		protected void Raise(TimeEvent e) {
+			this.OnExchange(e);
 		}
 
-		public virtual void Unsubscribe(IListener listener) {
-			this.OnOpen -= listener.OnEvent;
-			this.OnClose -= listener.OnEvent;
-			this.OnFlush -= listener.OnEvent;
+		public void Subscribe(IListener listener) {
+			this.OnExchange += listener.OnEvent;
+		}
+
+		public void Unsubscribe(IListener listener) {
+			this.OnExchange -= listener.OnEvent;
 		}
 
 		public override string ToString() {

@@ -1,7 +1,6 @@
 // Stands in for the maker's IO library (replacement written for this project): the base of byte-stream ports.
 namespace Selvinex.IO
 {
-	using System;
 	using Selvinex.Common;
 
 
@@ -29,9 +28,6 @@ namespace Selvinex.IO
 			}
 		}
 
-		public event Action<SendEvent> OnSend = delegate {};
-		public event Action<ReceiveEvent> OnReceive = delegate {};
-
 		protected FlowPort(CommunicationPortInterfaceType type, CommunicationPortInterfaceVendor vendor, string channel) : base(type, vendor, channel) {
 		}
 
@@ -42,25 +38,5 @@ namespace Selvinex.IO
 		/// waiting.
 		/// </summary>
 		public abstract bool Receive(int max, out byte[] data);
-
-		protected void Raise(SendEvent e) {
-			this.OnSend(e);
-		}
-
-		protected void Raise(ReceiveEvent e) {
-			this.OnReceive(e);
-		}
-
-		public override void Subscribe(IListener listener) {
-			base.Subscribe(listener);
-			this.OnSend += listener.OnEvent;
-			this.OnReceive += listener.OnEvent;
-		}
-
-		public override void Unsubscribe(IListener listener) {
-			base.Unsubscribe(listener);
-			this.OnSend -= listener.OnEvent;
-			this.OnReceive -= listener.OnEvent;
-		}
 	}
 }

@@ -1,7 +1,6 @@
 // Stands in for the maker's IO library (replacement written for this project): the machine's Ethernet interface.
 namespace Selvinex.IO
 {
-	using System;
 	using System.Linq;
 	using System.Net.NetworkInformation;
 	using Selvinex.Common;
@@ -9,8 +8,7 @@ namespace Selvinex.IO
 
 	/// <summary>
 	/// The machine's Ethernet as a whole (channel INTERFACE_CHANNEL). Nothing is held open: each
-	/// HTTP exchange with a module makes its own connection and is reported through
-	/// RaiseHttpRequest and RaiseHttpResponse.
+	/// exchange with a module makes its own connection.
 	/// </summary>
 	public class GenericEthernet : CommunicationPort
 	{
@@ -36,10 +34,6 @@ namespace Selvinex.IO
 			}
 		}
 
-		public event Action<HttpRequestEvent> OnHttpRequest = delegate {};
-		public event Action<HttpResponseEvent> OnHttpResponse = delegate {};
-		public event Action<TimeEvent> OnTransfer = delegate {};
-
 		public GenericEthernet() : base(CommunicationPortInterfaceType.Ethernet, CommunicationPortInterfaceVendor.Generic, INTERFACE_CHANNEL) {
 		}
 
@@ -52,33 +46,11 @@ namespace Selvinex.IO
 		protected override void FlushPort() {
 		}
 
-		public void RaiseHttpRequest(string host, string text) {
-			this.OnHttpRequest(new HttpRequestEvent(this, host, text));
-		}
-
-		public void RaiseHttpResponse(string host, string text) {
-			this.OnHttpResponse(new HttpResponseEvent(this, host, text));
-		}
-
 		/// <summary>
 		/// Tells the listeners how a transfer to a module goes on, e.g. the progress of a file upload.
 		/// </summary>
 		public void RaiseTransfer(TimeEvent e) {
-			this.OnTransfer(e);
-		}
-
-		public override void Subscribe(IListener listener) {
-			base.Subscribe(listener);
-			this.OnHttpRequest += listener.OnEvent;
-			this.OnHttpResponse += listener.OnEvent;
-			this.OnTransfer += listener.OnEvent;
-		}
-
-		public override void Unsubscribe(IListener listener) {
-			base.Unsubscribe(listener);
-			this.OnHttpRequest -= listener.OnEvent;
-			this.OnHttpResponse -= listener.OnEvent;
-			this.OnTransfer -= listener.OnEvent;
+			this.Raise(e);
 		}
 
 		/// <summary>

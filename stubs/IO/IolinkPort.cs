@@ -1,7 +1,6 @@
 // Stands in for the maker's IO library (replacement written for this project): the base of IO-Link master ports.
 namespace Selvinex.IO
 {
-	using System;
 	using Selvinex.Common;
 
 
@@ -102,8 +101,6 @@ namespace Selvinex.IO
 			}
 		}
 
-		public event Action<ReadEvent> OnRead = delegate {};
-
 		protected IolinkPort(CommunicationPortInterfaceVendor vendor, int channel) : base(CommunicationPortInterfaceType.IOLink, vendor, channel.ToString()) {
 		}
 
@@ -111,18 +108,8 @@ namespace Selvinex.IO
 
 		public byte[] Read(ushort index, byte subindex) {
 			byte[] data = this.ReadPort(index, subindex);
-			this.OnRead(new ReadEvent(this, index, subindex, data));
+			this.Raise(new ReadEvent(this, index, subindex, data));
 			return data;
-		}
-
-		public override void Subscribe(IListener listener) {
-			base.Subscribe(listener);
-			this.OnRead += listener.OnEvent;
-		}
-
-		public override void Unsubscribe(IListener listener) {
-			base.Unsubscribe(listener);
-			this.OnRead -= listener.OnEvent;
 		}
 	}
 }
