@@ -8,6 +8,7 @@ namespace Selvinex.BKS
 	using System.IO;
 	using System.Linq;
 	using System.Text;
+	using Selvinex.Common;
 	using Selvinex.IO;
 
 
@@ -297,7 +298,7 @@ namespace Selvinex.BKS
 				var offset = 0;
 				foreach (var item in this.Descriptor.Elements) {
 					if (item.Type == JsonSocketDataType.STRING)
-						SwapPairs(imported, offset, item.Length);
+						Bytes.SwapPairs(Bytes.Extract(imported, offset, item.Length)).CopyTo(imported, offset);
 					else if (item.IsNumeric)
 						for (int index = 0; index < item.Quantity; index++)
 							Array.Reverse(imported, offset + index * item.Size, item.Size);
@@ -388,40 +389,27 @@ namespace Selvinex.BKS
 		/// The bytes at offset, turned little-endian (a string: read in order).
 		/// </summary>
 		private byte[] ReadBytes(int offset, int count) {
-			var bytes = new byte[count];
-			Array.Copy(this.Data, offset, bytes, 0, count);
-			this.Turn(bytes, offset);
-			return bytes;
+			return this.Turn(Bytes.Extract(this.Data, offset, count), offset);
 		}
 
 		/// <summary>
 		/// Writes little-endian bytes (a string: in order) at offset in the parameter's byte order.
 		/// </summary>
 		private void WriteBytes(int offset, byte[] bytes) {
-			bytes = (byte[])bytes.Clone();
-			this.Turn(bytes, offset);
-			Array.Copy(bytes, 0, this.Data, offset, bytes.Length);
+			this.Turn(bytes, offset).CopyTo(this.Data, offset);
 		}
 
 		/// <summary>
-		/// Turns the bytes of one value (or of a whole string) at offset between little-endian and the parameter's byte
-		/// order; the turn is its own inverse.
+		/// The bytes of one value (or of a whole string) at offset, turned between little-endian and the parameter's
+		/// byte order; the turn is its own inverse.
 		/// </summary>
-		private void Turn(byte[] bytes, int offset) {
+		private byte[] Turn(byte[] bytes, int offset) {
 			if (this.IntelFormat)
-				return;
+				return bytes;
 			var element = 0;
 			for (var start = 0; start + this.Descriptor.Elements[element].Length <= offset; element++)
 				start += this.Descriptor.Elements[element].Length;
-			if (this.Descriptor.Elements[element].Type == JsonSocketDataType.STRING)
-				SwapPairs(bytes, 0, bytes.Length);
-			else
-				Array.Reverse(bytes);
-		}
-
-		private static void SwapPairs(byte[] bytes, int offset, int count) {
-			for (int i = offset; i + 1 < offset + count; i += 2)
-				(bytes[i], bytes[i + 1]) = (bytes[i + 1], bytes[i]);
+			return this.Descriptor.Elements[element].Type == JsonSocketDataType.STRING ? Bytes.SwapPairs(bytes) : Bytes.Extract(bytes, 0, bytes.Length, true);
 		}
 
 		#endregion bytes

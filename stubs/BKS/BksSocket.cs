@@ -177,7 +177,7 @@ namespace Selvinex.BKS
 		public void EnsureConnection(double timeout = 0.0) {
 			this.Exchange();
 			if (this.Module.InLoader)
-				this.Module.Flashed(FlashedFirmware.TryTake(this.Port, out string version) ? version : null);
+				this.Module.Flashed(FlashProtocol.TryTakeProgrammed(this.Port, out string version) ? version : null);
 		}
 
 		/// <summary>
@@ -285,17 +285,7 @@ namespace Selvinex.BKS
 			this.Exchange();
 			this.RequireAuthority();
 			var control = this.Module.Control(flags, control_pos, control_vel, control_force);
-			// The flags go first, always big-endian like a bit string (as the bus monitor reads them); position,
-			// velocity and force follow in the module's byte order.
-			var data = new[] { (int)control.Flags, control.Position, control.Velocity, control.Force }
-				.SelectMany((value, index) => {
-					var bytes = BitConverter.GetBytes(value);
-					if ((index > 0 && this.HasIntelLittleEndian) != BitConverter.IsLittleEndian)
-						Array.Reverse(bytes);
-					return bytes;
-				})
-				.ToArray();
-			this.Send(new ControlWrittenEvent(this, control, data));
+			this.Send(new ControlWrittenEvent(this, control, control.ToBytes(this.HasIntelLittleEndian)));
 		}
 
 		/// <summary>

@@ -10,6 +10,7 @@ namespace Selvinex.BKS
 	using System.IO;
 	using System.Linq;
 	using System.Text;
+	using Selvinex.Common;
 	using Selvinex.Flash;
 
 
@@ -169,11 +170,8 @@ namespace Selvinex.BKS
 					break;
 				case BksParameterCode.dbg_msg_req:
 					var slot = (int)this.Value(code);
-					var bytes = slot < this.debug.Count ? (byte[])this.debug[slot].Clone() : new byte[this.values[BksParameterCode.dbg_msg_buffer].Descriptor.Length];
-					if (!this.IntelFormat)
-						for (int i = 0; i + 1 < bytes.Length; i += 2)
-							(bytes[i], bytes[i + 1]) = (bytes[i + 1], bytes[i]);
-					this.values[BksParameterCode.dbg_msg_buffer].Data = bytes;
+					var bytes = slot < this.debug.Count ? this.debug[slot] : new byte[this.values[BksParameterCode.dbg_msg_buffer].Descriptor.Length];
+					this.values[BksParameterCode.dbg_msg_buffer].Data = this.IntelFormat ? (byte[])bytes.Clone() : Bytes.SwapPairs(bytes);
 					break;
 				case BksParameterCode.start_fw_flash:
 					var mode = (int)this.Value(code);
@@ -215,9 +213,8 @@ namespace Selvinex.BKS
 		internal void Flashed(string version) {
 			this.loader = false;
 			if (version != null) {
-				var text = new AdiParameter(this.values[BksParameterCode.sw_version_txt].Descriptor, this.IntelFormat);
+				var text = this.values[BksParameterCode.sw_version_txt];
 				text.SetText(version.Length > text.Descriptor.Length ? version.Substring(0, text.Descriptor.Length) : version);
-				this.values[BksParameterCode.sw_version_txt].Data = text.Data;
 			}
 			this.Restart();
 			if (version != null)

@@ -56,12 +56,11 @@ namespace Selvinex.BKS
 		public string WarningTooltip => this.WarningCode == 0 ? Localizer.GetString(("No warning", "Keine Warnung")) : Localizer.GetString(("Warning {0}: {1}", "Warnung {0}: {1}"), this.WarningText, Bks.GetErrorDescription(this.WarningCode));
 		public string ErrorTooltip => this.ErrorCode == 0 ? Localizer.GetString(("No error", "Kein Fehler")) : Localizer.GetString(("Error {0}: {1}", "Fehler {0}: {1}"), this.ErrorText, Bks.GetErrorDescription(this.ErrorCode));
 
-		private static byte[] Ordered(byte[] data, int offset, bool intelFormat) {
-			var bytes = new byte[4];
-			Array.Copy(data, offset, bytes, 0, 4);
-			if (intelFormat != BitConverter.IsLittleEndian)
-				Array.Reverse(bytes);
-			return bytes;
+		/// <summary>
+		/// The 4 bytes at offset, turned between the host's byte order and the given one.
+		/// </summary>
+		internal static byte[] Ordered(byte[] data, int offset, bool intelFormat) {
+			return Bytes.Extract(data, offset, 4, intelFormat != BitConverter.IsLittleEndian);
 		}
 
 		public override string ToString() {
@@ -85,6 +84,18 @@ namespace Selvinex.BKS
 			this.Position = position;
 			this.Velocity = velocity;
 			this.Force = force;
+		}
+
+		/// <summary>
+		/// The 16 bytes of the control: the flags big-endian like those of the status, then position, velocity and force
+		/// in the given byte order.
+		/// </summary>
+		internal byte[] ToBytes(bool intelFormat) {
+			return Bytes.Combine(
+				StatusInfo.Ordered(BitConverter.GetBytes((uint)this.Flags), 0, false),
+				StatusInfo.Ordered(BitConverter.GetBytes(this.Position), 0, intelFormat),
+				StatusInfo.Ordered(BitConverter.GetBytes(this.Velocity), 0, intelFormat),
+				StatusInfo.Ordered(BitConverter.GetBytes(this.Force), 0, intelFormat));
 		}
 
 		public override string ToString() {

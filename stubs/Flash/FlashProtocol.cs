@@ -1,8 +1,9 @@
-// Stands in for the maker's Flash library and the module's boot loader (replacement written for this project): the loader is part of the device, so it is simulated here with a flash memory per port.
+// Stands in for the maker's Flash library and the module's boot loader (replacement written for this project): the loader is part of the device, so it is simulated here with a flash memory per port, which hands the build programmed whole to the simulated module behind the same port.
 namespace Selvinex.Flash
 {
 	using System;
 	using System.Runtime.CompilerServices;
+	using System.Threading;
 	using Selvinex.IO;
 
 
@@ -25,8 +26,8 @@ namespace Selvinex.Flash
 	/// The commands of a module's boot loader. This stand-in answers them from a simulated
 	/// flash memory that belongs to the port (so it outlasts one flash run): it starts erased,
 	/// and when the loader is left after an erase and a programming without failure, and the
-	/// memory then holds a build block, its version is handed to the simulated module behind
-	/// the port (FlashedFirmware).
+	/// memory then holds a build block, its version waits for the simulated module behind the
+	/// port to restart with it (TryTakeProgrammed).
 	/// </summary>
 	public abstract class FlashProtocol
 	{
@@ -41,6 +42,10 @@ namespace Selvinex.Flash
 			public readonly byte[] Bytes;
 			public bool Erased;
 			public bool Failed;
+			/// <summary>
+			/// The version of the build programmed whole, until the module takes it.
+			/// </summary>
+			public string Programmed;
 
 			public Memory() {
 				this.Bytes = new byte[this.Processor.GetFlashSize()];
@@ -54,11 +59,9 @@ namespace Selvinex.Flash
 		private const FlashProtocolCommandResult TAKEN = ANSWERED | FlashProtocolCommandResult.RequestSuccess;
 		private const FlashProtocolCommandResult DONE = TAKEN | FlashProtocolCommandResult.FlashSuccess;
 
-		private readonly CommunicationPort port;
 		private readonly Memory memory;
 
 		protected FlashProtocol(CommunicationPort port) {
-			this.port = port;
 			this.memory = memories.GetValue(port, i => new Memory());
 		}
 
@@ -139,10 +142,18 @@ namespace Selvinex.Flash
 		/// </summary>
 		public FlashProtocolCommandResult Abort() {
 			if (this.memory.Erased && !this.memory.Failed && FirmwareBuildInfo.Find(this.memory.Bytes, 0, this.memory.Bytes.Length, out FirmwareBuildInfo info))
-				FlashedFirmware.Record(this.port, info.VersionString);
+				this.memory.Programmed = info.VersionString;
 
 			this.memory.Erased = false;
 			return ANSWERED | FlashProtocolCommandResult.HeaderFailure;
+		}
+
+		/// <summary>
+		/// True once after a build was programmed whole behind the port, with its version.
+		/// </summary>
+		internal static bool TryTakeProgrammed(CommunicationPort port, out string version) {
+			version = memories.TryGetValue(port, out Memory memory) ? Interlocked.Exchange(ref memory.Programmed, null) : null;
+			return version != null;
 		}
 
 		private bool InFlash(uint address, int length) {
