@@ -170,8 +170,7 @@ namespace Selvinex.BKS
 				var offset = this.OffsetOf(element);
 				switch (item.Type) {
 					case JsonSocketDataType.STRING:
-						var text = Encoding.Latin1.GetString(this.ReadBytes(offset, item.Length));
-						texts.Add(text.IndexOf('\0') >= 0 ? text.Substring(0, text.IndexOf('\0')) : text);
+						texts.Add(Strings.FromNullTerminated(this.ReadBytes(offset, item.Length)));
 						break;
 					case JsonSocketDataType.BYTES:
 					case JsonSocketDataType.INVALID:

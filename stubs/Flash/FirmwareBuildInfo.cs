@@ -4,6 +4,7 @@ namespace Selvinex.Flash
 	using System;
 	using System.Buffers.Binary;
 	using System.Text;
+	using Selvinex.Common;
 
 
 	/// <summary>
@@ -47,11 +48,11 @@ namespace Selvinex.Flash
 				if (data.AsSpan(i, marker.Length).SequenceEqual(marker) && data.AsSpan(i + marker.Length + SIZE, marker.Length).SequenceEqual(marker)) {
 					int block = i + marker.Length;
 					info = new FirmwareBuildInfo {
-						SoftwareType = GetText(data, block, 32),
-						VersionString = GetText(data, block + 32, 32),
-						SupportedHardware = GetText(data, block + 64, 64),
-						CompileDate = GetText(data, block + 128, 16),
-						CompileTime = GetText(data, block + 144, 16),
+						SoftwareType = Strings.FromNullTerminated(data, block, 32),
+						VersionString = Strings.FromNullTerminated(data, block + 32, 32),
+						SupportedHardware = Strings.FromNullTerminated(data, block + 64, 64),
+						CompileDate = Strings.FromNullTerminated(data, block + 128, 16),
+						CompileTime = Strings.FromNullTerminated(data, block + 144, 16),
 						ProcessorType = BinaryPrimitives.ReadUInt16LittleEndian(data.AsSpan(block + 160)),
 						Position = i,
 					};
@@ -60,11 +61,6 @@ namespace Selvinex.Flash
 			}
 			info = null;
 			return false;
-		}
-
-		private static string GetText(byte[] data, int index, int size) {
-			int length = Array.IndexOf<byte>(data, 0, index, size) - index;
-			return Encoding.ASCII.GetString(data, index, (length < 0) ? size : length);
 		}
 	}
 }
