@@ -133,13 +133,13 @@ namespace Melbevex
       return false;
     }
 
-    public static FormattedText FormatText(this Visual visual, string text, Typeface font, double size)
+    public static FormattedText FormatText(Visual visual, string text, Typeface font, double size)
     {
       // Uses the DPI of the given visual, so measured sizes match the monitor it is shown on.
       return new FormattedText(text, CultureInfo.InvariantCulture, FlowDirection.LeftToRight, font, size, Brushes.Black, VisualTreeHelper.GetDpi(visual).PixelsPerDip);
     }
 
-    public static FormattedText FormatText(this Visual visual, string text, Typeface font)
+    public static FormattedText FormatText(Visual visual, string text, Typeface font)
     {
       return FormatText(visual, text, font, 13);
     }  

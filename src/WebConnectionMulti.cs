@@ -63,7 +63,7 @@ namespace Melbevex
             {
                 // Only an inbound (direction 1) UDP (protocol 17) rule that allows traffic (action
                 // 1) for this executable's path counts; the path comparison ignores case.
-                if (rule != null && rule.ApplicationName != null && rule.ApplicationName.Equals(Assembly.GetEntryAssembly().Location, StringComparison.InvariantCultureIgnoreCase)
+                if (rule != null && rule.ApplicationName != null && rule.ApplicationName.Equals(Environment.ProcessPath, StringComparison.InvariantCultureIgnoreCase)
                     && rule.Protocol == 17 && rule.Direction == 1 && rule.Action == 1)
                 {
                     // Only the first matching rule is used; profiles from other matching rules are

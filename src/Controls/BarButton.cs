@@ -16,7 +16,8 @@ namespace Melbevex.Controls
         public string Caption { get => (string)GetValue(CaptionProperty); set => SetValue(CaptionProperty, value); }
 
         /// <summary>
-        /// Defaults to true. The narrow layouts set it false and keep only the picture place.
+        /// Defaults to true. The narrow layouts set it false; having no picture, the button keeps its
+        /// caption, which trims.
         /// </summary>
         public static readonly DependencyProperty IsCaptionVisibleProperty =
             DependencyProperty.Register("IsCaptionVisible", typeof(bool), typeof(BarButton),

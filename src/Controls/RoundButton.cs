@@ -16,7 +16,8 @@ namespace Melbevex.Controls
         public string Caption { get => (string)GetValue(CaptionProperty); set => SetValue(CaptionProperty, value); }
 
         /// <summary>
-        /// Defaults to true. The narrow layouts set it false and keep only the glyph.
+        /// Defaults to true. The narrow layouts set it false and keep only the glyph; a
+        /// button without a glyph keeps its caption.
         /// </summary>
         public static readonly DependencyProperty IsCaptionVisibleProperty =
             DependencyProperty.Register("IsCaptionVisible", typeof(bool), typeof(RoundButton),
@@ -32,12 +33,6 @@ namespace Melbevex.Controls
             DependencyProperty.Register("Glyph", typeof(string), typeof(RoundButton));
 
         public string Glyph { get => (string)GetValue(GlyphProperty); set => SetValue(GlyphProperty, value); }
-
-        public static readonly DependencyProperty ColorProperty =
-            DependencyProperty.Register("Color", typeof(RoundButtonColor), typeof(RoundButton),
-            new PropertyMetadata(RoundButtonColor.Cyan));
-
-        public RoundButtonColor Color { get => (RoundButtonColor)GetValue(ColorProperty); set => SetValue(ColorProperty, value); }
 
         /// <summary>
         /// The style is set here, so classes deriving from this one in XAML keep the look.

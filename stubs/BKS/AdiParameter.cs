@@ -196,7 +196,7 @@ namespace Selvinex.BKS
 			var data = new byte[this.Descriptor.Length];
 			var work = new AdiParameter(this.Descriptor, this.IntelFormat, this.FirstByteLength) { Data = data };
 			if (elements.Length == 1 && elements[0].Type == JsonSocketDataType.STRING) {
-				var bytes = Encoding.Latin1.GetBytes(text);
+				var bytes = Bytes.FromString(text);
 				if (bytes.Length > data.Length)
 					throw new ArgumentException(string.Format("The text is longer than {0} characters", data.Length));
 				work.WriteBytes(0, bytes.Concat(new byte[data.Length - bytes.Length]).ToArray());

@@ -9,7 +9,6 @@ namespace Selvinex.BKS
 	using System.Globalization;
 	using System.IO;
 	using System.Linq;
-	using System.Text;
 	using Selvinex.Common;
 	using Selvinex.Flash;
 
@@ -546,9 +545,9 @@ namespace Selvinex.BKS
 		/// </summary>
 		private void Debug(string text) {
 			var time = DateTime.Now - this.powerOn;
-			var stamp = Encoding.Latin1.GetBytes(string.Format(CultureInfo.InvariantCulture, "{0}:{1:mm\\:ss\\.fff}", (int)time.TotalHours, time));
+			var stamp = Bytes.FromString(string.Format(CultureInfo.InvariantCulture, "{0}:{1:mm\\:ss\\.fff}", (int)time.TotalHours, time));
 			var length = this.values[BksParameterCode.dbg_msg_buffer].Descriptor.Length;
-			var line = Encoding.Latin1.GetBytes(text + "\r\n");
+			var line = Bytes.FromString(text + "\r\n");
 			for (int offset = 0; offset < line.Length; offset += length - DEBUG_TIME_LENGTH) {
 				var slot = new byte[length];
 				Array.Copy(stamp, slot, Math.Min(stamp.Length, DEBUG_TIME_LENGTH));

@@ -13,7 +13,7 @@ namespace Selvinex.Common
 	public static class Bytes
 	{
 		/// <summary>
-		/// The arrays one after another; a null array counts as empty (RtuConnection starts its buffer at null).
+		/// The arrays one after another; a null array counts as empty.
 		/// </summary>
 		public static byte[] Combine(params byte[][] arrays) {
 			return arrays.SelectMany(i => i ?? new byte[0]).ToArray();

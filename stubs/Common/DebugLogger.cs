@@ -2,7 +2,7 @@
 namespace Selvinex.Common
 {
 	/// <summary>
-	/// A logger named after its owner (a text, or the owner's type); the code only creates it.
+	/// A logger named after its owner (a text, or the owner's type), which ToString gives back.
 	/// </summary>
 	public class DebugLogger
 	{

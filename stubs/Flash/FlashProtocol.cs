@@ -1,4 +1,6 @@
-// Stands in for the maker's Flash library and the module's boot loader (replacement written for this project): the loader is part of the device, so it is simulated here with a flash memory per port, which hands the build programmed whole to the simulated module behind the same port.
+// Stands in for the maker's Flash library and the module's boot loader (replacement written for this project): the loader is
+// part of the device, so it is simulated here with a flash memory per port, which hands the build programmed whole to the
+// simulated module behind the same port.
 namespace Selvinex.Flash
 {
 	using System;

@@ -3,9 +3,6 @@
 // stored text constructs but cannot be opened or used.
 namespace Selvinex.IO
 {
-	using System;
-
-
 	/// <summary>
 	/// A CAN port whose driver is not present; every use of the adapter fails.
 	/// </summary>
@@ -14,16 +11,12 @@ namespace Selvinex.IO
 		protected CanDriverStandIn(CommunicationPortInterfaceVendor vendor, int channel, CanPortBaudRate rate) : base(vendor, channel, rate) {
 		}
 
-		private NotSupportedException Missing() {
-			return new NotSupportedException($"The {this.Vendor} CAN driver is not available.");
-		}
-
-		protected override void OpenPort() => throw this.Missing();
-		protected override void ClosePort() => throw this.Missing();
-		protected override void FlushPort() => throw this.Missing();
-		protected override void SendPort(CanFrame frame) => throw this.Missing();
-		protected override bool ReceivePort(out CanFrame frame) => throw this.Missing();
-		protected override void AcceptPort(uint first, uint last) => throw this.Missing();
+		protected override void OpenPort() => throw this.DriverMissing();
+		protected override void ClosePort() => throw this.DriverMissing();
+		protected override void FlushPort() => throw this.DriverMissing();
+		protected override void SendPort(CanFrame frame) => throw this.DriverMissing();
+		protected override bool ReceivePort(out CanFrame frame) => throw this.DriverMissing();
+		protected override void AcceptPort(uint first, uint last) => throw this.DriverMissing();
 	}
 
 

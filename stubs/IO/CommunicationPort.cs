@@ -91,6 +91,13 @@ namespace Selvinex.IO
 			this.OnExchange -= listener.OnEvent;
 		}
 
+		/// <summary>
+		/// The error of a port whose device driver is not present.
+		/// </summary>
+		protected NotSupportedException DriverMissing() {
+			return new NotSupportedException($"The {this.Vendor} {this.Type} driver is not available.");
+		}
+
 		public override string ToString() {
 			return Strings.WordSequence(this.Type, this.Vendor, this.Channel);
 		}

@@ -3,9 +3,6 @@
 // demo modules need) with no slaves but cannot be opened or used.
 namespace Selvinex.IO
 {
-	using System;
-
-
 	public class HilscherProfinet : ProfinetPort
 	{
 		public override CyclicPortSlave[] Slaves => new CyclicPortSlave[0];
@@ -13,9 +10,9 @@ namespace Selvinex.IO
 		public HilscherProfinet(int channel) : base(CommunicationPortInterfaceVendor.Hilscher, channel) {
 		}
 
-		protected override void OpenPort() => throw HilscherScan.Missing(this);
-		protected override void ClosePort() => throw HilscherScan.Missing(this);
-		protected override void FlushPort() => throw HilscherScan.Missing(this);
+		protected override void OpenPort() => throw this.DriverMissing();
+		protected override void ClosePort() => throw this.DriverMissing();
+		protected override void FlushPort() => throw this.DriverMissing();
 	}
 
 
@@ -26,9 +23,9 @@ namespace Selvinex.IO
 		public HilscherEthernetip(int channel) : base(CommunicationPortInterfaceVendor.Hilscher, channel) {
 		}
 
-		protected override void OpenPort() => throw HilscherScan.Missing(this);
-		protected override void ClosePort() => throw HilscherScan.Missing(this);
-		protected override void FlushPort() => throw HilscherScan.Missing(this);
+		protected override void OpenPort() => throw this.DriverMissing();
+		protected override void ClosePort() => throw this.DriverMissing();
+		protected override void FlushPort() => throw this.DriverMissing();
 	}
 
 
@@ -39,17 +36,9 @@ namespace Selvinex.IO
 		public HilscherEthercat(int channel) : base(CommunicationPortInterfaceVendor.Hilscher, channel) {
 		}
 
-		protected override void OpenPort() => throw HilscherScan.Missing(this);
-		protected override void ClosePort() => throw HilscherScan.Missing(this);
-		protected override void FlushPort() => throw HilscherScan.Missing(this);
-	}
-
-
-	internal static class HilscherScan
-	{
-		internal static NotSupportedException Missing(CyclicPort port) {
-			return new NotSupportedException($"The {port.Vendor} {port.Type} driver is not available.");
-		}
+		protected override void OpenPort() => throw this.DriverMissing();
+		protected override void ClosePort() => throw this.DriverMissing();
+		protected override void FlushPort() => throw this.DriverMissing();
 	}
 
 

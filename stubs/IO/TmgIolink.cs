@@ -2,22 +2,15 @@
 // drivers are not rebuilt: the scan finds no master, and a port rebuilt from stored text constructs but cannot be opened or used.
 namespace Selvinex.IO
 {
-	using System;
-
-
 	public class TmgIolink : IolinkPort
 	{
 		public TmgIolink(int channel) : base(CommunicationPortInterfaceVendor.TMG, channel) {
 		}
 
-		private NotSupportedException Missing() {
-			return new NotSupportedException($"The {this.Vendor} IO-Link driver is not available.");
-		}
-
-		protected override void OpenPort() => throw this.Missing();
-		protected override void ClosePort() => throw this.Missing();
-		protected override void FlushPort() => throw this.Missing();
-		protected override byte[] ReadPort(ushort index, byte subindex) => throw this.Missing();
+		protected override void OpenPort() => throw this.DriverMissing();
+		protected override void ClosePort() => throw this.DriverMissing();
+		protected override void FlushPort() => throw this.DriverMissing();
+		protected override byte[] ReadPort(ushort index, byte subindex) => throw this.DriverMissing();
 	}
 
 

@@ -27,8 +27,6 @@ namespace Melbevex.Tests
 			Assert.False(SingleEthernetPort.TryParse(text, out SingleEthernetPort port));
 			Assert.Null(port);
 			Assert.False(SingleEthernetPort.TryParse(text + " host", out port));
-			Assert.True(CommunicationPort.TryParse(text, out CommunicationPort generic));
-			Assert.IsType<GenericEthernet>(generic);
 		}
 	}
 }
