@@ -149,7 +149,7 @@ namespace Selvinex.BKS
 		/// <summary>
 		/// Throws when the module does not answer.
 		/// </summary>
-		private protected void Exchange() {
+		private protected virtual void Exchange() {
 			if (!this.Answers)
 				throw new ErrorInfo(Localizer.GetString(("The module does not answer!", "Das Modul antwortet nicht!")));
 		}
@@ -312,11 +312,14 @@ namespace Selvinex.BKS
 		}
 
 		/// <summary>
-		/// Hands the control authority to a channel.
+		/// Hands the control authority to a channel and reports it as a write of ctrl_authority.
 		/// </summary>
 		public void SetAuthority(BksControlAuthority authority) {
 			this.Exchange();
 			this.Module.Authority = authority;
+			var parameter = this.CreateParameter(BksParameterCode.ctrl_authority);
+			parameter.SetValue((int)authority);
+			this.Send(new ParameterWrittenEvent(this, parameter));
 		}
 
 		/// <summary>

@@ -16,6 +16,14 @@ namespace Selvinex.BKS
 		}
 
 		/// <summary>
+		/// Each exchange takes the frames waiting on the CAN port, so that its listeners hear them.
+		/// </summary>
+		private protected override void Exchange() {
+			this.DropIncoming();
+			base.Exchange();
+		}
+
+		/// <summary>
 		/// Drops every frame that waits on the CAN port.
 		/// </summary>
 		public void DropIncoming() {

@@ -26,6 +26,13 @@ namespace Selvinex.BKS
 		/// </summary>
 		internal const ushort PASSWORD_CODE = 0x0220;
 
+		/// <summary>
+		/// The passwords of a module whose data name none.
+		/// </summary>
+		private static readonly Dictionary<BksUserLevel, string> DEFAULT_PASSWORDS = new Dictionary<BksUserLevel, string> {
+			{ BksUserLevel.OPERATOR, "00000000" }, { BksUserLevel.USER, "user" }, { BksUserLevel.SERVICE, "service" }, { BksUserLevel.ROOT, "root" },
+		};
+
 		private const int HISTORY_ENTRIES = 32;
 		private const int DEBUG_SLOTS = 128;
 		private const int DEBUG_TIME_LENGTH = 14;
@@ -38,6 +45,7 @@ namespace Selvinex.BKS
 		private readonly Dictionary<BksParameterCode, AdiParameter> values = new Dictionary<BksParameterCode, AdiParameter>();
 		private readonly Dictionary<BksUserLevel, byte[]> passwords = new Dictionary<BksUserLevel, byte[]>();
 		private readonly DateTime powerOn = DateTime.Now;
+		private readonly double hoursBefore;
 		private readonly List<string> history = new List<string>();
 		private readonly List<byte[]> debug = new List<byte[]>();
 		private int entries;
@@ -61,8 +69,8 @@ namespace Selvinex.BKS
 		internal bool IntelFormat { get; private set; }
 
 		/// <summary>
-		/// A module with the defaults of every parameter, overwritten by the given data (in the module's byte order); data
-		/// under a password code become the password of that level.
+		/// A module with the defaults of every parameter and password, overwritten by the given data (in the module's byte
+		/// order); data under a password code become the password of that level.
 		/// </summary>
 		internal SimulatedModule(bool intelFormat, IDictionary<BksParameterCode, byte[]> data) {
 			this.IntelFormat = intelFormat;
@@ -71,6 +79,8 @@ namespace Selvinex.BKS
 				parameter.SetText(descriptor.Default);
 				this.values[descriptor.Code] = parameter;
 			}
+			foreach (var item in DEFAULT_PASSWORDS)
+				this.passwords[item.Key] = this.Login(Bytes.FromString(item.Value));
 			foreach (var item in data ?? new Dictionary<BksParameterCode, byte[]>()) {
 				if (this.values.TryGetValue(item.Key, out AdiParameter parameter)) {
 					if (item.Value.Length != parameter.Descriptor.Length)
@@ -84,6 +94,7 @@ namespace Selvinex.BKS
 				}
 			}
 			this.position = this.Value(BksParameterCode.actual_pos) * 1000.0;
+			this.hoursBefore = this.values[BksParameterCode.statistics].GetValue(0, (int)BksStatisticsCounter.OperatingHours);
 			this.Start();
 		}
 
@@ -141,19 +152,24 @@ namespace Selvinex.BKS
 		#region parameters
 
 		/// <summary>
-		/// The data of the parameter in the module's byte order.
+		/// The data of the parameter in the module's byte order. The operating hours count on from those of the data since
+		/// power-on.
 		/// </summary>
 		internal byte[] Read(BksParameterCode code) {
 			this.Advance();
+			if (code == BksParameterCode.statistics)
+				this.values[code].SetValue(0, (int)BksStatisticsCounter.OperatingHours, Math.Floor(this.hoursBefore + (DateTime.Now - this.powerOn).TotalHours));
 			return (byte[])this.values[code].Data.Clone();
 		}
 
 		/// <summary>
-		/// Takes the data of the parameter (in the module's byte order) and does what the parameter asks for.
+		/// Takes the data of the parameter (in the module's byte order) and does what the parameter asks for. Each write but
+		/// a request of a debug message adds a debug message.
 		/// </summary>
 		internal void Write(BksParameterCode code, byte[] data) {
 			this.Advance();
-			this.Debug("Write " + Bks.GetParameterIdentifier(code) + " " + BitConverter.ToString(data));
+			if (code != BksParameterCode.dbg_msg_req)
+				this.Debug("Write " + Bks.GetParameterIdentifier(code) + " " + BitConverter.ToString(data));
 			if (code == BksParameterCode.login) {
 				var match = this.passwords.Where(i => i.Value.SequenceEqual(this.Login(data))).Select(i => (BksUserLevel?)i.Key).FirstOrDefault();
 				if (match.HasValue)

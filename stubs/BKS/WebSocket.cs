@@ -39,7 +39,7 @@ namespace Selvinex.BKS
 				SubnetMask = IPAddress.Parse("255.255.255.0"),
 				HostName = string.Empty,
 			};
-			return new HmsHicpModuleInfo(Bks.GetProductName(module.Type, module.Fieldbus), mac, Enum.IsDefined(typeof(BksGripperType), module.Type), configuration);
+			return HmsHicp.Answer(new HmsHicpModuleInfo(Bks.GetProductName(module.Type, module.Fieldbus), mac, Enum.IsDefined(typeof(BksGripperType), module.Type), configuration));
 		}
 
 		/// <summary>

@@ -104,7 +104,7 @@ namespace Selvinex.IO
 
 		/// <summary>
 		/// Rebuilds a port written by ToString, as the port scan would make it: the generic Ethernet
-		/// port or a driver's numbered channel. Text of any other form gives false and null.
+		/// port, a Modbus RTU line or a driver's numbered channel. Text of any other form gives false and null.
 		/// </summary>
 		public static bool TryParse(string s, out CommunicationPort result) {
 			result = null;
@@ -116,6 +116,13 @@ namespace Selvinex.IO
 			var vendor = (CommunicationPortInterfaceVendor)Enum.Parse(typeof(CommunicationPortInterfaceVendor), words[1]);
 			if (type == CommunicationPortInterfaceType.Ethernet && vendor == CommunicationPortInterfaceVendor.Generic && words[2] == INTERFACE_CHANNEL) {
 				result = new GenericEthernet();
+			}
+			else if (type == CommunicationPortInterfaceType.Modbus && vendor == CommunicationPortInterfaceVendor.RTU) {
+				string[] parts = words[2].Split(':');
+				if (parts.Length == 2 && parts[0].StartsWith("COM", StringComparison.Ordinal) && byte.TryParse(parts[0].Substring(3), NumberStyles.None, CultureInfo.InvariantCulture, out byte com)
+					&& int.TryParse(parts[1], NumberStyles.None, CultureInfo.InvariantCulture, out int rate) && Enum.IsDefined(typeof(RtuModbusBaudRate), rate)) {
+					result = new RtuModbus(com, (RtuModbusBaudRate)rate);
+				}
 			}
 			else if (int.TryParse(words[2], NumberStyles.None, CultureInfo.InvariantCulture, out int channel)) {
 				result = CreateDriverPort(type, vendor, channel);

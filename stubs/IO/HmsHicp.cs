@@ -1,9 +1,11 @@
 // Stands in for the maker's IO library (replacement written for this project): discovery and IP configuration of Ethernet
 // modules over the HMS IP configuration protocol. A device protocol is not rebuilt: nothing is sent on the network, the
-// search finds no module, and a wink or a new configuration cannot be delivered.
+// search finds no module, and a new configuration cannot be delivered. A wink is taken for a module found by address,
+// but there is no LED to blink.
 namespace Selvinex.IO
 {
 	using System;
+	using System.Collections.Generic;
 	using System.Net;
 	using System.Net.NetworkInformation;
 
@@ -59,6 +61,17 @@ namespace Selvinex.IO
 
 	public static class HmsHicp
 	{
+		private static readonly HashSet<PhysicalAddress> answered = new HashSet<PhysicalAddress>();
+
+		/// <summary>
+		/// Hands out the info of a module found by address (WebSocket.RetrieveModuleInfo); that module takes a wink.
+		/// </summary>
+		internal static HmsHicpModuleInfo Answer(HmsHicpModuleInfo info) {
+			lock (answered)
+				answered.Add(info.MacAddress);
+			return info;
+		}
+
 		/// <summary>
 		/// The modules that answer the search; none here.
 		/// </summary>
@@ -74,8 +87,13 @@ namespace Selvinex.IO
 			return false;
 		}
 
+		/// <summary>
+		/// Takes the wink for a module whose info was handed out here; any other module is not reached.
+		/// </summary>
 		public static void SendWink(HmsHicpModuleInfo info) {
-			throw new NotSupportedException("The IP configuration protocol is not available.");
+			lock (answered)
+				if (!answered.Contains(info.MacAddress))
+					throw new NotSupportedException("The IP configuration protocol is not available.");
 		}
 
 		public static void SetConfiguration(PhysicalAddress macAddress, HmsHicpDeviceConfiguration configuration, out HmsHicpModuleInfo info) {

@@ -31,7 +31,10 @@ namespace Selvinex.IO
 		public byte Com { get; private set; }
 		public RtuModbusBaudRate Rate { get; private set; }
 
-		public RtuModbus(byte com, RtuModbusBaudRate rate) : base(CommunicationPortInterfaceType.Modbus, CommunicationPortInterfaceVendor.RTU, $"COM{com}") {
+		/// <summary>
+		/// The channel is the COM port and its rate, e.g. COM3:115200.
+		/// </summary>
+		public RtuModbus(byte com, RtuModbusBaudRate rate) : base(CommunicationPortInterfaceType.Modbus, CommunicationPortInterfaceVendor.RTU, $"COM{com}:{(int)rate}") {
 			this.Com = com;
 			this.Rate = rate;
 			this.serial = new SerialPort($"COM{com}", (int)rate, Parity.Even, 8, StopBits.One);
