@@ -27,8 +27,9 @@ namespace Selvinex.BKS
 
 		/// <summary>
 		/// What the module at the address tells about itself: a simulated module of its own, fixed at that address, with
-		/// a locally administered MAC address made of the address's last four bytes. The simulated module answers at once,
-		/// so there is nothing to wait for up to timeout (ms).
+		/// a locally administered MAC address made of the address's last four bytes and no gateway or DNS server (0.0.0.0);
+		/// the info joins the simulated segment of HmsHicp. The simulated module answers at once, so there is nothing to
+		/// wait for up to timeout (ms).
 		/// </summary>
 		public static HmsHicpModuleInfo RetrieveModuleInfo(IPAddress address, int timeout) {
 			var module = new SimulatedModule(true, null);
@@ -37,6 +38,9 @@ namespace Selvinex.BKS
 				DhcpEnabled = false,
 				IpAddress = address,
 				SubnetMask = IPAddress.Parse("255.255.255.0"),
+				DefaultGateway = IPAddress.Any,
+				PrimaryDns = IPAddress.Any,
+				SecondaryDns = IPAddress.Any,
 				HostName = string.Empty,
 			};
 			return HmsHicp.Answer(new HmsHicpModuleInfo(Bks.GetProductName(module.Type, module.Fieldbus), mac, Enum.IsDefined(typeof(BksGripperType), module.Type), configuration));

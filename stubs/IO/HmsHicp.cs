@@ -1,11 +1,13 @@
 // Stands in for the maker's IO library (replacement written for this project): discovery and IP configuration of Ethernet
-// modules over the HMS IP configuration protocol. A device protocol is not rebuilt: nothing is sent on the network, the
-// search finds no module, and a new configuration cannot be delivered. A wink is taken for a module found by address,
-// but there is no LED to blink.
+// modules over the HMS IP configuration protocol. A device protocol is not rebuilt: nothing is sent on the network. The
+// simulated Ethernet segment is the set of modules whose info was handed out here (one per MAC address, the newest
+// answer counts): the search finds them, an address is taken when one of them holds it, a new configuration is stored
+// for them, and they take the wink, though there is no LED to blink.
 namespace Selvinex.IO
 {
 	using System;
 	using System.Collections.Generic;
+	using System.Linq;
 	using System.Net;
 	using System.Net.NetworkInformation;
 
@@ -61,43 +63,53 @@ namespace Selvinex.IO
 
 	public static class HmsHicp
 	{
-		private static readonly HashSet<PhysicalAddress> answered = new HashSet<PhysicalAddress>();
+		private static readonly Dictionary<PhysicalAddress, HmsHicpModuleInfo> segment = new Dictionary<PhysicalAddress, HmsHicpModuleInfo>();
 
 		/// <summary>
-		/// Hands out the info of a module found by address (WebSocket.RetrieveModuleInfo); that module takes a wink.
+		/// Hands out the info of a module and puts it on the segment, in place of an older info with the same MAC address.
 		/// </summary>
 		internal static HmsHicpModuleInfo Answer(HmsHicpModuleInfo info) {
-			lock (answered)
-				answered.Add(info.MacAddress);
+			lock (segment)
+				segment[info.MacAddress] = info;
 			return info;
 		}
 
 		/// <summary>
-		/// The modules that answer the search; none here.
+		/// The modules that answer the search: those of the segment.
 		/// </summary>
 		public static HmsHicpModuleInfo[] FindModules() {
-			return new HmsHicpModuleInfo[0];
+			lock (segment)
+				return segment.Values.ToArray();
 		}
 
 		/// <summary>
-		/// False, with info null, when no module answers at the address; none does here.
+		/// False, with info null, when no module of the segment answers at the address.
 		/// </summary>
 		public static bool TryGetInfo(IPAddress address, out HmsHicpModuleInfo info) {
-			info = null;
-			return false;
+			lock (segment)
+				info = segment.Values.FirstOrDefault(module => address.Equals(module.DeviceConfiguration.IpAddress));
+			return info != null;
 		}
 
 		/// <summary>
-		/// Takes the wink for a module whose info was handed out here; any other module is not reached.
+		/// Takes the wink for a module of the segment; any other module is not reached.
 		/// </summary>
 		public static void SendWink(HmsHicpModuleInfo info) {
-			lock (answered)
-				if (!answered.Contains(info.MacAddress))
+			lock (segment)
+				if (!segment.ContainsKey(info.MacAddress))
 					throw new NotSupportedException("The IP configuration protocol is not available.");
 		}
 
+		/// <summary>
+		/// Stores the configuration for the module of the segment with the MAC address and hands back its new info; any
+		/// other module is not reached.
+		/// </summary>
 		public static void SetConfiguration(PhysicalAddress macAddress, HmsHicpDeviceConfiguration configuration, out HmsHicpModuleInfo info) {
-			throw new NotSupportedException("The IP configuration protocol is not available.");
+			lock (segment) {
+				if (!segment.TryGetValue(macAddress, out var module))
+					throw new NotSupportedException("The IP configuration protocol is not available.");
+				info = Answer(new HmsHicpModuleInfo(module.ModuleName, macAddress, module.IsSupported, configuration));
+			}
 		}
 	}
 }
