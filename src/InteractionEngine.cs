@@ -99,82 +99,87 @@ namespace Melbevex
 			this.connection.Initialize();
 			this.InvokeSearch();
 			var modules = new List<InteractionModule>();
-			while (!this.Terminating) {
-				if (this.search) {
-					this.OnStartSearch(new StartSearchEvent(this));
-					// Pending tasks are dropped and a running one is told to terminate, because
-					// the modules they target may vanish after the search.
-					modules.ForEach(i => i.FlushTasks());
-					(List<InteractionModule> Modules, List<WarningInfo> Warnings) result;
-					try {
-						result = this.connection.Search();
-					}
-					catch (ThreadAbortException) {
-						// An abort during the search is cancelled so that the loop can leave
-						// normally and Deinitialize still runs.
-						Thread.ResetAbort();
-						break;
-					}
-					catch (Exception e) {
-						this.OnFailSearch(new FailSearchEvent(this, e));
-						// A failed search still completes with an empty module list and one
-						// warning, so listeners always get a finish event.
-						result = (new List<InteractionModule>(), new List<WarningInfo>() { new WarningInfo(Localizer.GetString(("The module search aborted due to an error!", "Die Modulsuche wurde aufgrund eines Fehlers abgebrochen!")))});
-					}
-					int demo = 0;
-					foreach (var stream in Utils.FindResources(Assembly.GetExecutingAssembly(), ".prmx")) {
-						// Each embedded ".prmx" resource adds a demo module named "Demo #1", "Demo
-						// #2" and so on, even when the real search failed.
-						result.Modules.Add(new BksModule(new VirtualSocket(new HilscherEthernetip(0x0), stream), $"Demo #{++demo}"));
-					}
-					// Cleared before the events fire, so a search requested by a listener runs
-					// again on the next pass.
-					this.search = false;
-					this.OnFinishSearch(new FinishSearchEvent(this, result.Modules.ToArray(), result.Warnings.ToArray()));
-					// Modules are matched by Identifier; a known module that shut down or is
-					// missing from the new result is detached.
-					foreach (var module in modules.FindAll(i => i.Shutdown || result.Modules.TrueForAll(j => j.Identifier != i.Identifier))) {
-						modules.Remove(module);
-						this.OnDetachModule(new DetachModuleEvent(this, module));
-					}
-					// Only modules with a new Identifier are attached; a found module whose
-					// Identifier is already known is ignored and the existing instance kept.
-					foreach (var module in result.Modules.FindAll(i => modules.TrueForAll(j => j.Identifier != i.Identifier))) {
-						modules.Add(module);
-						this.OnAttachModule(new AttachModuleEvent(this, module));
-					}
-				}
-				else {
-					var idle = true;
-					// Walks backwards so removing a module does not skip the next one; each module
-					// runs at most one task per pass.
-					for (var i = modules.Count - 1; i >= 0 && !this.Terminating; i--) {
-						var module = modules[i];
-						if (module.Shutdown) {
+			try {
+				while (!this.Terminating) {
+					if (this.search) {
+						// Cleared before the search, so a search requested while it runs, or by a
+						// listener of its events, runs again on the next pass.
+						this.search = false;
+						this.OnStartSearch(new StartSearchEvent(this));
+						// Pending tasks are dropped and a running one is told to terminate, because
+						// the modules they target may vanish after the search.
+						modules.ForEach(i => i.FlushTasks());
+						(List<InteractionModule> Modules, List<WarningInfo> Warnings) result;
+						try {
+							result = this.connection.Search();
+						}
+						catch (ThreadAbortException) {
+							// An abort during the search is cancelled so that the loop can leave
+							// normally and Deinitialize still runs.
+							Thread.ResetAbort();
+							break;
+						}
+						catch (Exception e) {
+							this.OnFailSearch(new FailSearchEvent(this, e));
+							// A failed search still completes with an empty module list and one
+							// warning, so listeners always get a finish event.
+							result = (new List<InteractionModule>(), new List<WarningInfo>() { new WarningInfo(Localizer.GetString(("The module search aborted due to an error!", "Die Modulsuche wurde aufgrund eines Fehlers abgebrochen!")))});
+						}
+						int demo = 0;
+						foreach (var stream in Utils.FindResources(Assembly.GetExecutingAssembly(), ".prmx")) {
+							// Each embedded ".prmx" resource adds a demo module named "Demo #1", "Demo
+							// #2" and so on, even when the real search failed.
+							result.Modules.Add(new BksModule(new VirtualSocket(new HilscherEthernetip(0x0), stream), $"Demo #{++demo}"));
+						}
+						this.OnFinishSearch(new FinishSearchEvent(this, result.Modules.ToArray(), result.Warnings.ToArray()));
+						// Modules are matched by Identifier; a known module that shut down or is
+						// missing from the new result is detached.
+						foreach (var module in modules.FindAll(i => i.Shutdown || result.Modules.TrueForAll(j => j.Identifier != i.Identifier))) {
 							modules.Remove(module);
 							this.OnDetachModule(new DetachModuleEvent(this, module));
 						}
-						else if (module.DequeueTask(out var task)) {
-							try {
-								task.Execute();
-							}
-							catch (ThreadAbortException) {
-								Thread.ResetAbort();
-								break;
-							}
-							finally {
-								idle = false;
-							}
+						// Only modules with a new Identifier are attached; a found module whose
+						// Identifier is already known is ignored and the existing instance kept.
+						foreach (var module in result.Modules.FindAll(i => modules.TrueForAll(j => j.Identifier != i.Identifier))) {
+							modules.Add(module);
+							this.OnAttachModule(new AttachModuleEvent(this, module));
 						}
 					}
-					if (!this.Terminating) {
-						// Sleeps 1 ms only when no task ran; Sleep(0) after work just yields so
-						// queued tasks keep flowing.
-						Thread.Sleep(idle ? 1 : 0);
+					else {
+						var idle = true;
+						// Walks backwards so removing a module does not skip the next one; each module
+						// runs at most one task per pass.
+						for (var i = modules.Count - 1; i >= 0 && !this.Terminating; i--) {
+							var module = modules[i];
+							if (module.Shutdown) {
+								modules.Remove(module);
+								this.OnDetachModule(new DetachModuleEvent(this, module));
+							}
+							else if (module.DequeueTask(out var task)) {
+								try {
+									task.Execute();
+								}
+								catch (ThreadAbortException) {
+									Thread.ResetAbort();
+									break;
+								}
+								finally {
+									idle = false;
+								}
+							}
+						}
+						if (!this.Terminating) {
+							// Sleeps 1 ms only when no task ran; Sleep(0) after work just yields so
+							// queued tasks keep flowing.
+							Thread.Sleep(idle ? 1 : 0);
+						}
 					}
 				}
 			}
-			this.connection.Deinitialize();
+			finally {
+				// The port is released however the loop ends.
+				this.connection.Deinitialize();
+			}
 		}
 
 		public override void Subscribe(IListener listener) {

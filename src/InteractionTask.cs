@@ -129,6 +129,7 @@ namespace Melbevex
 		
 		public void Reset() {
 			this.State = InteractionTaskState.Ready;
+			this.termination = false;
 		}
 
 		/// <summary>
@@ -145,10 +146,9 @@ namespace Melbevex
 		
 		public void Execute() {
 			try {
+				// A termination requested after the task was queued, even before it started,
+				// cancels it at its first AssertExecution.
 				this.OnStart(new StartEvent(this));
-				// Cleared after the start event, so a termination requested before the task
-				// started is dropped when it runs.
-				this.termination = false;
 				this.ExecuteTask();
 				this.OnFinish(new FinishEvent(this));
 			}

@@ -85,8 +85,9 @@ namespace Melbevex
         idQueue = new Queue<byte>(idQueue.OrderBy(x => random.Next()));
       }
       
-      try
-      {      
+      // A failing port read or write ends the scan with its exception, so no slave goes missing
+      // unnoticed.
+      {
         // Empty receiving buffer 
         while (port.Receive(byte.MaxValue, out _));
 
@@ -102,9 +103,9 @@ namespace Melbevex
             receiveBuffer = Bytes.Combine(receiveBuffer, data);
 
             // Looks for a reply with function 0x03 and byte count 0x02. The address byte comes
-            // just before it, so the match must be at index > 0, and six more bytes are needed.
+            // just before it, so a match at index 0 is skipped, and six more bytes are needed.
             // After each match the buffer keeps only what follows.
-            for (int index = 0, crcResultIndex; (index = crcResultIndex = Bytes.Search(receiveBuffer, new byte[] { 0x03, 0x02 })) > 0 && receiveBuffer.Length - index >= 6; receiveBuffer = (receiveBuffer.Length > index + 6) ? Bytes.Extract(receiveBuffer, index + 6, receiveBuffer.Length - index - 6) : new byte[0])
+            for (int index = 0, crcResultIndex; (index = crcResultIndex = Bytes.Search(receiveBuffer, new byte[] { 0x03, 0x02 })) >= 0 && receiveBuffer.Length - index >= 6; receiveBuffer = (receiveBuffer.Length > index + 6) ? Bytes.Extract(receiveBuffer, index + 6, receiveBuffer.Length - index - 6) : new byte[0])
             {
               // Accepted only if the register value's high byte equals the address, and the CRC
               // over address, function, count and two data bytes matches the little-endian CRC
@@ -130,8 +131,7 @@ namespace Melbevex
             System.Threading.Thread.Sleep(10);
           }
         }
-      } 
-      catch { }
+      }
   
       idList.Sort();
       return idList.ToArray();

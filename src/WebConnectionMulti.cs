@@ -72,9 +72,10 @@ namespace Melbevex
                     break;
                 }
             }
-            // Profiles is a bit mask: domain 1 + private 2 + public 4 = 7. Anything other than
-            // exactly 7, including 0 when no rule matched, gives the firewall warning.
-            if (num != 7)
+            // Profiles is a bit mask: domain 1 + private 2 + public 4. A rule for all profiles may
+            // hold more bits; one that lacks any of the three, or 0 when no rule matched, gives the
+            // firewall warning.
+            if ((num & 7) != 7)
                 warnings.Add(new WarningInfo(Localizer.GetString(("The application is restricted by the Windows Firewall", "Die Anwendung ist durch die Windows-Firewall eingeschränkt"))));
             return (interactionModules, warnings);
         }

@@ -59,6 +59,7 @@ namespace Melbevex.Controls {
         /// </summary>
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
         {
+            base.OnRenderSizeChanged(sizeInfo);
             if (VisualUtils.WidthChangedOverThreshold(
                 sizeInfo, BUTTON_SPACE_MINIMUM, out var visible))
             {

@@ -292,6 +292,7 @@ namespace Melbevex.Controls
 
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
         {
+            base.OnRenderSizeChanged(sizeInfo);
             // Captions are shown only when the width is past the 510 threshold. Otherwise the
             // menus shrink from 140 to 80.
             if (VisualUtils.WidthChangedOverThreshold(sizeInfo, 510, out Boolean captions))

@@ -297,6 +297,7 @@ namespace Melbevex.Controls
 
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
         {
+            base.OnRenderSizeChanged(sizeInfo);
             // Visibility changes only when the helper reports that the width crossed 200. Between
             // crossings, the hint keeps its last state, which starts as the XAML default.
             if (VisualUtils.WidthChangedOverThreshold(sizeInfo, 200, out var wide))

@@ -65,6 +65,7 @@ namespace Melbevex.Controls
 
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
         {
+            base.OnRenderSizeChanged(sizeInfo);
             if (VisualUtils.WidthChangedOverThreshold(sizeInfo, 510, out bool wide))
             {
                 roundButtonFastStop.IsCaptionVisible = roundButtonAcknowledge.IsCaptionVisible = roundButtonReference.IsCaptionVisible = roundButtonStop.IsCaptionVisible = wide;

@@ -60,6 +60,7 @@ namespace Melbevex.Controls
 
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
         {
+            base.OnRenderSizeChanged(sizeInfo);
             // The slider and direction image shrink below 250 px. Button captions are hidden below
             // 330 px.
             if (VisualUtils.WidthChangedOverThreshold(sizeInfo, 250, out bool isWide))

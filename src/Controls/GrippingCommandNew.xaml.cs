@@ -126,6 +126,7 @@ namespace Melbevex.Controls
 
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
         {
+            base.OnRenderSizeChanged(sizeInfo);
             bool flag;
 
             if (sizeInfo.WidthChangedOverThreshold(250,out flag))
@@ -156,7 +157,7 @@ namespace Melbevex.Controls
             else if (sender == barButtonSoft)
             {
                 barButtonBasic.IsHighlighted = barButtonStrong.IsHighlighted = false;
-                barButtonSoft.IsHighlighted = !(textEditVelocity.IsEnabled = rangeSliderVelocity.IsEnabled = true);
+                barButtonSoft.IsHighlighted = (textEditVelocity.IsEnabled = rangeSliderVelocity.IsEnabled = true);
             }
             else if (sender == barButtonStrong)
             {

@@ -68,6 +68,7 @@ namespace Melbevex.Controls
 
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
         {
+            base.OnRenderSizeChanged(sizeInfo);
             // Buttons change only when the width crosses 350: wide gives 140-wide buttons with
             // captions, narrow gives 80-wide buttons without.
             if (VisualUtils.WidthChangedOverThreshold(sizeInfo, 350, out bool value))

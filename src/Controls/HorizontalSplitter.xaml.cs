@@ -41,6 +41,7 @@ namespace Melbevex.Controls
         /// </summary>
         protected override void OnLostKeyboardFocus(KeyboardFocusChangedEventArgs e)
         {
+            base.OnLostKeyboardFocus(e);
             IsFocusVisible = false;
         }
     }

@@ -45,8 +45,13 @@ namespace Melbevex.Controls
                 ulong mask = 0;
                 for (int i = 0; i < Definition.Size; i++)
                     mask |= 1UL << i;
+                ulong bits = (Frame >> Definition.Start) & mask;
+                // A signed value has its top bit copied into the bits above Size, so 12 bits FFE
+                // read as -2.
+                if (Definition.Sign && (bits & (1UL << (Definition.Size - 1))) != 0)
+                    bits |= ~mask;
                 // Byte order of data follows BitConverter, and the array always has 8 bytes.
-                byte[] data = BitConverter.GetBytes((Frame >> Definition.Start) & mask);
+                byte[] data = BitConverter.GetBytes(bits);
                 // Single-bit signals show as a boolean whatever their declared type.
                 if (Definition.Size == 1)
                     return Localizer.GetBooleanString(data[0] > 0);

@@ -34,6 +34,7 @@ namespace Melbevex.Controls
 
 		protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
 		{
+			base.OnRenderSizeChanged(sizeInfo);
 			Boolean wide;
 
 			// Crossing 330 px switches between 140-wide captioned buttons and 80-wide buttons

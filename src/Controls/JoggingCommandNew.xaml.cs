@@ -62,6 +62,7 @@ namespace Melbevex.Controls
 
 		protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
 		{
+			base.OnRenderSizeChanged(sizeInfo);
 			Boolean wide;
 
 			if (VisualUtils.WidthChangedOverThreshold(sizeInfo, 250, out wide))

@@ -95,6 +95,7 @@ namespace Melbevex.Controls
         }
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
         {
+            base.OnRenderSizeChanged(sizeInfo);
             // Acts only when the helper reports a change across 400. Captions show above that
             // width, and icons only below it.
             if (VisualUtils.WidthChangedOverThreshold(sizeInfo, 400, out bool overThreshold))

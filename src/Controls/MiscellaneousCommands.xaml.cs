@@ -75,6 +75,7 @@ namespace Melbevex.Controls
 
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
         {
+            base.OnRenderSizeChanged(sizeInfo);
             // Resized only when the width crosses 510: 140 wide with captions above it, 80 without
             // captions below it.
             if(sizeInfo.WidthChangedOverThreshold(510.0, out bool large))

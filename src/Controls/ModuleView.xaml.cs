@@ -57,6 +57,7 @@ namespace Melbevex.Controls
         public ModuleView() => InitializeComponent();
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
         {
+            base.OnRenderSizeChanged(sizeInfo);
             // The divider is toggled only when the helper reports that the width crossed 300. It
             // is visible in wide mode and collapsed otherwise.
             if (VisualUtils.WidthChangedOverThreshold(sizeInfo, 300.0, out bool wideMode))

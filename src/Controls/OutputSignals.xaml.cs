@@ -98,6 +98,7 @@ namespace Melbevex.Controls
         #region Event handlers (visual)
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
         {
+            base.OnRenderSizeChanged(sizeInfo);
             // Runs only when the call reports a threshold crossing. A true flag gives 140-wide
             // buttons with captions, false gives 80-wide buttons without.
             if (sizeInfo.WidthChangedOverThreshold(210, out bool narrow))

@@ -55,6 +55,7 @@ namespace Melbevex.Controls
             Name = definition.Name;
             Start = definition.Start;
             Size = definition.Size;
+            Sign = definition.Sign;
             Enumeration = definition.Keys.Length != 0;
             // One-bit signals are shown as Boolean whatever their DBC type.
             Type = definition.Size == 1 ? "Boolean" : definition.Type.ToString();

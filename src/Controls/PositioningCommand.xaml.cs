@@ -56,6 +56,7 @@ namespace Melbevex.Controls
         /// </summary>
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
         {
+            base.OnRenderSizeChanged(sizeInfo);
             if (VisualUtils.WidthChangedOverThreshold(sizeInfo, 250, out bool wide))
             {
                 textEditPositionAbsolute.Width = rangeSliderPositionAbsolute.Width = textEditPositionRelative.Width = rangeSliderPositionRelative.Width = textEditVelocity.Width = rangeSliderVelocity.Width = wide ? 100 : 40;

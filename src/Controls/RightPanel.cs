@@ -34,6 +34,7 @@ namespace Melbevex.Controls
         }
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
         {
+            base.OnRenderSizeChanged(sizeInfo);
             // Captions change only when the helper reports the 450 threshold. The out flag then
             // decides whether all three captions show, so the buttons stay consistent.
             if (VisualUtils.WidthChangedOverThreshold(sizeInfo, 450, out bool widthChanged))

@@ -28,6 +28,7 @@ namespace Melbevex.Controls
 
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
         {
+            base.OnRenderSizeChanged(sizeInfo);
             // Acts only when the width crosses 510, not on every resize; wide buttons get 140 with
             // captions, narrow ones 80 without.
             if (VisualUtils.WidthChangedOverThreshold(sizeInfo, 510, out bool isWide))

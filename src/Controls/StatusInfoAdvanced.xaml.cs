@@ -425,6 +425,7 @@ namespace Melbevex.Controls
 
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
         {
+            base.OnRenderSizeChanged(sizeInfo);
             // The label column is resized only when the helper reports that the width crossed 220.
             // Its out value chooses between an unlimited width and a 40-unit cap.
             if (VisualUtils.WidthChangedOverThreshold(sizeInfo, 220, out bool changed))

@@ -197,7 +197,7 @@ namespace Melbevex.Controls
         (sender as ModuleItem).IsAttaching = true;
         MainWindow.Current.OnEvent(new SwitchToOperationEvent(this, sender as ModuleItem));
         this.textBlockSearchIssues.Visibility = Visibility.Collapsed;
-        this.textBlockCurrentInfo.Text = Localizer.GetString(("Loading module...", "Modul wird geladen..."));
+        this.textBlockCurrentInfo.Text = Localizer.GetString(this.currentInfo = ("Loading module...", "Modul wird geladen..."));
         this.IsWaiting = true;
       }
     }

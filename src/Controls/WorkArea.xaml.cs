@@ -102,9 +102,11 @@ namespace Melbevex.Controls
         /// </summary>
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
         {
+            base.OnRenderSizeChanged(sizeInfo);
             if (VisualUtils.WidthChangedOverThreshold(sizeInfo, 560.0, out bool isWide))
             {
                 barButtonRecordStart.IsCaptionVisible =
+                    barButtonRecordStop.IsCaptionVisible =
                     barButtonClear.IsCaptionVisible =
                     filterMenu.IsCaptionVisible = isWide;
             }

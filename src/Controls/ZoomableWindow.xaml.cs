@@ -129,7 +129,7 @@ namespace Melbevex.Controls
         }
 
         /// <summary>
-        /// No reference to the timer is kept, so the caller cannot stop it later.
+        /// The timer stops when the window closes.
         /// </summary>
         public void StartTimer(EventHandler handler, TimeSpan interval)
         {
@@ -138,6 +138,7 @@ namespace Melbevex.Controls
                 Interval = interval
             };
             timer.Tick += handler;
+            Closed += (sender, e) => timer.Stop();
             timer.Start();
         }
 

@@ -317,6 +317,7 @@ namespace Melbevex.Controls
 
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
         {
+            base.OnRenderSizeChanged(sizeInfo);
             // MaxWidth is only touched when the helper reports a change relative to the 220 px
             // width threshold. Other size changes leave the name column as it is.
             if (VisualUtils.WidthChangedOverThreshold(sizeInfo, 220.0, out var wide))

@@ -84,7 +84,7 @@ namespace Melbevex.Scripting
             {
                 force = double.MaxValue;
             }
-            else if (byte.TryParse(this.textEditForce.Text, out byte force2))
+            else if (double.TryParse(this.textEditForce.Text, out double force2))
             {
                 force = force2;
             }

@@ -95,6 +95,7 @@ namespace Melbevex.Scripting
 
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
         {
+            base.OnRenderSizeChanged(sizeInfo);
             // The threshold is 510 when editable, because four buttons are then visible, and 210
             // otherwise, when only Start and Stop are. In verbose mode each button is 140 wide and
             // shows its caption; otherwise each is 80 wide without a caption.

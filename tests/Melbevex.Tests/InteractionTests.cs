@@ -28,6 +28,7 @@ namespace Melbevex.Tests
 				this.body = body;
 			}
 			protected override void ExecuteTask() {
+				this.AssertExecution();
 				this.body();
 			}
 		}
@@ -69,6 +70,18 @@ namespace Melbevex.Tests
 			module.FlushTasks();
 			Assert.False(module.DequeueTask(out _));
 			Assert.True(module.IsIdle);
+
+			// A task dequeued but not yet started when the flush comes cancels once it runs.
+			new Task(module, () => { }).Enqueue();
+			Assert.True(module.DequeueTask(out var dequeued));
+			module.FlushTasks();
+			dequeued.Execute();
+			Assert.Equal(InteractionTaskState.Canceled, dequeued.State);
+			// Queued again, it runs through.
+			dequeued.Enqueue();
+			Assert.True(module.DequeueTask(out _));
+			dequeued.Execute();
+			Assert.Equal(InteractionTaskState.Finished, dequeued.State);
 		}
 
 		[Fact]

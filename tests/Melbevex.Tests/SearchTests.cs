@@ -22,6 +22,8 @@ namespace Melbevex.Tests
 		private class RtuLine : RtuModbus
 		{
 			private readonly Queue<byte[]> replies = new Queue<byte[]>();
+			// The first reply on the line has lost its address byte.
+			private byte[] stray = { 0x03, 0x02, 0x05, 0x00, 0x12, 0x34 };
 
 			public RtuLine() : base(1, RtuModbusBaudRate.Baud19200) {
 			}
@@ -29,6 +31,10 @@ namespace Melbevex.Tests
 			public override void Send(byte[] data) {
 				if (data.Length != 8 || RtuSocket.CalculateCrc(data, 0, 6) != BitConverter.ToUInt16(data, 6)) {
 					return;
+				}
+				if (this.stray != null) {
+					this.replies.Enqueue(this.stray);
+					this.stray = null;
 				}
 				byte slave = data[0];
 				byte[] reply = { slave, 0x03, 0x02, slave, 0x00 };
@@ -132,6 +138,8 @@ namespace Melbevex.Tests
 		[Fact]
 		public void RtuSearchFindsTheSlavesWithValidRepliesSortedOnceEach() {
 			Assert.Equal(new byte[] { 3, 12, 200 }, RtuConnection.FindAvailableSlaves(new RtuLine()));
+			// A line that cannot be read fails the search instead of giving no slaves.
+			Assert.Throws<InvalidOperationException>(() => RtuConnection.FindAvailableSlaves(new RtuModbus(1, RtuModbusBaudRate.Baud19200)));
 		}
 
 		[Fact]
