@@ -1,6 +1,3 @@
-using Selvinex.Common;
-using System.Windows;
-
 namespace Melbevex
 {
     /// <summary>
@@ -18,14 +15,5 @@ namespace Melbevex
         void OnIdle();
 
         void OnEvent(InteractionTaskEvent e);
-    }
-
-    public enum InteractionTaskState
-    {
-        Ready,
-        Started,
-        Finished,
-        Canceled,
-        Failed
     }
 }

@@ -1,0 +1,11 @@
+namespace Melbevex
+{
+    public enum InteractionTaskState
+    {
+        Ready,
+        Started,
+        Finished,
+        Canceled,
+        Failed
+    }
+}
