@@ -26,7 +26,6 @@ namespace Melbevex
         public static RegistrySettings Settings { get; private set; }
 
         readonly List<IntPtr> handles = new List<IntPtr>();
-        DebugLogger logger;
 
 
         public App()

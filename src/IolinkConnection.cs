@@ -38,16 +38,16 @@ namespace Melbevex
 		public override (List<InteractionModule> Modules, List<WarningInfo> Warnings) Search() {
 			// Reads the product name as a null-terminated string from the device and checks it
 			// against the supported product families.
-			var product = Strings.FromNullTerminated((this.Port as IolinkPort).Read((ushort)18, (byte)0));
+			var product = Strings.FromNullTerminated((this.Port as IolinkPort).Read(18, 0));
 			// The prefix check ignores case, so for example "egk..." also matches.
 			if (!Array.Exists(new[] { "EGI", "EGU", "EGK", "SFP" }, i => product.StartsWith(i, StringComparison.InvariantCultureIgnoreCase))) {
-				var modules1 = new List<InteractionModule>();
-				var warnings1 = new List<WarningInfo>();
-				warnings1.Add(new WarningInfo(Localizer.GetString(
+				var noModules = new List<InteractionModule>();
+				var unsupported = new List<WarningInfo>();
+				unsupported.Add(new WarningInfo(Localizer.GetString(
 					("The module '{0}' is not supported", "Das Modul '{0}' wird nicht unterstützt"), product)));
 				// An unsupported device gives an empty module list with one warning instead of an
 				// exception.
-				return (modules1, warnings1);
+				return (noModules, unsupported);
 			}
 			var modules = new List<InteractionModule>();
 			// A single IO-Link port carries at most one module, always named "IOL".

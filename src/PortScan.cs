@@ -75,11 +75,11 @@ namespace Melbevex
 			// With generic Ethernet present, a single-device selection entry is added as well.
 			if (GenericEthernet.IsAvailable()) {
 				this.Result.Add(new GenericEthernet());
-			    this.Result.Add(new SingleEthernetSelection());
-            }
-            if (ModbusRtuSelection.IsAvailable(out var ports)) {
+				this.Result.Add(new SingleEthernetSelection());
+			}
+			if (ModbusRtuSelection.IsAvailable(out var ports)) {
 				this.Result.Add(new ModbusRtuSelection(ports));
-            }
+			}
 			if (this.Result.Count > 0) {
 				this.Result.ForEach(i => this.Message(Localizer.GetString(($"Found: {i.Type} {i.Vendor} {i.Channel}", $"Gefunden: {i.Type} {i.Vendor} {i.Channel}"))));
 			}

@@ -22,7 +22,7 @@ namespace Melbevex
 
     private RtuConnection(RtuModbus port) : base(port) { }
 
-    public new static bool TryCreate(CommunicationPort port, out InteractionEngineConnection connection)
+    public static bool TryCreate(CommunicationPort port, out InteractionEngineConnection connection)
     {
       connection = null;
 
@@ -105,7 +105,7 @@ namespace Melbevex
             // Looks for a reply with function 0x03 and byte count 0x02. The address byte comes
             // just before it, so a match at index 0 is skipped, and six more bytes are needed.
             // After each match the buffer keeps only what follows.
-            for (int index = 0, crcResultIndex; (index = crcResultIndex = Bytes.Search(receiveBuffer, new byte[] { 0x03, 0x02 })) >= 0 && receiveBuffer.Length - index >= 6; receiveBuffer = (receiveBuffer.Length > index + 6) ? Bytes.Extract(receiveBuffer, index + 6, receiveBuffer.Length - index - 6) : new byte[0])
+            for (int index = 0; (index = Bytes.Search(receiveBuffer, new byte[] { 0x03, 0x02 })) >= 0 && receiveBuffer.Length - index >= 6; receiveBuffer = (receiveBuffer.Length > index + 6) ? Bytes.Extract(receiveBuffer, index + 6, receiveBuffer.Length - index - 6) : new byte[0])
             {
               // Accepted only if the register value's high byte equals the address, and the CRC
               // over address, function, count and two data bytes matches the little-endian CRC

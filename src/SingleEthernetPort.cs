@@ -16,11 +16,7 @@ namespace Melbevex
         public override string ToString()
         {
             // The text written here is meant to be read back by TryParse as four words.
-            return Strings.WordSequence(new object[2]
-            {
-        base.ToString(),
-        this.Host
-            });
+            return Strings.WordSequence(base.ToString(), this.Host);
         }
 
         public static bool TryParse(string s, out SingleEthernetPort result)

@@ -34,27 +34,21 @@ namespace Melbevex
 
         public override (List<InteractionModule>, List<WarningInfo>) Search()
         {
-
             // The module is queried at the single host address with a timeout of 2000.
             var moduleInfo = WebSocket.RetrieveModuleInfo((Port as SingleEthernetPort).Host, 2000);
             if (moduleInfo.IsSupported)
                 return (new List<InteractionModule>()
                 {
-                     new BksModuleWeb(Port as SingleEthernetPort, moduleInfo)
-                }, new List<WarningInfo>()
-            {
-
-            });
+                    new BksModuleWeb(Port as SingleEthernetPort, moduleInfo)
+                }, new List<WarningInfo>());
             else
             {
                 // An unsupported module yields no modules and one warning naming it, so the caller
                 // can report it instead of listing it.
                 return (new List<InteractionModule>(), new List<WarningInfo>() {
-                  new WarningInfo(Localizer.GetString(("The module '{0}' is not supported", "Das Modul '{0}' wird nicht unterstützt"), moduleInfo.ModuleName),new string[0])
-              });
+                    new WarningInfo(Localizer.GetString(("The module '{0}' is not supported", "Das Modul '{0}' wird nicht unterstützt"), moduleInfo.ModuleName), new string[0])
+                });
             }
-
-
         }
     }
 }
