@@ -43,12 +43,12 @@ namespace Melbevex
             socket.SetAuthority();
             socket.SendCommand(BksCommandCode.FastStop);
 
-            if (socket is ServiceSocket interruptSocket)
-                FlashService(interruptSocket);
-            else if (socket is WebSocket pipeSocket)
-                FlashWeb(pipeSocket);
-            else if (socket is RtuSocket modbusSocket)
-                FlashRtu(modbusSocket);
+            if (socket is ServiceSocket serviceSocket)
+                FlashService(serviceSocket);
+            else if (socket is WebSocket webSocket)
+                FlashWeb(webSocket);
+            else if (socket is RtuSocket rtuSocket)
+                FlashRtu(rtuSocket);
             else
                 throw new NotSupportedException();
 
@@ -76,10 +76,10 @@ namespace Melbevex
                     socket.ExecuteZeroVectorSearch();
                     // Moves 3 toward the far side when fewer than 3 remain above min_pos, else 3
                     // back, then returns by the same distance so the module ends where it started.
-                    double positiveDistance = ((socket.ReadParameter(BksParameterCode.actual_pos).GetValue() - socket.ReadParameter(BksParameterCode.min_pos).GetValue()) < 3) ? 3 : -3;
+                    double distance = ((socket.ReadParameter(BksParameterCode.actual_pos).GetValue() - socket.ReadParameter(BksParameterCode.min_pos).GetValue()) < 3) ? 3 : -3;
                     double velocity = socket.ReadParameter(BksParameterCode.min_vel).GetValue();
-                    socket.ExecutePositioning(positiveDistance, velocity, true, false, 3000);
-                    socket.ExecutePositioning(-positiveDistance, velocity, true, false, 3000);
+                    socket.ExecutePositioning(distance, velocity, true, false, 3000);
+                    socket.ExecutePositioning(-distance, velocity, true, false, 3000);
                 }
                 finally
                 {
@@ -98,7 +98,7 @@ namespace Melbevex
             socket.WriteParameter(BksParameterCode.start_fw_flash, 1d);
             Thread.Sleep(1000);
 
-            FlashProtocol flash = new CanFlash((socket.Port as CanPort), 1281, 1793);
+            FlashProtocol flash = new CanFlash(socket.Port as CanPort, (int)ServiceConnection.FLASH_ID_DATA_OUTPUT, (int)ServiceConnection.FLASH_ID_DATA_INPUT);
 
             Progress(5);
             Message(GetString("Activating flash mode...", "Flash-Modus wird aktiviert..."));
@@ -265,8 +265,8 @@ namespace Melbevex
         /// </summary>
         public void OnEvent(TimeEvent e)
         {
-            if (e is FtpUploadProgressEvent result)
-                Progress(result.Progress / 2);
+            if (e is FtpUploadProgressEvent upload)
+                Progress(upload.Progress / 2);
         }
     }
 }

@@ -43,14 +43,14 @@ namespace Melbevex
         {
             List<InteractionModule> modules = new List<InteractionModule>();
 
-            foreach (CyclicPortSlave module in Array.FindAll((Port as CyclicPort).Slaves, (i) => (i.OutputLength == 16 && i.InputLength == 16 && i.Vendor == 707)))
+            foreach (CyclicPortSlave slave in Array.FindAll((Port as CyclicPort).Slaves, (i) => (i.OutputLength == 16 && i.InputLength == 16 && i.Vendor == 707)))
             {
-                BksModule item = new BksModule(new BusSocket(Port as CyclicPort, module), module.Name);
+                BksModule module = new BksModule(new BusSocket(Port as CyclicPort, slave), slave.Name);
 
-                try { item.Socket.EnsureConnection(0); }
+                try { module.Socket.EnsureConnection(0); }
                 catch { continue; }
 
-                modules.Add(item);
+                modules.Add(module);
             }
 
             return (modules, new List<WarningInfo>());

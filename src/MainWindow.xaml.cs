@@ -31,7 +31,7 @@ namespace Melbevex
         /// <summary>
         /// This is null when the application's main window is not a MainWindow.
         /// </summary>
-        public static new MainWindow Current { get { return Application.Current.MainWindow as MainWindow; } }
+        public static MainWindow Current { get { return Application.Current.MainWindow as MainWindow; } }
 
         public MainWindow()
         {
@@ -125,7 +125,7 @@ namespace Melbevex
                         workArea.LogInput(Localizer.GetString(("0x{0:X}: Data input {1}", "0x{0:X}: Dateneingang {1}"), cr.Frame.Identifier, BitConverter.ToString(cr.Frame.Data)), e.Time);
 
                         // special debug capabilities for certain modules
-                        if (cr.Frame.Identifier == 0x101)
+                        if (cr.Frame.Identifier == ServiceConnection.FRAME_ID_TEXT_INPUT)
                         for (byte j = 0; j < cr.Frame.Data.Length; j++)
                         {
                             // Bytes below 0x20, including the newline itself, are never stored;

@@ -34,14 +34,14 @@ namespace Melbevex
     public DbcSignal[] DbcInputs { get; private set; }
     public DbcSignal[] DbcOutputs { get; private set; }
 
-    public DbcSignal[] input_signals;
-    public DbcSignal[] output_signals;
+    public DbcSignal[] inputSignals;
+    public DbcSignal[] outputSignals;
 
     public ConcurrentQueue<CanFrame> FrameBuffer { get; private set; }
 
     private ServiceConnection(CanPort port) : base(port) { }
 
-    public new static bool TryCreate(CommunicationPort port, out InteractionEngineConnection connection)
+    public static bool TryCreate(CommunicationPort port, out InteractionEngineConnection connection)
     {
       connection = null;
 
@@ -76,11 +76,11 @@ namespace Melbevex
         signals = DbcSignal.Load(Utils.FindResources(Assembly.GetExecutingAssembly(), ".dbc").Single());
       }
 
-      input_signals  = Array.FindAll(signals, i => i.Sender == "BKS").OrderBy(i => i.Identifier).ToArray();
-      output_signals = Array.FindAll(signals, i => i.Sender == "Master").OrderBy(i => i.Identifier).ToArray();
+      inputSignals  = Array.FindAll(signals, i => i.Sender == "BKS").OrderBy(i => i.Identifier).ToArray();
+      outputSignals = Array.FindAll(signals, i => i.Sender == "Master").OrderBy(i => i.Identifier).ToArray();
 
       List<KeyValuePair<uint, uint>> ranges = new List<KeyValuePair<uint, uint>>();
-      input_signals.ToList().ForEach(i => ranges.Add(new KeyValuePair<uint, uint>(i.Identifier, i.Identifier)));
+      inputSignals.ToList().ForEach(i => ranges.Add(new KeyValuePair<uint, uint>(i.Identifier, i.Identifier)));
       ranges = ranges.OrderBy(i => i.Key).ToList();
 
       // Joins neighbouring identifiers into one acceptance range, working backwards so removals
@@ -99,7 +99,7 @@ namespace Melbevex
       Port.Open();
       ranges.ForEach(i => (Port as CanPort).Accept(i.Key, i.Value));
 
-      DbcInputs = Array.FindAll(input_signals, i => 
+      DbcInputs = Array.FindAll(inputSignals, i => 
         i.Identifier != FLASH_ID_DATA_INPUT && 
         i.Identifier != FRAME_ID_TEXT_INPUT &&
         i.Identifier != 0x440U &&
@@ -107,7 +107,7 @@ namespace Melbevex
         i.Identifier != 0x414U
       );
 
-      DbcOutputs = Array.FindAll(output_signals, i => 
+      DbcOutputs = Array.FindAll(outputSignals, i => 
         i.Identifier != FLASH_ID_DATA_OUTPUT &&
         i.Identifier != 0x207U
       );
@@ -141,8 +141,8 @@ namespace Melbevex
               if (frame.Identifier == 0x440u)
               {
                 return (new List<InteractionModule> { new BksModuleService(Port as CanPort,
-                  Array.FindAll(input_signals,  i => i.Identifier != FLASH_ID_DATA_INPUT  && i.Identifier != FRAME_ID_TEXT_INPUT && i.Identifier != FRAME_ID_PARAMETER_INFO && i.Identifier != FRAME_ID_PARAMETER_DATA),
-                  Array.FindAll(output_signals, i => i.Identifier != FLASH_ID_DATA_OUTPUT)
+                  Array.FindAll(inputSignals,  i => i.Identifier != FLASH_ID_DATA_INPUT  && i.Identifier != FRAME_ID_TEXT_INPUT && i.Identifier != FRAME_ID_PARAMETER_INFO && i.Identifier != FRAME_ID_PARAMETER_DATA),
+                  Array.FindAll(outputSignals, i => i.Identifier != FLASH_ID_DATA_OUTPUT)
                 ) }, new List<WarningInfo>());
               }
               else if ((frame.Identifier == FRAME_ID_PARAMETER_INFO) || (frame.Identifier == FRAME_ID_PARAMETER_DATA))

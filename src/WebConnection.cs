@@ -34,7 +34,7 @@ namespace Melbevex
         {
             // The first message is reused in both handlers; only socket code 10022 adds the
             // access-rights and network-drive hints.
-            var socketErrorWith10022Hint = (LocalizerText)("An error with the code {0} occurred during network access!", "Beim Netzwerkzugriff ist ein Fehler mit dem Code {0} aufgetreten!");
+            var networkError = (LocalizerText)("An error with the code {0} occurred during network access!", "Beim Netzwerkzugriff ist ein Fehler mit dem Code {0} aufgetreten!");
 
             HmsHicpModuleInfo[] modulesInfo;
 
@@ -47,16 +47,16 @@ namespace Melbevex
                 else
                     modulesInfo = HmsHicp.FindModules();
             }
-            catch (SocketException sex) when (sex.ErrorCode == 10022)
+            catch (SocketException ex) when (ex.ErrorCode == (int)SocketError.InvalidArgument)
             {
-                throw new ErrorInfo(Localizer.GetString(socketErrorWith10022Hint, sex.ErrorCode),
+                throw new ErrorInfo(Localizer.GetString(networkError, ex.ErrorCode),
                                     Localizer.GetString((LocalizerText)("Does the application lack access rights to the Ethernet interface?", "Fehlen der Applikation Zugriffsrechte bei der Ethernet-Schnittstelle?")),
                                     Localizer.GetString((LocalizerText)("Was the application started directly from the network drive?", "Wurde die Applikation direkt vom Netzlaufwerk gestartet?")));
             }
-            catch (SocketException sex)
+            catch (SocketException ex)
             {
                 // Other socket errors keep the original exception as the inner cause.
-                throw new ErrorInfo(Localizer.GetString(socketErrorWith10022Hint, sex.ErrorCode), sex);
+                throw new ErrorInfo(Localizer.GetString(networkError, ex.ErrorCode), ex);
             }
 
             // Results are produced lazily, so socket errors surface only when enumeration begins.

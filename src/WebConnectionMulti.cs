@@ -44,7 +44,7 @@ namespace Melbevex
                         warnings.Add(new WarningInfo(Localizer.GetString(("The module '{0}' is not supported", "Das Modul '{0}' wird nicht unterstützt"), hmsHicpModuleInfo.ModuleName)));
                 }
             }
-            catch (SocketException ex) when (ex.ErrorCode == 10022)
+            catch (SocketException ex) when (ex.ErrorCode == (int)SocketError.InvalidArgument)
             {
                 // Winsock error 10022 (WSAEINVAL) gets hints about access rights and starting from
                 // a network drive; other socket errors are passed on with the original exception.
@@ -56,7 +56,7 @@ namespace Melbevex
                 throw new ErrorInfo(Localizer.GetString(text, ex.ErrorCode), ex);
             }
             // Stays 0 when no matching rule is found, which later triggers the warning.
-            int num = 0;
+            int profiles = 0;
             // https://docs.microsoft.com/en-us/windows/win32/api/netfw/nn-netfw-inetfwpolicy2
             dynamic fwPolicy2 = Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FwPolicy2"));
             foreach (var rule in fwPolicy2.Rules)
@@ -64,18 +64,18 @@ namespace Melbevex
                 // Only an inbound (direction 1) UDP (protocol 17) rule that allows traffic (action
                 // 1) for this executable's path counts; the path comparison ignores case.
                 if (rule != null && rule.ApplicationName != null && rule.ApplicationName.Equals(Environment.ProcessPath, StringComparison.InvariantCultureIgnoreCase)
-                    && rule.Protocol == 17 && rule.Direction == 1 && rule.Action == 1)
+                    && rule.Protocol == (int)ProtocolType.Udp && rule.Direction == 1 && rule.Action == 1)
                 {
                     // Only the first matching rule is used; profiles from other matching rules are
                     // not combined.
-                    num = (int)rule.Profiles;
+                    profiles = (int)rule.Profiles;
                     break;
                 }
             }
             // Profiles is a bit mask: domain 1 + private 2 + public 4. A rule for all profiles may
             // hold more bits; one that lacks any of the three, or 0 when no rule matched, gives the
             // firewall warning.
-            if ((num & 7) != 7)
+            if ((profiles & 7) != 7)
                 warnings.Add(new WarningInfo(Localizer.GetString(("The application is restricted by the Windows Firewall", "Die Anwendung ist durch die Windows-Firewall eingeschränkt"))));
             return (interactionModules, warnings);
         }
