@@ -232,57 +232,57 @@ namespace Melbevex.Scripting
             output = null;
             // For example "Edit: " followed by the localized identifier.
             string title = GetString(addition ? ("Add", "Hinzufügen") : ("Edit", "Editieren")) + ": " + GetString(input.Identifier);
-            if (input is InstructionMoveToPosition input0)
+            if (input is InstructionMoveToPosition moveToPosition)
             {
-                return new EditMoveToPosition(title).EditInstruction(input0, out output);
+                return new EditMoveToPosition(title).EditInstruction(moveToPosition, out output);
             }
-            else if (input is InstructionMoveToPositionV5 input6)
+            else if (input is InstructionMoveToPositionV5 moveToPositionV5)
             {
-                return new EditMoveToPositionV5(title).EditInstruction(input6, out output);
+                return new EditMoveToPositionV5(title).EditInstruction(moveToPositionV5, out output);
             }
-            else if (input is InstructionGripWorkpiece input1)
+            else if (input is InstructionGripWorkpiece gripWorkpiece)
             {
-                return new EditGripWorkpiece(title).EditInstruction(input1, out output);
+                return new EditGripWorkpiece(title).EditInstruction(gripWorkpiece, out output);
             }
-            else if (input is InstructionGripWorkpieceV5 input5)
+            else if (input is InstructionGripWorkpieceV5 gripWorkpieceV5)
             {
-                return new EditGripWorkpieceV5(title).EditInstruction(input5, out output);
+                return new EditGripWorkpieceV5(title).EditInstruction(gripWorkpieceV5, out output);
             }
-            else if (input is InstructionJogToBlock input2)
+            else if (input is InstructionJogToBlock jogToBlock)
             {
-                return new EditJogToBlock(title).EditInstruction(input2, out output);
+                return new EditJogToBlock(title).EditInstruction(jogToBlock, out output);
             }
-            else if (input is InstructionJogToBlockV52 input4)
+            else if (input is InstructionJogToBlockV52 jogToBlockV52)
             {
-                return new EditJogToBlockV52(title).EditInstruction(input4, out output);
+                return new EditJogToBlockV52(title).EditInstruction(jogToBlockV52, out output);
             }
-            else if (input is InstructionSetControlOutput input7)
+            else if (input is InstructionSetControlOutput setControlOutput)
             {
-                return new EditSetControlOutput(title).EditInstruction(input7, out output);
+                return new EditSetControlOutput(title).EditInstruction(setControlOutput, out output);
             }
-            else if (input is InstructionSetControlOutputV5 input9)
+            else if (input is InstructionSetControlOutputV5 setControlOutputV5)
             {
-                return new EditSetControlOutputV5(title).EditInstruction(input9, out output);
+                return new EditSetControlOutputV5(title).EditInstruction(setControlOutputV5, out output);
             }
-            else if (input is InstructionWaitForStatus input8)
+            else if (input is InstructionWaitForStatus waitForStatus)
             {
-                return new EditWaitForStatus(title, module).EditInstruction(input8, out output);
+                return new EditWaitForStatus(title, module).EditInstruction(waitForStatus, out output);
             }
-            else if (input is InstructionSetNumericParameter input10)
+            else if (input is InstructionSetNumericParameter setNumericParameter)
             {
-                return new EditSetNumericParameter(title, module).EditInstruction(input10, out output);
+                return new EditSetNumericParameter(title, module).EditInstruction(setNumericParameter, out output);
             }
-            else if (input is InstructionAssertNumericParameter input11)
+            else if (input is InstructionAssertNumericParameter assertNumericParameter)
             {
-                return new EditAssertNumericParameter(title, module).EditInstruction(input11, out output);
+                return new EditAssertNumericParameter(title, module).EditInstruction(assertNumericParameter, out output);
             }
-            else if (input is InstructionGoToLine input12)
+            else if (input is InstructionGoToLine goToLine)
             {
-                return new EditGoToLine(title).EditInstruction(input12, out output);
+                return new EditGoToLine(title).EditInstruction(goToLine, out output);
             }
-            else if (input is InstructionPauseExecution input13)
+            else if (input is InstructionPauseExecution pauseExecution)
             {
-                return new EditPauseExecution(title).EditInstruction(input13, out output);
+                return new EditPauseExecution(title).EditInstruction(pauseExecution, out output);
             }
             else
             {
@@ -300,43 +300,43 @@ namespace Melbevex.Scripting
             bool isV5 = module.Summary.Version.Major >= 5;
             // This compares the full version: 5.1 gives false, 5.2 and 6.0 give true.
             bool isV52 = module.Summary.Version >= new Version(5, 2);
-            if (instruction is InstructionMoveToPosition input0 && isV5)
+            if (instruction is InstructionMoveToPosition moveToPosition && isV5)
             {
-                return new InstructionMoveToPositionV5(input0);
+                return new InstructionMoveToPositionV5(moveToPosition);
             }
-            else if (instruction is InstructionMoveToPositionV5 input5 && !isV5)
+            else if (instruction is InstructionMoveToPositionV5 moveToPositionV5 && !isV5)
             {
-                return new InstructionMoveToPosition(input5);
+                return new InstructionMoveToPosition(moveToPositionV5);
             }
-            else if (instruction is InstructionGripWorkpiece input1 && isV5)
+            else if (instruction is InstructionGripWorkpiece gripWorkpiece && isV5)
             {
-                return new InstructionGripWorkpieceV5(input1);
+                return new InstructionGripWorkpieceV5(gripWorkpiece);
             }
-            else if (instruction is InstructionGripWorkpieceV5 input4 && !isV5)
+            else if (instruction is InstructionGripWorkpieceV5 gripWorkpieceV5 && !isV5)
             {
-                return new InstructionGripWorkpiece(input4.Force, input4.Position, input4.Velocity, input4.Outer);
+                return new InstructionGripWorkpiece(gripWorkpieceV5.Force, gripWorkpieceV5.Position, gripWorkpieceV5.Velocity, gripWorkpieceV5.Outer);
             }
-            else if (instruction is InstructionJogToBlock input2 && isV52)
+            else if (instruction is InstructionJogToBlock jogToBlock && isV52)
             {
-                return new InstructionJogToBlockV52(input2);
+                return new InstructionJogToBlockV52(jogToBlock);
             }
-            else if (instruction is InstructionJogToBlockV52 input3 && !isV52)
+            else if (instruction is InstructionJogToBlockV52 jogToBlockV52 && !isV52)
             {
-                return new InstructionJogToBlock(input3);
+                return new InstructionJogToBlock(jogToBlockV52);
             }
-            else if (instruction is InstructionSetControlOutput input6 && isV5)
+            else if (instruction is InstructionSetControlOutput setControlOutput && isV5)
             {
-                return new InstructionSetControlOutputV5(input6);
+                return new InstructionSetControlOutputV5(setControlOutput);
             }
-            else if (instruction is InstructionSetControlOutputV5 input7 && !isV5)
+            else if (instruction is InstructionSetControlOutputV5 setControlOutputV5 && !isV5)
             {
-                return new InstructionSetControlOutput(input7);
+                return new InstructionSetControlOutput(setControlOutputV5);
             }
-            else if (instruction is InstructionWaitForStatus input8)
+            else if (instruction is InstructionWaitForStatus waitForStatus)
             {
                 // Each mask clears status flags depending on the module's major version. The
                 // returned instruction waits only for the flags that remain.
-                var flags = input8.Flags;
+                var flags = waitForStatus.Flags;
                 if (module.Summary.Version.Major > 4)
                 {
                     flags &= (BksStatusFlags)0xFFFBFFFF;
@@ -356,7 +356,7 @@ namespace Melbevex.Scripting
                     flags &= (BksStatusFlags)0xFFFFFF7F;
                 }
                 // This always creates a new instance, even when no flag was cleared.
-                return new InstructionWaitForStatus(flags, input8.Exact, input8.Timeout);
+                return new InstructionWaitForStatus(flags, waitForStatus.Exact, waitForStatus.Timeout);
             }
             else
             {

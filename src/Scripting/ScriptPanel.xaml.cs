@@ -140,9 +140,9 @@ namespace Melbevex.Scripting
                         // GoToLine numbers are 1-based, so Number 2 gives index 1. The jump is
                         // taken only while the instruction has not expired and does not target its
                         // own line. Otherwise execution continues with the next entry.
-                        if ((this.entries[this.active].Instruction is InstructionGoToLine input) && (!input.HasExpired) && (this.active != (input.Number-1))) //gotoline
+                        if ((this.entries[this.active].Instruction is InstructionGoToLine goToLine) && (!goToLine.HasExpired) && (this.active != (goToLine.Number-1)))
                         {
-                            this.active = (int)input.Number - 1;
+                            this.active = (int)goToLine.Number - 1;
                         }
                         else
                         {
