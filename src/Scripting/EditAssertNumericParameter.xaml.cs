@@ -40,25 +40,25 @@ namespace Melbevex.Scripting
             // The four characters after the two-character prefix are read as hex, matching the
             // "0x" plus four digits searched for in EditInstruction. For example, "0x0A1F ..."
             // gives code 0x0A1F.
-            if (this.dropDownCode.SelectedItem != null && ushort.TryParse(this.dropDownCode.SelectedItem.ToString().Substring(2, 4), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out ushort codes))
+            if (this.dropDownCode.SelectedItem != null && ushort.TryParse(this.dropDownCode.SelectedItem.ToString().Substring(2, 4), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out ushort codeNumber))
             {
-                code = (BksParameterCode)codes;
+                code = (BksParameterCode)codeNumber;
             }
 
             double? lower = null;
 
-            if (double.TryParse(this.textEditLower.Text, out double lower2))
+            if (double.TryParse(this.textEditLower.Text, out double lowerValue))
             {
                 // Bounds are rounded to six decimals before the comparison below, so the order
                 // check applies to the stored values.
-                lower = Utils.RoundDouble(lower2, 6);
+                lower = Utils.RoundDouble(lowerValue, 6);
             }
 
             double? upper = null;
 
-            if (double.TryParse(this.textEditUpper.Text, out double upper2))
+            if (double.TryParse(this.textEditUpper.Text, out double upperValue))
             {
-                upper = Utils.RoundDouble(upper2, 6);
+                upper = Utils.RoundDouble(upperValue, 6);
             }
 
             // OK needs a parameter and both bounds, with lower not above upper; equal bounds are

@@ -84,9 +84,9 @@ namespace Melbevex.Scripting
             {
                 force = double.MaxValue;
             }
-            else if (double.TryParse(this.textEditForce.Text, out double force2))
+            else if (double.TryParse(this.textEditForce.Text, out double customForce))
             {
-                force = force2;
+                force = customForce;
             }
 
             double? velocity = null;
@@ -99,17 +99,17 @@ namespace Melbevex.Scripting
             {
                 velocity = double.MaxValue;
             }
-            else if (double.TryParse(this.textEditVelocity.Text, out double velocity2))
+            else if (double.TryParse(this.textEditVelocity.Text, out double customVelocity))
             {
-                velocity = velocity2;
+                velocity = customVelocity;
             }
 
             double? position = null;
 
             // A position is taken only when Custom is selected, and it is rounded to six decimals.
-            if (this.dropDownPosition.SelectedIndex == 1 && double.TryParse(this.textEditPosition.Text, out double position2))
+            if (this.dropDownPosition.SelectedIndex == 1 && double.TryParse(this.textEditPosition.Text, out double customPosition))
             {
-                position = Utils.RoundDouble(position2, 6);
+                position = Utils.RoundDouble(customPosition, 6);
             }
 
             // Velocity and position are required only for a custom position. Force is always

@@ -159,9 +159,9 @@ namespace Melbevex.Scripting
                 {
                     velocity = double.MaxValue;
                 }
-                else if (double.TryParse(textEditVelocity.Text, out double double_result))
+                else if (double.TryParse(textEditVelocity.Text, out double customVelocity))
                 {
-                    velocity = double_result;
+                    velocity = customVelocity;
                 }
             }
 

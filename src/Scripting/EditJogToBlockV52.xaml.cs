@@ -81,11 +81,11 @@ namespace Melbevex.Scripting
             {
                 velocity = double.MaxValue;
             }
-            else if (double.TryParse(textEditVelocity.Text, out double double_result))
+            else if (double.TryParse(textEditVelocity.Text, out double customVelocity))
             {
                 // Custom values go through Utils.RoundDouble with 6. A 0 is kept as a velocity
                 // instead of becoming null.
-                velocity = Utils.RoundDouble(double_result, 6);
+                velocity = Utils.RoundDouble(customVelocity, 6);
             }
 
             // OK needs both a selected direction and a parsed velocity.

@@ -63,12 +63,12 @@ namespace Melbevex.Scripting {
         /// yields a single number to compare.
         /// </summary>
         protected override void ExecuteCustom(BksSocket socket, ref uint delay, ref List<string> messages) {
-            var descriptor = socket.CreateParameter(Code);
-            if(!descriptor.HasSingleValue || !descriptor.Descriptor.Elements[0].IsNumeric)
+            var parameter = socket.CreateParameter(Code);
+            if(!parameter.HasSingleValue || !parameter.Descriptor.Elements[0].IsNumeric)
                 throw new ErrorInfo(Localizer.GetString(
                     ("The parameter {0} does not contain a single numeric value!", "Der Parameter {0} beinhaltet keinen einzelnen numerischen Wert!"),
                     Bks.GetParameterIdentifier(Code)));
-            var actual = socket.ReadParameter(descriptor);
+            var actual = socket.ReadParameter(parameter);
             // The boundaries follow IsInRange. With the parser defaults of 0..0, only a value of 0
             // can pass.
             if(!actual.GetValue().IsInRange(Lower, Upper))

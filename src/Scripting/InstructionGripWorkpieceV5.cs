@@ -101,9 +101,9 @@ namespace Melbevex.Scripting
                 {
                     this.Outer = outer;
                 }
-                else if (setting.Key.Trim().Equals(nameof(Gpe), StringComparison.InvariantCultureIgnoreCase) && TryStringToBoolean(setting.Value, out bool gpx))
+                else if (setting.Key.Trim().Equals(nameof(Gpe), StringComparison.InvariantCultureIgnoreCase) && TryStringToBoolean(setting.Value, out bool gpe))
                 {
-                    this.Gpe = gpx;
+                    this.Gpe = gpe;
                 }
             }
         }

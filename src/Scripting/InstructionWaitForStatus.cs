@@ -15,7 +15,7 @@ namespace Melbevex.Scripting
         public BksStatusFlags Flags { get; private set; }
         public bool Exact { get; private set; }
         public uint Timeout { get; private set; }
-        private DateTime countdown;
+        private DateTime deadline;
 
         public InstructionWaitForStatus(BksStatusFlags flags, bool exact, uint timeout)
         : base(ScriptInstructionIdentifier.WAIT_FOR_STATUS)
@@ -73,13 +73,13 @@ namespace Melbevex.Scripting
         protected override void ExecuteCustom(BksSocket socket, ref uint delay, ref List<string> messages)
         {
             // The deadline is fixed only on the first execution, and later polls count down to it.
-            if (IsNeverExecuted) countdown = DateTime.Now.AddMilliseconds(Timeout);
+            if (IsNeverExecuted) deadline = DateTime.Now.AddMilliseconds(Timeout);
             var status = socket.ReadStatus();
             // Exact requires the status to equal Flags bit for bit. Inclusive only requires every
             // bit of Flags to be set, so empty Flags always match.
             if (Exact ? status.Flags != Flags : !status.Flags.HasFlag(Flags))
             {
-                var left = (countdown - DateTime.Now).TotalMilliseconds;
+                var left = (deadline - DateTime.Now).TotalMilliseconds;
                 if (left > 0)
                 {
                     // Polls at most every 100 ms without sleeping past the deadline: 250 ms left
