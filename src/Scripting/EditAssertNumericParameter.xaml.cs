@@ -71,7 +71,7 @@ namespace Melbevex.Scripting
 
         private void OnRoundButtonClick(object sender, RoutedEventArgs e)
         {
-            this.DialogResult = new bool?(true);
+            this.DialogResult = true;
         }
 
         public bool EditInstruction(InstructionAssertNumericParameter instruction, out ScriptInstruction result)

@@ -54,7 +54,7 @@ namespace Melbevex.Scripting
 
         private void OnRoundButtonClick(object sender, RoutedEventArgs e)
         {
-            this.DialogResult = new bool?(true);
+            this.DialogResult = true;
         }
 
         public bool EditInstruction(InstructionGoToLine instruction, out ScriptInstruction result)

@@ -124,7 +124,7 @@ namespace Melbevex.Scripting
 
         private void OnRoundButtonClick(object sender, RoutedEventArgs e)
         {
-            this.DialogResult = new bool?(true);
+            this.DialogResult = true;
         }
 
         public bool EditInstruction(InstructionGripWorkpiece instruction, out ScriptInstruction result)

@@ -121,21 +121,21 @@ namespace Melbevex.Scripting
             int pos;
             // Millimetres are sent as thousandths, truncated toward zero: 12.3456 mm becomes
             // 12345.
-            if (Position == double.MinValue) pos = minpos ?? (minpos = (int)(socket.ReadParameter(BksParameterCode.min_pos).GetValue() * 1000)) ?? default;
-            else if (Position == double.MaxValue) pos = maxpos ?? (maxpos = (int)(socket.ReadParameter(BksParameterCode.max_pos).GetValue() * 1000)) ?? default;
+            if (Position == double.MinValue) pos = minpos ??= (int)(socket.ReadParameter(BksParameterCode.min_pos).GetValue() * 1000);
+            else if (Position == double.MaxValue) pos = maxpos ??= (int)(socket.ReadParameter(BksParameterCode.max_pos).GetValue() * 1000);
             else pos = (int)(Position * 1000);
 
             int vel;
             // Velocity uses the same x1000 scaling, e.g. 50.5 mm/s becomes 50500.
-            if (Velocity == double.MinValue) vel = minvel ?? (minvel = (int)(socket.ReadParameter(BksParameterCode.min_vel).GetValue() * 1000)) ?? default;
-            else if (Velocity == double.MaxValue) vel = maxvel ?? (maxvel = (int)(socket.ReadParameter(BksParameterCode.max_vel).GetValue() * 1000)) ?? default;
+            if (Velocity == double.MinValue) vel = minvel ??= (int)(socket.ReadParameter(BksParameterCode.min_vel).GetValue() * 1000);
+            else if (Velocity == double.MaxValue) vel = maxvel ??= (int)(socket.ReadParameter(BksParameterCode.max_vel).GetValue() * 1000);
             else vel = (int)(Velocity * 1000);
 
             int force;
             // Minimum force is the minimum grip force as a whole percentage of the maximum grip
             // force, e.g. 30 of 200 gives 15. Maximum force is always 100 percent.
-            if (Force == double.MinValue) force = minforce ?? (minforce = (int)(100 * socket.ReadParameter(BksParameterCode.min_grp_force).GetValue() / socket.ReadParameter(BksParameterCode.max_grp_force).GetValue())) ?? default;
-            else if (Force == double.MaxValue) force = maxforce ?? (maxforce = 100) ?? default;
+            if (Force == double.MinValue) force = minforce ??= (int)(100 * socket.ReadParameter(BksParameterCode.min_grp_force).GetValue() / socket.ReadParameter(BksParameterCode.max_grp_force).GetValue());
+            else if (Force == double.MaxValue) force = maxforce ??= 100;
             else force = (int)Force;
 
             socket.WriteControl(Flags, pos, vel, force);
