@@ -135,7 +135,7 @@ namespace Melbevex.Scripting
                 // Element names match identifiers case-insensitively. Comments, unknown names and
                 // identifiers without a branch below are skipped silently, so the result can be
                 // shorter than the file.
-                if (Enum.TryParse(child.Name, true, out ScriptInstructionIdentifier instruction))
+                if (Enum.TryParse(child.Name, true, out ScriptInstructionIdentifier identifier))
                 {
                     // Settings keep the attribute order of the file.
                     var settings = new (string Key, string Value)[child.Attributes.Count];
@@ -143,68 +143,68 @@ namespace Melbevex.Scripting
                     {
                         settings[i] = (child.Attributes[i].Name, child.Attributes[i].Value);
                     }
-                    if (instruction == ScriptInstructionIdentifier.ACQUIRE_AUTHORITY)
+                    if (identifier == ScriptInstructionIdentifier.ACQUIRE_AUTHORITY)
                     {
                         // Instructions without settings ignore any attributes present.
                         instructions.Add(new InstructionAcquireAuthority());
                     }
-                    else if (instruction == ScriptInstructionIdentifier.SET_OPERATIONAL)
+                    else if (identifier == ScriptInstructionIdentifier.SET_OPERATIONAL)
                     {
                         instructions.Add(new InstructionSetOperational());
                     }
-                    else if (instruction == ScriptInstructionIdentifier.MOVE_TO_POSITION)
+                    else if (identifier == ScriptInstructionIdentifier.MOVE_TO_POSITION)
                     {
                         instructions.Add(new InstructionMoveToPosition(settings));
                     }
-                    else if (instruction == ScriptInstructionIdentifier.MOVE_TO_POSITION_V5)
+                    else if (identifier == ScriptInstructionIdentifier.MOVE_TO_POSITION_V5)
                     {
                         instructions.Add(new InstructionMoveToPositionV5(settings));
                     }
-                    else if (instruction == ScriptInstructionIdentifier.GRIP_WORKPIECE)
+                    else if (identifier == ScriptInstructionIdentifier.GRIP_WORKPIECE)
                     {
                         instructions.Add(new InstructionGripWorkpiece(settings));
                     }
-                    else if (instruction == ScriptInstructionIdentifier.GRIP_WORKPIECE_V5)
+                    else if (identifier == ScriptInstructionIdentifier.GRIP_WORKPIECE_V5)
                     {
                         instructions.Add(new InstructionGripWorkpieceV5(settings));
                     }
-                    else if (instruction == ScriptInstructionIdentifier.RELEASE_WORKPIECE)
+                    else if (identifier == ScriptInstructionIdentifier.RELEASE_WORKPIECE)
                     {
                         instructions.Add(new InstructionReleaseWorkpiece());
                     }
-                    else if (instruction == ScriptInstructionIdentifier.JOG_TO_BLOCK)
+                    else if (identifier == ScriptInstructionIdentifier.JOG_TO_BLOCK)
                     {
                         instructions.Add(new InstructionJogToBlock(settings));
                     }
-                    else if (instruction == ScriptInstructionIdentifier.JOG_TO_BLOCK_V52)
+                    else if (identifier == ScriptInstructionIdentifier.JOG_TO_BLOCK_V52)
                     {
                         instructions.Add(new InstructionJogToBlockV52(settings));
                     }
-                    else if (instruction == ScriptInstructionIdentifier.SET_NUMERIC_PARAMETER)
+                    else if (identifier == ScriptInstructionIdentifier.SET_NUMERIC_PARAMETER)
                     {
                         instructions.Add(new InstructionSetNumericParameter(settings));
                     }
-                    else if (instruction == ScriptInstructionIdentifier.ASSERT_NUMERIC_PARAMETER)
+                    else if (identifier == ScriptInstructionIdentifier.ASSERT_NUMERIC_PARAMETER)
                     {
                         instructions.Add(new InstructionAssertNumericParameter(settings));
                     }
-                    else if (instruction == ScriptInstructionIdentifier.PAUSE_EXECUTION)
+                    else if (identifier == ScriptInstructionIdentifier.PAUSE_EXECUTION)
                     {
                         instructions.Add(new InstructionPauseExecution(settings));
                     }
-                    else if (instruction == ScriptInstructionIdentifier.GO_TO_LINE)
+                    else if (identifier == ScriptInstructionIdentifier.GO_TO_LINE)
                     {
                         instructions.Add(new InstructionGoToLine(settings));
                     }
-                    else if (instruction == ScriptInstructionIdentifier.SET_CONTROL_OUTPUT)
+                    else if (identifier == ScriptInstructionIdentifier.SET_CONTROL_OUTPUT)
                     {
                         instructions.Add(new InstructionSetControlOutput(settings));
                     }
-                    else if (instruction == ScriptInstructionIdentifier.SET_CONTROL_OUTPUT_V5)
+                    else if (identifier == ScriptInstructionIdentifier.SET_CONTROL_OUTPUT_V5)
                     {
                         instructions.Add(new InstructionSetControlOutputV5(settings));
                     }
-                    else if (instruction == ScriptInstructionIdentifier.WAIT_FOR_STATUS)
+                    else if (identifier == ScriptInstructionIdentifier.WAIT_FOR_STATUS)
                     {
                         instructions.Add(new InstructionWaitForStatus(settings));
                     }
