@@ -6,7 +6,7 @@ namespace Melbevex.Tests
 
 
 	/// <summary>
-	/// The events that a module keeps from its socket for its panels (J47).
+	/// The events that a module keeps from its socket for its panels.
 	/// </summary>
 	public class BksModuleTests
 	{

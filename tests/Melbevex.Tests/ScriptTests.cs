@@ -13,7 +13,7 @@ namespace Melbevex.Tests
 
 
 	/// <summary>
-	/// Script instructions run on the program's demo module, and script files (J43-J45).
+	/// Script instructions run on the program's demo module, and script files.
 	/// </summary>
 	public class ScriptTests
 	{

@@ -12,7 +12,7 @@ namespace Melbevex.Tests
 
 
 	/// <summary>
-	/// The module search of each connection (J13), over test devices that stand in for the line or bus.
+	/// The module search of each connection, over test devices that stand in for the line or bus.
 	/// </summary>
 	public class SearchTests
 	{

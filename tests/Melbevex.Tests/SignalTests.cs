@@ -8,7 +8,7 @@ namespace Melbevex.Tests
 
 
 	/// <summary>
-	/// The values that the input signal list shows for a received CAN frame (J20).
+	/// The values that the input signal list shows for a received CAN frame.
 	/// </summary>
 	public class SignalTests
 	{
