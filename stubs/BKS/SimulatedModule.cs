@@ -80,7 +80,7 @@ namespace Selvinex.BKS
 				this.values[descriptor.Code] = parameter;
 			}
 			foreach (var item in DEFAULT_PASSWORDS)
-				this.passwords[item.Key] = this.Login(Bytes.FromString(item.Value));
+				this.passwords[item.Key] = this.ToLoginLength(Bytes.FromString(item.Value));
 			foreach (var item in data ?? new Dictionary<BksParameterCode, byte[]>()) {
 				if (this.values.TryGetValue(item.Key, out AdiParameter parameter)) {
 					if (item.Value.Length != parameter.Descriptor.Length)
@@ -90,7 +90,7 @@ namespace Selvinex.BKS
 				else {
 					var level = (BksUserLevel)((int)item.Key - PASSWORD_CODE);
 					if (level >= BksUserLevel.OPERATOR && level <= BksUserLevel.ROOT)
-						this.passwords[level] = this.Login(item.Value);
+						this.passwords[level] = this.ToLoginLength(item.Value);
 				}
 			}
 			this.position = this.Value(BksParameterCode.actual_pos) * 1000.0;
@@ -171,7 +171,7 @@ namespace Selvinex.BKS
 			if (code != BksParameterCode.dbg_msg_req)
 				this.Debug("Write " + Bks.GetParameterIdentifier(code) + " " + BitConverter.ToString(data));
 			if (code == BksParameterCode.login) {
-				var match = this.passwords.Where(i => i.Value.SequenceEqual(this.Login(data))).Select(i => (BksUserLevel?)i.Key).FirstOrDefault();
+				var match = this.passwords.Where(i => i.Value.SequenceEqual(this.ToLoginLength(data))).Select(i => (BksUserLevel?)i.Key).FirstOrDefault();
 				if (match.HasValue)
 					this.values[BksParameterCode.actual_user].SetValue((int)match.Value);
 				return;
@@ -206,7 +206,7 @@ namespace Selvinex.BKS
 		/// <summary>
 		/// A password or login text as 8 bytes, cut or padded with zero bytes.
 		/// </summary>
-		private byte[] Login(byte[] data) {
+		private byte[] ToLoginLength(byte[] data) {
 			var length = this.values[BksParameterCode.login].Descriptor.Length;
 			return data.Take(length).Concat(new byte[Math.Max(0, length - data.Length)]).ToArray();
 		}
@@ -228,8 +228,8 @@ namespace Selvinex.BKS
 		internal void Flashed(string version) {
 			this.loader = false;
 			if (version != null) {
-				var text = this.values[BksParameterCode.sw_version_txt];
-				text.SetText(version.Length > text.Descriptor.Length ? version.Substring(0, text.Descriptor.Length) : version);
+				var parameter = this.values[BksParameterCode.sw_version_txt];
+				parameter.SetText(version.Length > parameter.Descriptor.Length ? version.Substring(0, parameter.Descriptor.Length) : version);
 			}
 			this.Restart();
 			if (version != null)
