@@ -104,8 +104,8 @@ namespace Selvinex.Common
 				var words = new StringBuilder();
 				if (name.ToUpperInvariant() == name) {
 					foreach (var word in name.Split(new[] { '_' }, StringSplitOptions.RemoveEmptyEntries)) {
-						var digits = word.IndexOfAny("0123456789".ToCharArray()) >= 0;
-						words.Append(words.Length == 0 ? word.Substring(0, 1) + word.Substring(1).ToLowerInvariant() : " " + (digits ? word : word.ToLowerInvariant()));
+						var hasDigits = word.IndexOfAny("0123456789".ToCharArray()) >= 0;
+						words.Append(words.Length == 0 ? word.Substring(0, 1) + word.Substring(1).ToLowerInvariant() : " " + (hasDigits ? word : word.ToLowerInvariant()));
 					}
 				}
 				else {
