@@ -117,7 +117,7 @@ namespace Melbevex.Controls
                     FillBehavior = FillBehavior.Stop
                 };
 
-                this.shaking.Completed += (arg1, arg2) =>
+                this.shaking.Completed += (sender, e) =>
                 {
                     this.IsHighlighted = this.IsActive = false;
                     this.shaking = null;

@@ -157,9 +157,9 @@ namespace Melbevex.Controls
                         }
                         // The snapshot data goes into a clone, not into item.Origin, so each line
                         // reads "name: snapshot value -> current text".
-                        var o = item.Origin.Clone();
-                        o.CopyDataFromSnapshot();
-                        report.AddNext(new TextReportItem(item.Origin.Descriptor.CodeAsHex, 0), new TextReportItem(item.ParameterName + ": " + o.TextWithUnit + " -> " + item.TextValue, 10));
+                        var snapshot = item.Origin.Clone();
+                        snapshot.CopyDataFromSnapshot();
+                        report.AddNext(new TextReportItem(item.Origin.Descriptor.CodeAsHex, 0), new TextReportItem(item.ParameterName + ": " + snapshot.TextWithUnit + " -> " + item.TextValue, 10));
                     }
             }
             return report;

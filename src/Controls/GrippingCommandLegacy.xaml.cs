@@ -107,8 +107,8 @@ namespace Melbevex.Controls
             double? value;
             // A plain number is tried first and then an expression. If both fail the value becomes
             // null.
-            if (double.TryParse((sender as TextEdit).Text, out double nv))
-                value = nv;
+            if (double.TryParse((sender as TextEdit).Text, out double number))
+                value = number;
             else
                 try { value = Utils.ComputeExpression((sender as TextEdit).Text); }
                 catch { value = null; }
@@ -136,7 +136,7 @@ namespace Melbevex.Controls
                                      && (!textEditVelocity.IsEnabled || invel is not null)
                                      && (!textEditPosition.IsEnabled || inpos is not null);
         }
-        internal void OnTextEditIsEnabledChanged(object sender, System.Windows.DependencyPropertyChangedEventArgs d)
+        internal void OnTextEditIsEnabledChanged(object sender, System.Windows.DependencyPropertyChangedEventArgs e)
         {
             // Rechecks the highlight and the Grip button, since a disabled field is never
             // highlighted and never blocks Grip.

@@ -127,21 +127,21 @@ namespace Melbevex.Controls
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
         {
             base.OnRenderSizeChanged(sizeInfo);
-            bool flag;
+            bool wide;
 
-            if (sizeInfo.WidthChangedOverThreshold(250,out flag))
+            if (sizeInfo.WidthChangedOverThreshold(250,out wide))
             {
-                gridImageDirection.Visibility = flag ? Visibility.Visible : Visibility.Collapsed;
-                textEditForce.Width = rangeSliderForce.Width = textEditVelocity.Width = rangeSliderVelocity.Width = textEditPosition.Width = rangeSliderPosition.Width = flag ? 100 : 40;
+                gridImageDirection.Visibility = wide ? Visibility.Visible : Visibility.Collapsed;
+                textEditForce.Width = rangeSliderForce.Width = textEditVelocity.Width = rangeSliderVelocity.Width = textEditPosition.Width = rangeSliderPosition.Width = wide ? 100 : 40;
             }
 
-            if (sizeInfo.WidthChangedOverThreshold(330, out flag))
+            if (sizeInfo.WidthChangedOverThreshold(330, out wide))
             {
-                barButtonBasic.Caption = flag ? "BasicGrip" : "Basic";
-                barButtonSoft.Caption = flag ? "SoftGrip" : "Soft";
-                barButtonStrong.Caption = flag ? "StrongGrip" : "Strong";
-                barButtonBasic.Width = barButtonSoft.Width = barButtonStrong.Width = roundButtonGrip.Width = roundButtonRelease.Width = flag ? 140 : 80;
-                roundButtonGrip.IsCaptionVisible = roundButtonRelease.IsCaptionVisible = flag;
+                barButtonBasic.Caption = wide ? "BasicGrip" : "Basic";
+                barButtonSoft.Caption = wide ? "SoftGrip" : "Soft";
+                barButtonStrong.Caption = wide ? "StrongGrip" : "Strong";
+                barButtonBasic.Width = barButtonSoft.Width = barButtonStrong.Width = roundButtonGrip.Width = roundButtonRelease.Width = wide ? 140 : 80;
+                roundButtonGrip.IsCaptionVisible = roundButtonRelease.IsCaptionVisible = wide;
             }
         }
 
@@ -236,7 +236,7 @@ namespace Melbevex.Controls
             return;
         }
 
-        internal void OnTextEditIsEnabledChanged(object sender, DependencyPropertyChangedEventArgs d)
+        internal void OnTextEditIsEnabledChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // Re-running validation on enable or disable keeps the highlight and the Grip button
             // in step.

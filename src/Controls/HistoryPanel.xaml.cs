@@ -71,10 +71,10 @@ namespace Melbevex.Controls
             base.OnRenderSizeChanged(sizeInfo);
             // Buttons change only when the width crosses 350: wide gives 140-wide buttons with
             // captions, narrow gives 80-wide buttons without.
-            if (VisualUtils.WidthChangedOverThreshold(sizeInfo, 350, out bool value))
+            if (VisualUtils.WidthChangedOverThreshold(sizeInfo, 350, out bool wide))
             {
-                roundButtonRefresh.Width = roundButtonSave.Width = (value ? 140 : 80);
-                roundButtonRefresh.IsCaptionVisible = roundButtonSave.IsCaptionVisible = value;
+                roundButtonRefresh.Width = roundButtonSave.Width = (wide ? 140 : 80);
+                roundButtonRefresh.IsCaptionVisible = roundButtonSave.IsCaptionVisible = wide;
             }
         }
 

@@ -23,7 +23,7 @@ namespace Melbevex.Controls
 			textBlock.Text = Localizer.GetString((LocalizerText)("IP address", "IP-Adresse"));
 			roundButtonOk.Caption = Localizer.GetString(Localizer.TEXT_BUTTON_CONNECT);
 			roundButtonCancel.Caption = Localizer.GetString(Localizer.TEXT_BUTTON_CANCEL);
-			this.SourceInitialized += (i, j) => this.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
+			this.SourceInitialized += (sender, e) => this.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
 		}
 
 		#region Event handling

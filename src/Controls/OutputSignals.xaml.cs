@@ -101,14 +101,14 @@ namespace Melbevex.Controls
             base.OnRenderSizeChanged(sizeInfo);
             // Runs only when the call reports a threshold crossing. A true flag gives 140-wide
             // buttons with captions, false gives 80-wide buttons without.
-            if (sizeInfo.WidthChangedOverThreshold(210, out bool narrow))
+            if (sizeInfo.WidthChangedOverThreshold(210, out bool wide))
             {
                 foreach (CollapsibleBox box in stackPanel.Children)
                 {
                     RoundButton button = (box.Content as StackPanel).FindLogicalChildren<RoundButton>().Single();
 
-                    button.Width = narrow ? 140 : 80;
-                    button.IsCaptionVisible = narrow;
+                    button.Width = wide ? 140 : 80;
+                    button.IsCaptionVisible = wide;
                 }
             }
         }

@@ -86,9 +86,9 @@ namespace Melbevex.Controls
         private void OnTextEditTextChanged(object sender, EventArgs e)
         {
             double? value;
-            if (double.TryParse((sender as TextEdit).Text, out double a))
+            if (double.TryParse((sender as TextEdit).Text, out double number))
             {
-                value = a;
+                value = number;
             }
             else
             {

@@ -37,9 +37,9 @@ namespace Melbevex.Controls
             base.OnRenderSizeChanged(sizeInfo);
             // Captions change only when the helper reports the 450 threshold. The out flag then
             // decides whether all three captions show, so the buttons stay consistent.
-            if (VisualUtils.WidthChangedOverThreshold(sizeInfo, 450, out bool widthChanged))
+            if (VisualUtils.WidthChangedOverThreshold(sizeInfo, 450, out bool wide))
             {
-                barButtonConfiguration.IsCaptionVisible = barButtonHistory.IsCaptionVisible = barButtonInput.IsCaptionVisible = widthChanged;
+                barButtonConfiguration.IsCaptionVisible = barButtonHistory.IsCaptionVisible = barButtonInput.IsCaptionVisible = wide;
             }
         }
         /// <summary>

@@ -27,7 +27,7 @@ namespace Melbevex.Controls
 			roundButtonOk.Caption = Localizer.GetString(Localizer.TEXT_BUTTON_OK);
 			roundButtonCancel.Caption = Localizer.GetString(Localizer.TEXT_BUTTON_CANCEL);
 			textEdit.Text = slaveId.ToString(CultureInfo.InvariantCulture);
-			this.SourceInitialized += (i, j) => this.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
+			this.SourceInitialized += (sender, e) => this.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
 		}
 
 		#region Event handling

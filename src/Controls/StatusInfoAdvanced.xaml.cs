@@ -428,9 +428,9 @@ namespace Melbevex.Controls
             base.OnRenderSizeChanged(sizeInfo);
             // The label column is resized only when the helper reports that the width crossed 220.
             // Its out value chooses between an unlimited width and a 40-unit cap.
-            if (VisualUtils.WidthChangedOverThreshold(sizeInfo, 220, out bool changed))
+            if (VisualUtils.WidthChangedOverThreshold(sizeInfo, 220, out bool wide))
             {
-                this.stackPanelValueNames.MaxWidth = changed ? double.PositiveInfinity : 40d;
+                this.stackPanelValueNames.MaxWidth = wide ? double.PositiveInfinity : 40d;
             }
         }
 

@@ -128,9 +128,9 @@ namespace Melbevex.Controls
         /// subscriber is removed.
         /// </summary>
         public event EventHandler<EventArgs> EnterKeyDown =
-            new EventHandler<EventArgs>((d, e) => { });
+            new EventHandler<EventArgs>((sender, e) => { });
         public event EventHandler<EventArgs> EscapeKeyDown =
-            new EventHandler<EventArgs>((d, e) => { });
+            new EventHandler<EventArgs>((sender, e) => { });
 
         /// <summary>
         /// Style is loaded and the template applied here, so the inner TextBox exists before the
