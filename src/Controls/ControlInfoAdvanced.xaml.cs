@@ -352,7 +352,7 @@ namespace Melbevex.Controls
             // Legacy force is scaled by 0.001 and shown in newtons, e.g. 1500 becomes "1.5".
             // Otherwise the raw value is shown as percent, e.g. 75 becomes "75". The "0.#" format
             // drops a trailing zero and keeps at most one decimal.
-            ControlForce = (legacy ? control.Force * 0.001 : (double)control.Force).ToString("0.#");
+            ControlForce = (legacy ? control.Force * 0.001 : control.Force).ToString("0.#");
 
 
 

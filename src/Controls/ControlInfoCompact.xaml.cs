@@ -242,7 +242,7 @@ namespace Melbevex.Controls
         {
             // This tooltip belongs to the "!" hint beside the fast stop row, whose indicator reads
             // inverted.
-            textBlockControlFastStopHint.ToolTip = Localizer.GetString((LocalizerText)("This indicator has inverted meaning",
+            textBlockControlFastStopHint.ToolTip = Localizer.GetString(("This indicator has inverted meaning",
                 "Dieser Indikator hat invertierte Bedeutung"));
 
             indicatorRowControlFastStop.Caption = Localizer.GetString(BksControlFlags.FastStop);
@@ -264,11 +264,11 @@ namespace Melbevex.Controls
             indicatorRowControlBrakeTest.Caption = Bks.GetControlFlagShortName(BksControlFlags.BrakeTest);
             indicatorRowControlActivateGpe.Caption = Localizer.GetString(BksControlFlags.ActivateGpe);
 
-            textBlockControlPosition.Text = Localizer.GetString((LocalizerText)("Desired position [mm]", "Soll-Position [mm]"));
-            textBlockControlVelocity.Text = Localizer.GetString((LocalizerText)("Desired velocity [mm/s]", "Soll-Geschwindigkeit [mm/s]"));
+            textBlockControlPosition.Text = Localizer.GetString(("Desired position [mm]", "Soll-Position [mm]"));
+            textBlockControlVelocity.Text = Localizer.GetString(("Desired velocity [mm/s]", "Soll-Geschwindigkeit [mm/s]"));
             // The unit is chosen from legacy at the moment captions are built. A module change
             // therefore has to rebuild the captions, or the unit stays stale.
-            textBlockControlForce.Text = Localizer.GetString((LocalizerText)(legacy ? ("Desired force [N]", "Soll-Kraft [N]") : ("Desired force [%]", "Soll-Kraft [%]")));
+            textBlockControlForce.Text = Localizer.GetString(legacy ? ("Desired force [N]", "Soll-Kraft [N]") : ("Desired force [%]", "Soll-Kraft [%]"));
 
         }
 
@@ -330,7 +330,7 @@ namespace Melbevex.Controls
             // Legacy force is scaled by 0.001 and shown in N. Newer firmware's value is shown
             // unscaled as a percentage. "0.#" keeps at most one decimal and drops a trailing zero:
             // legacy 1500 gives "1.5", 150000 gives "150", and a non-legacy 85 gives "85".
-            ControlForce = ((legacy ? control.Force * 0.001 : control.Force)).ToString("0.#");
+            ControlForce = (legacy ? control.Force * 0.001 : control.Force).ToString("0.#");
 
             // Each flag is tested on its own. HasFlag is true only when every bit of that flag is
             // set in control.Flags.

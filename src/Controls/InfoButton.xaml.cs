@@ -22,10 +22,10 @@ namespace Melbevex.Controls
 
 		public void OnCultureChange()
 		{
-			this.ToolTip = Localizer.GetString((LocalizerText)("Application information", "Anwendungsinformation"));
+			this.ToolTip = Localizer.GetString(("Application information", "Anwendungsinformation"));
 			menuItemProduct.Header = Utils.GetAppCaption();
 			menuItemCopyright.Header = (Assembly.GetEntryAssembly().GetCustomAttribute<AssemblyCopyrightAttribute>() ?? new AssemblyCopyrightAttribute(String.Empty)).Copyright;
-			menuItemDescription.Header = Localizer.GetString((LocalizerText)("Service software for electric grippers", "Service Software für elektrische Greifer"));
+			menuItemDescription.Header = Localizer.GetString(("Service software for electric grippers", "Service Software für elektrische Greifer"));
 		}
 
 		#endregion

@@ -17,10 +17,10 @@ namespace Melbevex.Controls
 		{			
 			InitializeComponent();
 
-			this.Owner = MainWindow.Current as Window;
+			this.Owner = MainWindow.Current;
 			this.ZoomRatio = MainWindow.Current.ZoomRatio;
 			this.Title = title;
-			textBlock.Text = Localizer.GetString((LocalizerText)("IP address", "IP-Adresse"));
+			textBlock.Text = Localizer.GetString(("IP address", "IP-Adresse"));
 			roundButtonOk.Caption = Localizer.GetString(Localizer.TEXT_BUTTON_CONNECT);
 			roundButtonCancel.Caption = Localizer.GetString(Localizer.TEXT_BUTTON_CANCEL);
 			this.SourceInitialized += (sender, e) => this.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));

@@ -22,10 +22,10 @@ namespace Melbevex.Controls
 
 		public void OnCultureChange()
 		{
-			roundButtonNegative.Caption = Localizer.GetString((LocalizerText)("Negative", "Negativ"));
-			roundButtonNegative.ToolTip = Localizer.GetString((LocalizerText)("Jogging in the negative direction", "In die negative Richtung joggen"));
-			roundButtonPositive.Caption = Localizer.GetString((LocalizerText)("Positive", "Positiv"));
-			roundButtonPositive.ToolTip = Localizer.GetString((LocalizerText)("Jogging in the positive direction", "In die positive Richtung joggen"));
+			roundButtonNegative.Caption = Localizer.GetString(("Negative", "Negativ"));
+			roundButtonNegative.ToolTip = Localizer.GetString(("Jogging in the negative direction", "In die negative Richtung joggen"));
+			roundButtonPositive.Caption = Localizer.GetString(("Positive", "Positiv"));
+			roundButtonPositive.ToolTip = Localizer.GetString(("Jogging in the positive direction", "In die positive Richtung joggen"));
 		}
 
 		#endregion

@@ -33,12 +33,12 @@ namespace Melbevex.Controls
 
 		public void OnCultureChange()
 		{
-			textBlockVelocity.Text = Localizer.GetString((LocalizerText)("Velocity [mm/s]", "Geschwindigkeit [mm/s]"));
-			textEditVelocity.HintEmpty = Localizer.GetString((LocalizerText)("No input", "Keine Eingabe"));
-			roundButtonNegative.Caption = Localizer.GetString((LocalizerText)("Negative", "Negativ"));
-			roundButtonNegative.ToolTip = Localizer.GetString((LocalizerText)("Jogging in the negative direction", "In die negative Richtung joggen"));
-			roundButtonPositive.Caption = Localizer.GetString((LocalizerText)("Positive", "Positiv"));
-			roundButtonPositive.ToolTip = Localizer.GetString((LocalizerText)("Jogging in the positive direction", "In die positive Richtung joggen"));
+			textBlockVelocity.Text = Localizer.GetString(("Velocity [mm/s]", "Geschwindigkeit [mm/s]"));
+			textEditVelocity.HintEmpty = Localizer.GetString(("No input", "Keine Eingabe"));
+			roundButtonNegative.Caption = Localizer.GetString(("Negative", "Negativ"));
+			roundButtonNegative.ToolTip = Localizer.GetString(("Jogging in the negative direction", "In die negative Richtung joggen"));
+			roundButtonPositive.Caption = Localizer.GetString(("Positive", "Positiv"));
+			roundButtonPositive.ToolTip = Localizer.GetString(("Jogging in the positive direction", "In die positive Richtung joggen"));
 		}
 
 		#endregion

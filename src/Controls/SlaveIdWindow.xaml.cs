@@ -20,10 +20,10 @@ namespace Melbevex.Controls
 		{
 			InitializeComponent();
 
-			this.Owner = MainWindow.Current as Window;
+			this.Owner = MainWindow.Current;
 			this.ZoomRatio = MainWindow.Current.ZoomRatio;
 			this.Title = title;
-			textBlock.Text = Localizer.GetString((LocalizerText)("Slave ID ({0}..{1})", "Slave-ID ({0}..{1})"), RtuConnection.MIN_SLAVE_ID, RtuConnection.MAX_SLAVE_ID);
+			textBlock.Text = Localizer.GetString(("Slave ID ({0}..{1})", "Slave-ID ({0}..{1})"), RtuConnection.MIN_SLAVE_ID, RtuConnection.MAX_SLAVE_ID);
 			roundButtonOk.Caption = Localizer.GetString(Localizer.TEXT_BUTTON_OK);
 			roundButtonCancel.Caption = Localizer.GetString(Localizer.TEXT_BUTTON_CANCEL);
 			textEdit.Text = slaveId.ToString(CultureInfo.InvariantCulture);

@@ -38,7 +38,7 @@ namespace Melbevex.Controls
             (this.task = task).Subscribe(this);
             this.InitializeComponent();
 
-            this.Owner = MainWindow.Current as Window;
+            this.Owner = MainWindow.Current;
 
             // The zoom is copied once, so later zoom changes in the main window are not followed.
             this.ZoomRatio = MainWindow.Current.ZoomRatio;
