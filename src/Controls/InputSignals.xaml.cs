@@ -27,7 +27,7 @@ namespace Melbevex.Controls
                 // designer never loads the definition or the settings.
                 List<DbcSignal> signals = new List<DbcSignal>(DbcSignal.Load(Selvinex.Common.Utils.FindResources(Assembly.GetExecutingAssembly(), ".dbc").Single()));
                 // Messages with these identifiers are left out of the list entirely.
-                signals.RemoveAll(i => i.Identifier == 0x101 || i.Identifier == 0x420 || i.Identifier == 0x421 || i.Identifier == 0x701);
+                signals.RemoveAll(i => i.Identifier == ServiceConnection.FRAME_ID_TEXT_INPUT || i.Identifier == ServiceConnection.FRAME_ID_PARAMETER_INFO || i.Identifier == ServiceConnection.FRAME_ID_PARAMETER_DATA || i.Identifier == ServiceConnection.FLASH_ID_DATA_INPUT);
                 // Only signals sent by "BKS" that carry at least one value get a group. Groups
                 // appear in ascending identifier order.
                 foreach (DbcSignal signal in signals.FindAll(i => i.Sender == "BKS" && i.Values.Length > 0).OrderBy(i => i.Identifier))

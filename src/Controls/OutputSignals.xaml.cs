@@ -30,7 +30,7 @@ namespace Melbevex.Controls
             {
                 // Single throws unless exactly one embedded .dbc resource exists.
                 List<DbcSignal> signals = new List<DbcSignal>(DbcSignal.Load(Utils.FindResources(Assembly.GetExecutingAssembly(), ".dbc").Single()));
-                signals.RemoveAll(i => i.Identifier == 1281);
+                signals.RemoveAll(i => i.Identifier == ServiceConnection.FLASH_ID_DATA_OUTPUT);
 
                 // Only signals sent by "Master" that have values get a box. Boxes appear in
                 // ascending identifier order.

@@ -409,7 +409,7 @@ namespace Melbevex.Controls
         {
             // Drops the previous module's status so its warning and error tooltips are not shown
             // for the new module before the first UpdateStatus arrives.
-            this.lastStatus = new StatusInfo(new byte[16], true);
+            this.lastStatus = new StatusInfo(new byte[StatusInfo.LENGTH], true);
             // Only the major version is compared. For example, firmware 4.x sets V2 and V3 but not
             // V5.
             this.FirmwareAtLeastV2 = item.Summary.Version.Major >= 2;

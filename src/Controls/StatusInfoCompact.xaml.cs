@@ -280,7 +280,7 @@ namespace Melbevex.Controls
             // This replaces the previous module's status with one built from a zero-filled 16-byte
             // buffer, so tooltips no longer describe the old module. The displayed values stay
             // until the next UpdateStatus.
-            this.lastStatus = new StatusInfo(new byte[16], true);
+            this.lastStatus = new StatusInfo(new byte[StatusInfo.LENGTH], true);
             // Only the major version counts: firmware 4.9 sets V2 and V3 but not V5, and 5.0 sets
             // all three.
             this.FirmwareAtLeastV2 = item.Summary.Version.Major >= 2;
