@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Selvinex.Common;
-using Scrip = Melbevex.Scripting;
 
 namespace Melbevex.Controls {
     public partial class CenterPanel : UserControl, ILocalizable, IModuleItemControl

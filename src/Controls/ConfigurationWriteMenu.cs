@@ -95,10 +95,7 @@ namespace Melbevex.Controls
             foreach (var group in configurationPanel.VisibleGroups)
                 foreach (ConfigurationParameter item in group.List.Items)
                     if (item.IsWritable)
-                    {
-                        var task = new BksTaskWriteParameter(targetOperation.Item, item.Origin);
-                        task.Enqueue();
-                    }
+                        new BksTaskWriteParameter(targetOperation.Item, item.Origin).Enqueue();
         }
 
         /// <summary>
@@ -109,10 +106,7 @@ namespace Melbevex.Controls
         {
             foreach (ConfigurationGroup group in configurationPanel.VisibleGroups)
                 foreach (ConfigurationParameter item in group.List.SelectedItems)
-                {
-                    var task = new BksTaskWriteParameter(targetOperation.Item, item.Origin);
-                    task.Enqueue();
-                }
+                    new BksTaskWriteParameter(targetOperation.Item, item.Origin).Enqueue();
         }
 
         public void WriteChanged()
@@ -120,10 +114,7 @@ namespace Melbevex.Controls
             foreach (ConfigurationGroup group in configurationPanel.VisibleGroups)
                 foreach (ConfigurationParameter item in group.List.Items)
                     if (item.IsChanged)
-                    {
-                        var task = new BksTaskWriteParameter(targetOperation.Item, item.Origin);
-                        task.Enqueue();
-                    }
+                        new BksTaskWriteParameter(targetOperation.Item, item.Origin).Enqueue();
         }
 
         public void SaveToFile(bool selected)

@@ -214,37 +214,37 @@ namespace Melbevex.Controls
         /// </summary>
         private void OnRoundButtonClick(object sender, RoutedEventArgs e)
         {
-            int? inpos = default(int?);
-            if ((bool)radioBoxAbsolute.IsChecked && (bool)textEditPositionAbsolute.IsEnabled)
+            int? position = default(int?);
+            if (radioBoxAbsolute.IsChecked && textEditPositionAbsolute.IsEnabled)
             {
-                if (inposabs.HasValue) inpos = (int)(inposabs * 1000);
+                if (inposabs.HasValue) position = (int)(inposabs * 1000);
             }
-            else if ((bool)radioBoxRelative.IsChecked && (bool)textEditPositionRelative.IsEnabled)
+            else if (radioBoxRelative.IsChecked && textEditPositionRelative.IsEnabled)
             {
-                if (inposrel.HasValue) inpos = (int)(inposrel * 1000);
+                if (inposrel.HasValue) position = (int)(inposrel * 1000);
             }
             else
             {
-                inpos = 0;
+                position = 0;
             }
 
-            int? invel = default(int?);
+            int? velocity = default(int?);
             if (textEditVelocity.IsEnabled)
             {
-                if (this.invel.HasValue) invel = (int)(this.invel * 1000);
+                if (invel.HasValue) velocity = (int)(invel * 1000);
             }
             else
             {
-                invel = 0;
+                velocity = 0;
             }
 
-            if (inpos.HasValue && invel.HasValue)
+            if (position.HasValue && velocity.HasValue)
             {
                 // This needs a TargetOperation and a ControlPanel above this control, with
                 // GeneralCommands as that panel's general-commands content. Two flag sets are
                 // passed: FastStop alone, then Halt combined with the panel's Gpe and the absolute
                 // or relative profile flag.
-                new BksTaskWriteControl(VisualUtils.FindLogicalParent<TargetOperation>(this).Item, inpos, invel, null, new[] { BksControlFlags.FastStop, BksControlFlags.Halt | (VisualUtils.FindLogicalParent<ControlPanel>(this).collapsibleBoxGeneralCommands.Content as GeneralCommands).Gpe | ((bool)radioBoxRelative.IsChecked ? BksControlFlags.UseProfileRelative : BksControlFlags.UseProfileAbsolute) }).Enqueue();
+                new BksTaskWriteControl(VisualUtils.FindLogicalParent<TargetOperation>(this).Item, position, velocity, null, new[] { BksControlFlags.FastStop, BksControlFlags.Halt | (VisualUtils.FindLogicalParent<ControlPanel>(this).collapsibleBoxGeneralCommands.Content as GeneralCommands).Gpe | (radioBoxRelative.IsChecked ? BksControlFlags.UseProfileRelative : BksControlFlags.UseProfileAbsolute) }).Enqueue();
             }
         }
 

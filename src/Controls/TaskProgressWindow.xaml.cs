@@ -71,7 +71,7 @@ namespace Melbevex.Controls
             // The task is enqueued only once the window source exists, after the constructor has
             // subscribed, so its first events already find a listener and wait in the queue.
             this.task.Enqueue();
-            this.StartTimer((System.EventHandler)delegate (object i, EventArgs j)
+            this.StartTimer(delegate (object timer, EventArgs args)
             {
                 this.ProcessEvents();
             }, TimeSpan.FromMilliseconds(1));
