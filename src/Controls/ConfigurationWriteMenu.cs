@@ -132,23 +132,23 @@ namespace Melbevex.Controls
                 App.Settings.ConfigurationPath = System.IO.Path.GetDirectoryName(dlg.FileName);
                 try
                 {
-                    var list = new List<AdiParameter>();
+                    var parameters = new List<AdiParameter>();
                     foreach (var group in configurationPanel.VisibleGroups)
                     {
                         // With selected, only the selected items of each visible group are
                         // collected; hidden groups never contribute.
                         IEnumerable items = selected ? group.List.SelectedItems : group.List.Items;
                         foreach (ConfigurationParameter item in items)
-                            list.Add(item.Origin);
+                            parameters.Add(item.Origin);
                     }
                     // IntelFormat and FirstByteLength of the first collected parameter apply to
                     // the whole file, and entries are written in ascending Descriptor.Code order.
                     // From the menu the list is never empty, because both save items are enabled
                     // only when something is selected or present.
-                    AdiParameter.SaveRawData(dlg.FileName, list[0].IntelFormat, list[0].FirstByteLength, list.OrderBy(i => i.Descriptor.Code));
+                    AdiParameter.SaveRawData(dlg.FileName, parameters[0].IntelFormat, parameters[0].FirstByteLength, parameters.OrderBy(i => i.Descriptor.Code));
                     // The count covers all collected parameters, e.g. 3 selected in one group and
                     // 2 in another reports 5.
-                    MessageWindow.ShowMessage(Localizer.GetString(("{0} parameter(s) saved in the file\n{1}", "{0} Parameter gespeichert in der Datei\n{1}"), list.Count, dlg.FileName), dlg.Title, MessageWindowPicture.Information, MessageWindowButtons.Ok, MessageWindowResult.Ok);
+                    MessageWindow.ShowMessage(Localizer.GetString(("{0} parameter(s) saved in the file\n{1}", "{0} Parameter gespeichert in der Datei\n{1}"), parameters.Count, dlg.FileName), dlg.Title, MessageWindowPicture.Information, MessageWindowButtons.Ok, MessageWindowResult.Ok);
                 }
                 catch (Exception ex)
                 {

@@ -30,14 +30,14 @@ namespace Melbevex.Controls
 
 		private void OnTextChanged(Object sender, EventArgs e)
 		{
-			IPAddress ipaddr = null;
+			IPAddress address = null;
 			Boolean isValidIpAddress;
 
 			// The four-part check rejects short forms that IPAddress.TryParse accepts, such as
 			// "10.1" or a single number, and any address without dots.
-			if ((textEdit.Text.Split('.').Length == 4) && IPAddress.TryParse(textEdit.Text, out ipaddr))
+			if ((textEdit.Text.Split('.').Length == 4) && IPAddress.TryParse(textEdit.Text, out address))
 			{
-				isValidIpAddress = !ipaddr.Equals(new IPAddress(0));
+				isValidIpAddress = !address.Equals(new IPAddress(0));
 			}
 			else
 			{
@@ -46,7 +46,7 @@ namespace Melbevex.Controls
 
 			if (isValidIpAddress)
 			{
-				this.Input = ipaddr; roundButtonOk.IsEnabled = true;
+				this.Input = address; roundButtonOk.IsEnabled = true;
 			}
 			else
 			{

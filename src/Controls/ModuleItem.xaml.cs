@@ -229,9 +229,9 @@ namespace Melbevex.Controls
                 }
 
                 // Cancel, or closing the question, flashes nothing.
-                MessageWindowResult zvs = MessageWindow.ShowMessage(Localizer.GetString(("Detect the zero vector offset after flashing? The module moves for it.", "Den Nullvektor-Offset nach dem Flashen ermitteln? Das Modul bewegt sich dafür.")), title, MessageWindowPicture.Question, MessageWindowButtons.YesNoCancel, MessageWindowResult.No);
-                if (zvs == MessageWindowResult.Yes || zvs == MessageWindowResult.No)
-                    MainWindow.ExecuteModal(new TaskProgressWindow(new BksTaskFlash(this, firmware, zvs == MessageWindowResult.Yes), title, false, Localizer.GetString(("Do not switch off the module or the communication during the flash process!", "Das Modul und die Kommunikation während des Flash-Vorgangs nicht abschalten!"))));
+                MessageWindowResult answer = MessageWindow.ShowMessage(Localizer.GetString(("Detect the zero vector offset after flashing? The module moves for it.", "Den Nullvektor-Offset nach dem Flashen ermitteln? Das Modul bewegt sich dafür.")), title, MessageWindowPicture.Question, MessageWindowButtons.YesNoCancel, MessageWindowResult.No);
+                if (answer == MessageWindowResult.Yes || answer == MessageWindowResult.No)
+                    MainWindow.ExecuteModal(new TaskProgressWindow(new BksTaskFlash(this, firmware, answer == MessageWindowResult.Yes), title, false, Localizer.GetString(("Do not switch off the module or the communication during the flash process!", "Das Modul und die Kommunikation während des Flash-Vorgangs nicht abschalten!"))));
             }
         }
 

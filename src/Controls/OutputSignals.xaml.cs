@@ -45,13 +45,13 @@ namespace Melbevex.Controls
                         outputs[i] = new OutputValue(signal.Values[i], button);
                     }
 
-                    StackPanel sp = new StackPanel();
-                    sp.Children.Add(new ListBox() { ItemsSource = outputs });
+                    StackPanel panel = new StackPanel();
+                    panel.Children.Add(new ListBox() { ItemsSource = outputs });
 
                     // OnButtonClick reads the outputs back from Tag to merge them.
                     button.Tag = outputs;
                     button.Click += OnButtonClick;
-                    sp.Children.Add(button);
+                    panel.Children.Add(button);
 
                     // X3 pads to three hex digits, so identifier 26 shows as "ID 0x01A". The open
                     // state is restored from settings, and only boxes after the first get a top
@@ -62,7 +62,7 @@ namespace Melbevex.Controls
                         Mode = App.Settings.GetSignalGroupValue(signal.Identifier) ? CollapsibleBoxMode.Opened : CollapsibleBoxMode.Closed,
                         Margin = new Thickness(0, stackPanel.Children.Count > 0 ? 12 : 0, 0, 0),
                         Tag = signal,
-                        Content = sp
+                        Content = panel
                     };
                     box.CollapseChanged += OnCollapsibleBoxCollapseChanged;
 
@@ -232,16 +232,16 @@ namespace Melbevex.Controls
         {
             // The text is built when the tooltip opens, so it uses the current language.
             // TemplatedParent is the ListBoxItem from the style.
-            OutputValue v = (((sender as FrameworkElement).TemplatedParent as ListBoxItem).Content as OutputValue);
+            OutputValue value = (((sender as FrameworkElement).TemplatedParent as ListBoxItem).Content as OutputValue);
 
             (sender as FrameworkElement).ToolTip = string.Format
             (
                 "{0}: {1}\n{2}: {3}\n{4}: {5}\n{6}: {7}\n{8}: {9}",
-                Localizer.GetString(("Start bit", "Startbit")), v.Start,
-                Localizer.GetString(("Bit size", "Bitlänge")), v.Size,
-                Localizer.GetString(("Signed", "Vorzeichen")), Localizer.GetBooleanString(v.Sign),
-                Localizer.GetString(("Enumeration", "Enumeration")), Localizer.GetBooleanString(v.Enumeration),
-                Localizer.GetString(("Data type", "Datentyp")), v.Type
+                Localizer.GetString(("Start bit", "Startbit")), value.Start,
+                Localizer.GetString(("Bit size", "Bitlänge")), value.Size,
+                Localizer.GetString(("Signed", "Vorzeichen")), Localizer.GetBooleanString(value.Sign),
+                Localizer.GetString(("Enumeration", "Enumeration")), Localizer.GetBooleanString(value.Enumeration),
+                Localizer.GetString(("Data type", "Datentyp")), value.Type
             );
         }
         #endregion
