@@ -5,7 +5,7 @@ using System.Windows.Media;
 using Ease = System.Windows.Media.Animation.CubicEase;
 using Animation = System.Windows.Media.Animation.DoubleAnimation;
 using Timer = System.Windows.Threading.DispatcherTimer;
-using Event = System.EventArgs;
+using System;
 
 namespace Melbevex.Controls
 {
@@ -52,7 +52,7 @@ namespace Melbevex.Controls
                 targetSelection.ShutdownCommunication();
         }
 
-        private void AnimateSwitchingToOperation(object sender, Event e)
+        private void AnimateSwitchingToOperation(object sender, EventArgs e)
         {
             // Stopping the timer makes the tick fire only once per switch.
             timer.Stop();

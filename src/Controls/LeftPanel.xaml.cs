@@ -2,8 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Selvinex.BKS;
 using Selvinex.Common;
-using Timer = System.Windows.Threading.DispatcherTimer;
-using Event = System.EventArgs;
+using System;
 using System.ComponentModel;
 
 namespace Melbevex.Controls
@@ -101,7 +100,7 @@ namespace Melbevex.Controls
             if (VisualUtils.WidthChangedOverThreshold(sizeInfo, 400, out bool overThreshold))
                 barButtonDisconnect.IsCaptionVisible = barButtonSelect.IsCaptionVisible = accessMenu.IsCaptionVisible = overThreshold;
         }
-        private void OnUserControlInitialized(object sender, Event e)
+        private void OnUserControlInitialized(object sender, EventArgs e)
         {
             if (!System.ComponentModel.DesignerProperties.GetIsInDesignMode(this))
             {
@@ -125,7 +124,7 @@ namespace Melbevex.Controls
             // Returns to module selection and keeps communication open.
             VisualUtils.FindLogicalParent<InteractionArea>(this).SwitchToSelection(false);
         }
-        private void OnCollapsibleBoxCollapseChanged(object sender, Event e)
+        private void OnCollapsibleBoxCollapseChanged(object sender, EventArgs e)
         {
             if (sender == collapsibleBoxStatusInfo)
                 App.Settings.StatusInfo = collapsibleBoxStatusInfo.Mode == CollapsibleBoxMode.Closed;
@@ -138,11 +137,11 @@ namespace Melbevex.Controls
         /// Check marks are refreshed from the settings every time the menu opens. Advanced is
         /// checked from the setting and Compact gets the opposite.
         /// </summary>
-        private void OnCollapsibleBoxStatusInfoOpeningMenu(object sender, Event e)
+        private void OnCollapsibleBoxStatusInfoOpeningMenu(object sender, EventArgs e)
         {
             (collapsibleBoxStatusInfo.ContextMenu.Items[0] as MenuItem).IsChecked = !((collapsibleBoxStatusInfo.ContextMenu.Items[1] as MenuItem).IsChecked = App.Settings.AdvancedStatus);
         }
-        private void OnCollapsibleBoxControlInfoOpeningMenu(object sender, Event e)
+        private void OnCollapsibleBoxControlInfoOpeningMenu(object sender, EventArgs e)
         {
             (collapsibleBoxControlInfo.ContextMenu.Items[0] as MenuItem).IsChecked = !((collapsibleBoxControlInfo.ContextMenu.Items[1] as MenuItem).IsChecked = App.Settings.AdvancedControl);
         }
