@@ -304,36 +304,36 @@ namespace Melbevex.Controls
         {
             // FastStop and the Gpe flags from the General Commands panel are always sent. This
             // needs a ControlPanel ancestor.
-            BksControlFlags cmd_flags = BksControlFlags.FastStop | (VisualUtils.FindLogicalParent<ControlPanel>(this).collapsibleBoxGeneralCommands.Content as GeneralCommands).Gpe;
+            BksControlFlags flags = BksControlFlags.FastStop | (VisualUtils.FindLogicalParent<ControlPanel>(this).collapsibleBoxGeneralCommands.Content as GeneralCommands).Gpe;
 
             if (sender == roundButtonGrip)
             {
                 // Only inner gripping sets GripDir; outer gripping leaves it clear.
-                if (radioBoxGripIn.IsChecked) { cmd_flags |= BksControlFlags.GripDir; }
+                if (radioBoxGripIn.IsChecked) { flags |= BksControlFlags.GripDir; }
 
                 // A disabled field sends 0, and an invalid enabled field gives null, which blocks
                 // the command. Force goes as whole percent. Velocity is scaled by 1000 and
                 // truncated, e.g. 12.3456 becomes 12345.
-                int? spf = textEditForce.IsEnabled ? (inforce is double f ? (int?)f : null) : (int?)0;
-                int? spv = textEditVelocity.IsEnabled ? (invel is double v ? (int?)(v * 1000) : null) : (int?)0;
+                int? force = textEditForce.IsEnabled ? (inforce is double f ? (int?)f : null) : (int?)0;
+                int? velocity = textEditVelocity.IsEnabled ? (invel is double v ? (int?)(v * 1000) : null) : (int?)0;
 
                 if (toggleBoxPosition.IsChecked)
                 {
                     // Position is scaled by 1000 like velocity. If any of the three values is
                     // null, nothing is sent.
                     int? pos = textEditPosition.IsEnabled ? (inpos is double p ? (int?)(p * 1000) : null) : null;
-                    if (spf.HasValue && spv.HasValue && pos.HasValue)
+                    if (force.HasValue && velocity.HasValue && pos.HasValue)
                         new BksTaskWriteControl(
                             VisualUtils.FindLogicalParent<TargetOperation>(this).Item,
-                            pos, spv, spf,
-                            BksControlFlags.FastStop,cmd_flags | BksControlFlags.GrpWpAtPos).Enqueue();
+                            pos, velocity, force,
+                            BksControlFlags.FastStop,flags | BksControlFlags.GrpWpAtPos).Enqueue();
                 }
-                else if (spf.HasValue && spv.HasValue)
+                else if (force.HasValue && velocity.HasValue)
 
                         new BksTaskWriteControl(
                             VisualUtils.FindLogicalParent<TargetOperation>(this).Item,
-                            null, spv, spf,
-                            BksControlFlags.FastStop, cmd_flags | BksControlFlags.GrpWp).Enqueue();
+                            null, velocity, force,
+                            BksControlFlags.FastStop, flags | BksControlFlags.GrpWp).Enqueue();
             }
             else if (sender == roundButtonRelease)
             {
@@ -341,7 +341,7 @@ namespace Melbevex.Controls
                 new BksTaskWriteControl(
                     VisualUtils.FindLogicalParent<TargetOperation>(this).Item,
                     null, null, null,
-                    BksControlFlags.FastStop, cmd_flags | BksControlFlags.ReleaseWp).Enqueue();
+                    BksControlFlags.FastStop, flags | BksControlFlags.ReleaseWp).Enqueue();
             }
 
             return;

@@ -147,7 +147,7 @@ namespace Melbevex.Controls
 
 		private void OnButtonDown(Object sender, MouseButtonEventArgs e)
 		{
-			BksControlFlags dir = sender == roundButtonNegative ? BksControlFlags.JogNegative : BksControlFlags.JogPositive;
+			BksControlFlags direction = sender == roundButtonNegative ? BksControlFlags.JogNegative : BksControlFlags.JogPositive;
 			Int32? vel;
 
 			if (textEditVelocity.IsEnabled)
@@ -161,7 +161,7 @@ namespace Melbevex.Controls
 			}
 
 			new BksTaskWriteControl(this.FindLogicalParent<TargetOperation>().Item, null, vel, null,
-				BksControlFlags.FastStop, BksControlFlags.FastStop | dir | (this.FindLogicalParent<ControlPanel>().collapsibleBoxGeneralCommands.Content as GeneralCommands).Gpe).Enqueue();
+				BksControlFlags.FastStop, BksControlFlags.FastStop | direction | (this.FindLogicalParent<ControlPanel>().collapsibleBoxGeneralCommands.Content as GeneralCommands).Gpe).Enqueue();
 		}
 
 		private void OnButtonUp(Object sender, MouseButtonEventArgs e)
