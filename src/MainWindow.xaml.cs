@@ -45,7 +45,7 @@ namespace Melbevex
             RestoreState(App.Settings.MainWindow);
 
             // start event processor
-            StartTimer((i, j) => ProcessEvents(), TimeSpan.FromMilliseconds(1));
+            StartTimer((sender, e) => ProcessEvents(), TimeSpan.FromMilliseconds(1));
         }
 
         private void OnWindowClosing(object sender, CancelEventArgs e)
