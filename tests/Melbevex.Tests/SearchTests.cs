@@ -12,8 +12,19 @@ namespace Melbevex.Tests
 
 
 	/// <summary>
+	/// The RTU scan ends once 100 ms pass without traffic, so the searches run while no other test
+	/// takes the processor.
+	/// </summary>
+	[CollectionDefinition(nameof(SearchTests), DisableParallelization = true)]
+	public class SearchCollection
+	{
+	}
+
+
+	/// <summary>
 	/// The module search of each connection, over test devices that stand in for the line or bus.
 	/// </summary>
+	[Collection(nameof(SearchTests))]
 	public class SearchTests
 	{
 		/// <summary>
